@@ -1,0 +1,6 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum LineType {
+        Vertical,
+        Horizontal
+    }
+}

@@ -1,0 +1,7 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum LoginOptions {
+        None,
+        RememberPassword,
+        RememberPasswordAndAutoLogin
+    }
+}

@@ -1,0 +1,31 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum RentCaféUserTypes {
+        All = 0,
+        Tenant = 1,
+        Company = 2,
+        SiteManager = 101,
+        Prospect = 103,
+        CallCenter = 104,
+        GalmeBex = 105,
+        Matrix = 106,
+        SalesILSTeam = 107,
+        Landlord = 110,
+        Owner = 120,
+        CallAutomationTechnician = 150,
+        NonRegisteredTenant = 301,
+        NonRegisteredProspect = 302,
+        NonRegisteredContact = 303,
+        ResidentContact = 304,
+        GalmeBexUser = 306,
+        VoyagerProspect = 380,
+        StudentGuarantor = 478,
+        VoyagerContact = 479,
+        NonRegisteredStudentGuarantor = 490,
+        SeniorProspect = 596,
+        SeniorContact = 597,
+        CorporateClient = 650,
+        NonRegisteredCorporateClient = 652,
+        VoyagerPMUser = 999,
+        NonRegisteredSeniorContact = 5971
+    }
+}

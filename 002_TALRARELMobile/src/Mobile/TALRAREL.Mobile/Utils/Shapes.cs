@@ -1,0 +1,7 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum Shapes {
+        Default,
+        Circle,
+        Square
+    }
+}

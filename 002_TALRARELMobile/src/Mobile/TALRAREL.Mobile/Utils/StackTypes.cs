@@ -1,0 +1,6 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum StackTypes {
+        Default,
+        Cell
+    }
+}

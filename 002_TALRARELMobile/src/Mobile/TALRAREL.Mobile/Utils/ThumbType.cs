@@ -1,0 +1,6 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum Thumb {
+        Upper,
+        Lower,
+    }
+}

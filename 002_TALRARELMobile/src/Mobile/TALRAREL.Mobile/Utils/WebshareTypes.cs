@@ -1,0 +1,3 @@
+namespace TALRAREL.Mobile.Utils {
+    public enum WebshareTypes { None, Voyager, VoyagerPlus, RentCafé }
+}

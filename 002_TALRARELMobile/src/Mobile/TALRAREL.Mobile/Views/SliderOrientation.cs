@@ -1,0 +1,11 @@
+using System;
+
+namespace TALRAREL.Mobile.Views {
+    [Flags]
+    public enum SliderOrientation {
+        TopToBottom,
+        BottomToTop,
+        LeftToRight,
+        RightToLeft
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+
+using TALRAREL.Mobile.Models;
+
+namespace TALRAREL.Mobile.BaseData
+{
+   public class talrarelWebServiceCallsDAL : talrarelSystemDAL
+    {
+        #region Database Creation
+        protected override void CreateTables()
+        {
+            CreateTable<WebServiceCalls>();
+        }
+        #endregion
+        #region WebServiceCalls
+        public bool HandleExists(DateTime dtHandle)
+        {
+            var WebServiceCalls = Table<WebServiceCalls>().Where(H => H.ModifiedOn == dtHandle).FirstOrDefault();
+            if (WebServiceCalls == null)
+            {
+                return false;
+            }
+            else
+            {
+                return (WebServiceCalls.ID > 0);
+            }
+        }
+
+        public DateTime GetHandle(long handle)
+        {
+            var WebServiceCalls = Table<WebServiceCalls>().Where(H => H.ID == handle).FirstOrDefault();
+            if (WebServiceCalls == null)
+            {
+                return new DateTime(1900, 1, 1);
+            }
+            else
+            {
+                return WebServiceCalls.ModifiedOn;
+            }
+        }
+
+        public void DeleteAll()
+        {
+            DeleteAll<WebServiceCalls>();
+        }
+        #endregion
+    }
+
+
+    }

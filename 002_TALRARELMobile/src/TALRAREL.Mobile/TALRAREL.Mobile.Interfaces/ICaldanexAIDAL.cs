@@ -1,0 +1,6 @@
+namespace TALRAREL.Mobile.Interfaces;
+using System.Collections.Generic;
+public interface ICaldanexAIDAL
+{
+    List<ICaldanexAI> GetIndexData();
+}

@@ -1,0 +1,6 @@
+namespace TALRAREL.Mobile.Interfaces;
+
+public interface IEmail
+{
+    bool SendLogs(string logs);
+}

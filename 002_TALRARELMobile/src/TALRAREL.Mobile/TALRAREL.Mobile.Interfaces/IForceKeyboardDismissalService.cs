@@ -1,0 +1,8 @@
+namespace TALRAREL.Mobile.Interfaces;
+
+public interface IForceKeyboardDismissalService
+{
+    void DismissKeyboard();
+
+    void ShowKeyboard();
+}

@@ -1,0 +1,11 @@
+using SQLite;
+
+namespace TALRAREL.Mobile.Models
+{
+    public class PushNotificationTopic : talrarelBaseModel
+    {
+        public PushNotificationTopic() : base()
+        {
+        }
+    }
+}

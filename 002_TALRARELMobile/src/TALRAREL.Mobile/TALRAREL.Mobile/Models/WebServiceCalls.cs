@@ -1,0 +1,11 @@
+using SQLite;
+
+namespace TALRAREL.Mobile.Models
+{
+    public class WebServiceCalls : talrarelBaseModel
+    {
+        public WebServiceCalls() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TALRAREL.Mobile.Views
+{
+    public class AuthEventArgs: EventArgs
+    {
+        public string ErrorMessage { get; set; }
+    }
+}

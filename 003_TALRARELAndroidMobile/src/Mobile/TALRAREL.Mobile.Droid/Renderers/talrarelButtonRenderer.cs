@@ -1,0 +1,36 @@
+using Android.Content;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace TALRAREL.Mobile.Droid.Renderers
+{
+    public class talrarelButtonRenderer : ButtonRenderer
+    {
+        public talrarelButtonRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Button> e)
+        {
+            base.OnElementChanged(e);
+
+            var btn = (Mobile.Controls.talrarelButton)e.NewElement;
+
+            if (e.OldElement == null && btn != null && Control != null && !string.IsNullOrEmpty(btn.AccessibilityID))
+            {
+                Control.ContentDescription = btn.AccessibilityID;
+            }
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            var btn = (Mobile.Controls.talrarelButton)sender;
+
+            if (btn != null && Control != null && !string.IsNullOrEmpty(btn.AccessibilityID))
+            {
+                Control.ContentDescription = btn.AccessibilityID;
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Android.Content;
+using Android.Runtime;
+using TALRAREL.Mobile.BaseApp.Utils;
+using TALRAREL.Mobile.UI;
+using TALRAREL.Mobile.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Forms.Platform.Android.AppCompat;
+
+namespace TALRAREL.Mobile.Droid
+{
+    public class talrarelMasterDetailRenderer : MasterDetailPageRenderer
+    {
+        public static talrarelMasterDetail MasterDetailPage;
+        public talrarelMasterDetailRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            var masterdetailpage = ((IVisualElementRenderer)this).Element;
+            var masterdetailpage2 = (talrarelMasterDetail)masterdetailpage;
+            MasterDetailPage = masterdetailpage2;
+            masterdetailpage2.Master.Padding = new Thickness(-1, 0, -1, 0);
+            masterdetailpage2.Master.ForceLayout();
+            if (masterdetailpage2.DrawerWidth > 0)
+            {
+                var widthPixels = Resources.DisplayMetrics.WidthPixels;
+               Resources.DisplayMetrics.WidthPixels = int.Parse(masterdetailpage2.DrawerWidth.ToString());
+                base.OnLayout(changed, l, t, r, b);
+                Resources.DisplayMetrics.WidthPixels = widthPixels;
+                return;
+            }
+            base.OnLayout(changed, l, t, r, b);
+        }
+    }
+}

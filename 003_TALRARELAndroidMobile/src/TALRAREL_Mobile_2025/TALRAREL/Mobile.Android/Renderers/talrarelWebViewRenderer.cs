@@ -1,0 +1,58 @@
+using System;
+using System.Net;
+using Android.Content;
+using Xamarin.Forms.Platform.Android;
+using TALRAREL.Mobile.Controls;
+using ds1 = Xamarin.Forms.Platform.Android.WebViewRenderer;
+using ds2 = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.WebView>;
+using Android.Webkit;
+using XWebView = Xamarin.Forms.WebView;
+using Android.Views;
+
+namespace TALRAREL.Mobile.Droid.Renderers
+{
+    public class talrarelWebViewRenderer : ds1
+    {
+        public talrarelWebViewRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ds2 e)
+        {
+            WebView.SetWebContentsDebuggingEnabled((Context.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0);
+
+            base.OnElementChanged(e);
+            
+            talrarelWebView webView = (talrarelWebView)e.NewElement;
+            talrarelWebView webView1 = (talrarelWebView)Element;
+            if (webView != null && webView1 != null && Control != null)
+            {
+                if (!string.IsNullOrWhiteSpace(webView1.Uri))
+                {
+                    if (webView1.Uri.EndsWith(".pdf"))
+                    {
+                        Control.Settings.AllowUniversalAccessFromFileURLs = true;
+                        Control.LoadUrl(String.Format("file:///android_asset/pdfviewer/index.html?file=" + WebUtility.UrlEncode(webView1.Uri)));
+                    }
+                    else if (!webView1.Uri.StartsWith("http"))
+                    {
+                        Control.Settings.BuiltInZoomControls = true;
+                        Control.Settings.LoadWithOverviewMode = true;
+                        Control.Settings.UseWideViewPort = true;
+                        Control.LoadUrl(String.Format("file:///{0}", WebUtility.UrlEncode(webView1.Uri)));
+                    }
+                }
+
+
+                if (!string.IsNullOrEmpty(webView.AccessibilityID))
+                    Control.ContentDescription = webView.AccessibilityID;
+            }
+        }
+
+        public override bool DispatchTouchEvent(MotionEvent e)
+        {
+            Parent.RequestDisallowInterceptTouchEvent(true);
+            return base.DispatchTouchEvent(e);
+        }
+    }
+}
