@@ -7,7 +7,7 @@ namespace TALRAREL.Mobile.Utils
     public class DescriptionAttribute : Attribute
     {
         public IconType IconType { get; set; }
-        public char Text { get; set; }
+        public string Text { get; set; }
         public string SecondaryText { get; set; }
         public string Text2 { get; set; }
         public string Text3 { get; set; }
@@ -41,12 +41,12 @@ namespace TALRAREL.Mobile.Utils
             return attribute.IconType;
         }
 
-        public static char GetDescription(this Enum enumVal)
+        public static string GetDescription(this Enum enumVal)
         {
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return default(char);
+                return default(string);
             }
 
             return attribute.Text;

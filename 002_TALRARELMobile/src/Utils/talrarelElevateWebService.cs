@@ -9,6 +9,7 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.BaseData;
+using TALRAREL.Mobile.Models;
 
 namespace TALRAREL.Mobile.Utils
 {

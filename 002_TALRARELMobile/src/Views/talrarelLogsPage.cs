@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseData;
-using TALRAREL.Mobile.BaseViews;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 

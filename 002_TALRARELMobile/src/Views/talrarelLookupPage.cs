@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
-using TALRAREL.Mobile.BaseViews;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;

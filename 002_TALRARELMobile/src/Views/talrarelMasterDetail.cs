@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace TALRAREL.Mobile.Views
 {

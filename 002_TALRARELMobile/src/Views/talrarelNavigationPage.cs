@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
+using TALRAREL.Mobile.BaseApp;
 namespace TALRAREL.Mobile.Views
 {
     /// <summary>
@@ -48,7 +49,7 @@ namespace TALRAREL.Mobile.Views
         /// <param name="page"></param>
         /// <param name="hasNavigationBar"></param>
         /// <param name="showMenuIcon"></param>
-        public talrarelNavigationPage(talrarelMasterDetail parent, talrarelBaseContentPage page, bool hasNavigationBar, bool showMenuIcon = false) : base(page)
+        public talrarelNavigationPage(talrarelMasterDetail parent, talrarelBaseContentPage page, bool hasNavigationBar = true, bool showMenuIcon = false) : base(page)
         {
             Initialize(parent, page, hasNavigationBar, showMenuIcon);
         }

@@ -17,7 +17,7 @@ using Java.Text;
 using TALRAREL.Mobile.Droid.Renderers;
 
 
-[assembly: ExportRendererAttribute(typeof(talrarelDateTimePicker), typeof(talrarelDatePickerRenderer))]
+[assembly: ExportRendererAttribute(typeof(talrarelBaseDatePicker), typeof(talrarelDatePickerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelDatePickerRenderer : DatePickerRenderer

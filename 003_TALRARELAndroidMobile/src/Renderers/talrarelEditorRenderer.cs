@@ -14,7 +14,7 @@ using Theme = TALRAREL.Mobile.Utils.Theme;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRendererAttribute(typeof(talrarelEditor), typeof(talrarelEditorRenderer))]
+[assembly: ExportRendererAttribute(typeof(talrarelBaseEditor), typeof(talrarelEditorRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelEditorRenderer : EditorRenderer

@@ -15,7 +15,7 @@ using Theme = TALRAREL.Mobile.Utils.Theme;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRendererAttribute(typeof(talrarelEntry), typeof(talrarelEntryRenderer))]
+[assembly: ExportRendererAttribute(typeof(talrarelBaseEntry), typeof(talrarelEntryRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelEntryRenderer : EntryRenderer

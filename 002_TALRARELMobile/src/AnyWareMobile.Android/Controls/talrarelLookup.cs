@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TALRAREL.Mobile.Enums;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Views.Components;
 
 using Xamarin.Forms;
 
@@ -321,6 +319,17 @@ namespace TALRAREL.Mobile.Controls
 
         public Color BackgroundColor { get; set; }
         public Keyboard SearchBarInputType { get; set; }
+
+        public talrarelLookup(TALRAREL.Mobile.Views.talrarelBaseContentPage currentPage)
+        {
+            CurrentPage = currentPage;
+            bUsesBaseContentPage3 = currentPage is TALRAREL.Mobile.Views.talrarelBaseContentPage3;
+            gridLookupValue = new Grid();
+            labelLookupValue = new talrarelLabel();
+            SearchIcon = new talrarelIcon("FontAwesome_Pro_Regular.otf");
+            ClearIcon = new talrarelIcon("FontAwesome_Pro_Regular.otf") { IsVisible = false };
+            InitializeLookup();
+        }
 
 
         private void InitializeLookup()

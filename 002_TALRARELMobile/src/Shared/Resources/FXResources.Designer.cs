@@ -66,6 +66,15 @@ namespace TALRAREL.Mobile.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        public static string Error {
+            get {
+                return ResourceManager.GetString("Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Friendly Name (Alias).
         /// </summary>
         public static string FriendlyAliasName {
@@ -245,6 +254,24 @@ namespace TALRAREL.Mobile.Resources {
             }
         }
 
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid profile, Please select profile having valid Credential Name.
+        /// </summary>
+        public static string UserProfile_InvalidProfile_InvalidCredential {
+            get {
+                return ResourceManager.GetString("UserProfile_InvalidProfile_InvalidCredential", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid profile, Please select profile having valid Webshare.
+        /// </summary>
+        public static string UserProfile_InvalidProfile_InvalidWebshare {
+            get {
+                return ResourceManager.GetString("UserProfile_InvalidProfile_InvalidWebshare", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to CaldanexOne.
         /// </summary>

@@ -26,6 +26,28 @@ namespace TALRAREL.Mobile.Controls
 
         public talrarelIcon Icon { get; set; }
 
+        public talrarelAnimator(talrarelIcon icon)
+        {
+            animation = new talrarelAnimations();
+            listBackgroundIcon = new List<BackgroundIcon>();
+            gridBackground = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            gridForeground = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            Icon = icon;
+            if (Icon != null)
+            {
+                colorOriginalBackground = Icon.IconBackgroundColor;
+                colorOriginalIcon = Icon.IconColor;
+                Icon.IconClicked += Icon_IconClicked;
+                gridForeground.Children.Add(Icon, 0, 1, 0, 1);
+            }
+            RefreshGrid();
+        }
+
+        public talrarelAnimator(FixedAnimations fixedAnimation) : this((talrarelIcon)null)
+        {
+            fixedAnimationSelector = fixedAnimation;
+        }
+
         public string Tag
         {
             set

@@ -35,7 +35,7 @@ namespace TALRAREL.Mobile.BaseData
         public List<DatabaseLog> GetLogs(talrarelDatabaseLogging.talrarelLogType type)
         {
             string sType = type.ToString();
-            if (type == talrarelDatabaseLogging.talrarelLogType.ANY)
+            if (type == talrarelDatabaseLogging.talrarelLogType.ALL)
                 return Table<DatabaseLog>().OrderByDescending(DL => DL.ID).ToList();
             else
                 return Table<DatabaseLog>().Where(DL => DL.LogType.ToLower() == sType.ToLower()).OrderByDescending(DL => DL.ID).ToList();

@@ -168,6 +168,11 @@ public static class talrarelConfigurations
     public static int LoginExpireInDays { get; set; }
 
     /// <summary>
+    /// The app's deep-link scheme (the CaldanexOne sign-in redirect yardione://{client app id}/redirect).
+    /// </summary>
+    public const string DeepURL = "yardione";
+
+    /// <summary>
     /// Gets or sets the application file directory.
     /// </summary>
     /// <value>

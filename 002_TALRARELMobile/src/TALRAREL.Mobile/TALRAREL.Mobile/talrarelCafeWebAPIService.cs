@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TALRAREL.Mobile.BaseApp;
-using TALRAREL.Mobile.DataContracts.DTO;
 namespace TALRAREL.Mobile.Utils
 {
     public class talrarelCafeWebAPIService<T>

@@ -8,6 +8,8 @@ namespace TALRAREL.Mobile.Utils
         /// <summary>Standard</summary>
         Standard,
         /// <summary>TALRAREL</summary>
-        TALRAREL
+        TALRAREL,
+        /// <summary>Default, None, Line: the control's own border, as Standard</summary>
+        Default = Standard, None = Standard, Line = Standard
     }
 }

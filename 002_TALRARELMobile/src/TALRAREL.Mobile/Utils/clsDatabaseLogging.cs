@@ -69,7 +69,8 @@ namespace TALRAREL.Mobile.Utils
             TIME = 4,
             OTHER = 5,
             REQUEST = 6,
-            RESPONSE = 7
+            RESPONSE = 7,
+            LogLocal = 8
         }
 
         public class MessageEventArgs : EventArgs

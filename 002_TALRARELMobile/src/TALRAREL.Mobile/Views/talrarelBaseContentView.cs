@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using TALRAREL.Mobile.BaseApp;
-using TALRAREL.Mobile.BaseEnums;
 using TALRAREL.Mobile.Utils;
 
 namespace TALRAREL.Mobile.Views

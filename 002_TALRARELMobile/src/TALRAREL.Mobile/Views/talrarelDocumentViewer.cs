@@ -4,9 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using TALRAREL.Mobile.BaseApp;
-using TALRAREL.Mobile.BaseEnums;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Events;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.BaseData;

@@ -10,10 +10,6 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.BaseApp.talrarelConfigurations;
-using static TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList;
-using static TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge;
-using static TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar;
-using static TALRAREL.Mobile.Utils.Theme.talrarelStyle.Variables.Colors;
 
 namespace TALRAREL.Mobile.Controls
 {
@@ -92,21 +88,21 @@ namespace TALRAREL.Mobile.Controls
 
             if (ApplyTheme)
             {
-                if (!string.IsNullOrWhiteSpace(Secondary))
+                if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Variables.Colors.Secondary))
                 {
                     layoutSortBar.BackgroundColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.BackgroundColor);
-                    iconSortBar.IconBackgroundColor = TALRAREL.Mobile.Utils.Theme.GetColor(BarIconBackgroundColor);
-                    iconSortBar.IconColor = TALRAREL.Mobile.Utils.Theme.GetColor(BarIconColor);
+                    iconSortBar.IconBackgroundColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.BarIconBackgroundColor);
+                    iconSortBar.IconColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.BarIconColor);
                 }
 
-                if (!string.IsNullOrWhiteSpace(ActiveColor))
+                if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.ActiveColor))
                 {
-                    ActiveSortColor = TALRAREL.Mobile.Utils.Theme.GetColor(ActiveColor);
+                    ActiveSortColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.ActiveColor);
                 }
 
-                if (!string.IsNullOrWhiteSpace(InactiveColor))
+                if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.InactiveColor))
                 {
-                    InactiveSortColor = TALRAREL.Mobile.Utils.Theme.GetColor(InactiveColor);
+                    InactiveSortColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SortBar.InactiveColor);
                 }
 
                 if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.SearchBar.TextColor))
@@ -232,24 +228,24 @@ namespace TALRAREL.Mobile.Controls
 
                 if (ApplyTheme)
                 {
-                    if (!string.IsNullOrWhiteSpace(DecorationSize))
+                    if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.DecorationSize))
                     {
-                        decorationRadius = double.Parse(DecorationSize);
+                        decorationRadius = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.DecorationSize);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(InitialBadge.FontColor))
+                    if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontColor))
                     {
-                        decorationBadgeFontColor = TALRAREL.Mobile.Utils.Theme.GetColor(InitialBadge.FontColor);
+                        decorationBadgeFontColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontColor);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(InitialBadge.BackgroundColor))
+                    if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.BackgroundColor))
                     {
-                        decorationBadgeBackgroundColor = TALRAREL.Mobile.Utils.Theme.GetColor(InitialBadge.BackgroundColor);
+                        decorationBadgeBackgroundColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.BackgroundColor);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(InitialBadge.FontSize))
+                    if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontSize))
                     {
-                        decorationBadgeFontSize = double.Parse(InitialBadge.FontSize);
+                        decorationBadgeFontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontSize);
                     }
 
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.CheckBox.Color))

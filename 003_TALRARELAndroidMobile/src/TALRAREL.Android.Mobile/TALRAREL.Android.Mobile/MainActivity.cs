@@ -70,11 +70,13 @@ namespace TALRAREL.Mobile.Droid
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             TALRAREL.Mobile.Droid.Utils.talrarelCurrentActivity.Current.Init(this, savedInstanceState);
             CrossFingerprint.SetCurrentActivityResolver(() => TALRAREL.Mobile.Droid.Utils.talrarelCurrentActivity.Current.Activity);
+            Forms.Init(this, savedInstanceState);
 
             CheckFacialRecognition();
 
             int resourceId = Resources.GetIdentifier("status_bar_height", "dimen", "android");
             BaseApp.talrarelConfigurations.StatusBarHeight = (int)(Resources.GetDimensionPixelSize(resourceId) / Resources.DisplayMetrics.Density);
+            LoadApplication(new talrarelApp(Intent?.GetStringExtra("login")));
 
             CheckDeepLink(Intent);
         }

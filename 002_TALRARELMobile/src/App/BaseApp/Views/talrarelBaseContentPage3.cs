@@ -98,6 +98,37 @@ namespace TALRAREL.Mobile.Views
         public talrarelLabel PageTitle;
         readonly talrarelStackLayout mainContent;
         readonly talrarelScrollView pageContentScroll;
+
+        protected talrarelBaseContentPage3(long PropertyhMy = 0, string ThemeFileName = "", string VariationThemeName = "") : base(PropertyhMy, ThemeFileName, VariationThemeName)
+        {
+            talrarelNavigationPage.SetHasNavigationBar(this, false);
+            base.Padding = 0;
+            var _padding = Util.GetThickness(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarPadding);
+            PageIcon = new talrarelIcon("FontAwesome_Pro_Regular.otf") { Icon = IconSet.md_Menu, IconBackgroundColor = Color.Transparent, BackgroundColor = Color.Transparent, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(_padding.Left, _padding.Top, 0, _padding.Bottom), AccessibilityID = "acc_id_icon_page_nav" };
+            PageTitle = new talrarelLabel { LabelType = LabelTypes.PageTitle, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center, AccessibilityID = "acc_id_lbl_page_title" };
+            titleLayerGrid = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, RowSpacing = 0, ColumnSpacing = 0, Padding = 0 };
+            titleLayerGrid.Children.Add(PageIcon, 0, 1, 0, 1);
+            titleLayerGrid.Children.Add(PageTitle, 0, 1, 0, 1);
+            titleBar = new talrarelStackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start, Padding = 0, Spacing = 0, AccessibilityID = "acc_id_stk_title_bar" };
+            titleBar.Children.Add(titleLayerGrid);
+            elevationFrame = new talrarelFrame { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, Content = titleBar };
+            mainContent = new talrarelStackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Padding = 0, Spacing = 0, BackgroundColor = Color.Transparent };
+            pageContentScroll = new talrarelScrollView { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Orientation = ScrollOrientation.Vertical };
+            pageContent = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, RowSpacing = 0, ColumnSpacing = 0, Padding = 0 };
+            pageContent.Children.Add(mainContent, 0, 1, 0, 1);
+            pageContent.Children.Add(elevationFrame, 0, 1, 0, 1);
+            base.Content = pageContent;
+            if (talrarelConfigurations.ApplyTheme)
+            {
+                if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarBackgroundColor))
+                    TitleBarBackgroundColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarBackgroundColor);
+                if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor))
+                    PageTitle.TextColor = PageIcon.IconColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor);
+                if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.DefaultValues.PageBarIconSize))
+                    PageIcon.IconSize = double.Parse(Theme.talrarelStyle.ContentPage.DefaultValues.PageBarIconSize);
+            }
+        }
+
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
@@ -357,7 +388,7 @@ namespace TALRAREL.Mobile.Views
                 actionAlert = DisplayPopup(ActionAlertView(message, alertType, actionOnPositiveButton, actionOnNegativeButton, string.IsNullOrWhiteSpace(positiveButtonCaption) ? "OK" : positiveButtonCaption, string.IsNullOrWhiteSpace(negativeButtonCaption) ? "CANCEL" : negativeButtonCaption), isModal);
         }
 
-        public async void DisplayToast(string ToastMessage, TALRAREL.Mobile.Controls.ToastType type, string ToastHeading = "", bool waitAndShowOkButton = false)
+        public async void DisplayToast(string ToastMessage, TALRAREL.Mobile.Controls.ToastType type = TALRAREL.Mobile.Controls.ToastType.Information, string ToastHeading = "", bool waitAndShowOkButton = false)
         {
             talrarelStackLayout msgBox = new talrarelStackLayout()
             { Orientation = StackOrientation.Horizontal, Padding = Util.GetThickness("15.5.15.5"), VerticalOptions = LayoutOptions.End, HorizontalOptions = LayoutOptions.FillAndExpand, Spacing = 10 };

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
-using TALRAREL.Mobile.Utils.SecMgr;
 
 namespace TALRAREL.Mobile.Utils
 {

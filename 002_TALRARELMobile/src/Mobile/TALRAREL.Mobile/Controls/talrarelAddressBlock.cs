@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Repository;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 
 namespace TALRAREL.Mobile.Controls

@@ -2,6 +2,7 @@ namespace TALRAREL.Mobile.Utils {
     public enum LineStyles {
         Solid,
         Dashed,
-        Dotted
+        Dotted,
+        Dot = Dotted
     }
 }

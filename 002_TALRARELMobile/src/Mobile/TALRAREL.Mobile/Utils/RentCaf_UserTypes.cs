@@ -1,5 +1,6 @@
 namespace TALRAREL.Mobile.Utils {
     public enum RentCaféUserTypes {
+        None = -1,
         All = 0,
         Tenant = 1,
         Company = 2,

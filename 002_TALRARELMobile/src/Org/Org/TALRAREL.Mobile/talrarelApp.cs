@@ -44,12 +44,15 @@ namespace TALRAREL.Mobile
         #endregion
 
         #region Constructors.
-        public talrarelApp()
+        public talrarelApp(string loginPage = null)
         {
             #region This block should be a super set on all apps.
             //  Use TLS 1.2 for all connections.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             #endregion
+
+            //  The login page the launching intent names ("elevate", "galmebex"), else the password login.
+            MainPage = new Views.talrarelNavigationPage(loginPage == "elevate" ? new Views.talrarelAppLoginElevatePage() : loginPage == "galmebex" ? new Views.talrarelAppLoginGalmeBexPage() : (Views.talrarelBaseContentPage)new Views.talrarelAppLoginPage(), false);
         }
         #endregion
 

@@ -4,7 +4,7 @@ using System.Reflection;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Utils;
 using Xamarin.Forms;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 
 namespace TALRAREL.Mobile.Controls

@@ -10,12 +10,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.BaseData;
-using TALRAREL.Mobile.Conversion;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Forms;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Models;
-using TALRAREL.Mobile.Models.Elevate;
+using static TALRAREL.Mobile.Models.Elevate;
 using TALRAREL.Mobile.Utils;
 using Device = Xamarin.Forms.Device;
 
@@ -680,7 +678,7 @@ namespace TALRAREL.Mobile.Views
         /// <summary>
         /// The OnCaldanexOneAuthenticatorCompleted.
         /// </summary>
-        private void OnCaldanexOneAuthenticatorCompleted(object sender, AuthenticationCompletedEventArgs e)
+        private void OnCaldanexOneAuthenticatorCompleted(object sender, AuthenticatorCompletedEventArgs e)
         {
             if (e.IsAuthenticated)
             {
@@ -710,7 +708,7 @@ namespace TALRAREL.Mobile.Views
         /// <summary>
         /// The OnCaldanexOneAuthenticatorError.
         /// </summary>
-        private void OnCaldanexOneAuthenticatorError(object sender, AuthenticationErrorEventArgs e)
+        private void OnCaldanexOneAuthenticatorError(object sender, AuthenticatorErrorEventArgs e)
         {
             this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = e.Message });
             this.OnAppearing();
@@ -1251,16 +1249,16 @@ namespace TALRAREL.Mobile.Views
                             {
                                 string message = "Would you like to setup " + this.sBiometricAuthType + " for login?";
 
-                                this.DisplayActionAlert(message: message, type: ActionAlertTypes.Question, OkText: "Yes", okAction: () =>
+                                this.DisplayActionAlert(message: message, alertType: ActionAlertTypes.Question, positiveButtonCaption: "Yes", actionOnPositiveButton: () =>
                                 {
                                     this.bIsBiometricEnabled = talrarelConfigurations.IsBiometricEnabled;
                                     this.CheckAndInitBiometric(true);
-                                }, cancelText: "No", cancelAction: () =>
+                                }, negativeButtonCaption: "No", actionOnNegativeButton: () =>
                                 {
                                     this.dalUserSettings.SetGlobalSetting(UserSettingType.Biometric, "false");
                                     this.dalLoginInfo.DeleteAll();
                                     this.OnAuthenticationSuccess.Invoke(this, new EventArgs());
-                                }, canBackDismiss: true);
+                                }, isModal: false);
                             }
                             else
                             {

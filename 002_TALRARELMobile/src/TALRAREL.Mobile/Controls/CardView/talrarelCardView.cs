@@ -2,7 +2,7 @@ using System;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 namespace TALRAREL.Mobile.Controls
 {
     //Card View Control to add ActionArea

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace TALRAREL.Mobile.Controls
 {
@@ -527,7 +527,8 @@ namespace TALRAREL.Mobile.Controls
             OutsideBelowIcon,
             OutsideLeftOfIcon,
             OutsideRightOfIcon,
-            DoNotShow
+            DoNotShow,
+            InsideRightInStack = InsideRightOfIcon
         }
     }
 }

@@ -9,10 +9,8 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Resources;
-using TALRAREL.Mobile.Services;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Views.talrarelBaseContentPage3;
-using static TALRAREL.Mobile.Views.talrarelConfigurationPage;
 
 namespace TALRAREL.Mobile.Views
 {

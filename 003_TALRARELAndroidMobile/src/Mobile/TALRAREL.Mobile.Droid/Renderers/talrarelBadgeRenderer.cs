@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBadge), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelBadgeRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelBadgeRenderer : ViewRenderer

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelButton), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelButtonRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelButtonRenderer : ButtonRenderer

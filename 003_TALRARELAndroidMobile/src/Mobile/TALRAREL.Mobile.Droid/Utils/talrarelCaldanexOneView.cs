@@ -41,7 +41,7 @@ namespace TALRAREL.Mobile.Droid.Utils
             HideProgress();
 
             SetBackgroundColor(Color.LightGray);
-            Orientation = Orientation.Vertical;
+            Orientation = Android.Widget.Orientation.Vertical;
 
             webView = new Android.Webkit.WebView(context) { LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent) };
             AddView(webView);

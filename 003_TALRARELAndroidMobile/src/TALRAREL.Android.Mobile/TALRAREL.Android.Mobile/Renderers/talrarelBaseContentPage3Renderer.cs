@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using TALRAREL.Mobile.Droid.Utils;
 
+[assembly: ExportRenderer(typeof(talrarelBaseContentPage3), typeof(TALRAREL.Mobile.Droid.talrarelBaseContentPage3Renderer))]
 namespace TALRAREL.Mobile.Droid
 {
 	public class talrarelBaseContentPage3Renderer : PageRenderer

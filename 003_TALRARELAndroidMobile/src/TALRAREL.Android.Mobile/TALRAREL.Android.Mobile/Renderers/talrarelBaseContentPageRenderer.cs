@@ -7,9 +7,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System;
 using System.ComponentModel;
-using TALRAREL.Mobile.BaseApp.Controls;
 
 
+[assembly: ExportRenderer(typeof(talrarelBaseContentPage), typeof(TALRAREL.Mobile.Droid.talrarelBaseContentPageRenderer))]
 namespace TALRAREL.Mobile.Droid
 {
 	/// <summary>

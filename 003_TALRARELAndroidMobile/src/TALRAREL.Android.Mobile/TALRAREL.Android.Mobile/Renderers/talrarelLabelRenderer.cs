@@ -8,6 +8,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Droid.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: ExportRenderer(typeof(talrarelLabel), typeof(TALRAREL.Mobile.Droid.talrarelLabelRenderer))]
 namespace TALRAREL.Mobile.Droid
 {
     public class talrarelLabelRenderer : LabelRenderer

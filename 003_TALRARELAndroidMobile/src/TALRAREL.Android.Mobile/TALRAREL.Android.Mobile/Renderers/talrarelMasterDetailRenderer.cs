@@ -1,12 +1,11 @@
 using Android.Content;
 using Android.Runtime;
-using TALRAREL.Mobile.BaseApp.Utils;
-using TALRAREL.Mobile.UI;
 using TALRAREL.Mobile.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(talrarelMasterDetail), typeof(TALRAREL.Mobile.Droid.talrarelMasterDetailRenderer))]
 namespace TALRAREL.Mobile.Droid
 {
     public class talrarelMasterDetailRenderer : MasterDetailPageRenderer

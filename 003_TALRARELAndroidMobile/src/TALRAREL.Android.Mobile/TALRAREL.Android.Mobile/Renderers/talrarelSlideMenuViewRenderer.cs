@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System;
 
+[assembly: ExportRenderer(typeof(talrarelSlideMenuView), typeof(TALRAREL.Mobile.Droid.talrarelSlideMenuViewRenderer))]
 namespace TALRAREL.Mobile.Droid
 {
     /// <summary>

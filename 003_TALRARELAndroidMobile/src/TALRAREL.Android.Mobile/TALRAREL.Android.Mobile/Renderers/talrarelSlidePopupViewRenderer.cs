@@ -4,6 +4,7 @@ using TALRAREL.Mobile.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(talrarelSlidePopupView), typeof(TALRAREL.Mobile.Droid.talrarelSlidePopupViewRenderer))]
 namespace TALRAREL.Mobile.Droid
 {
     public class talrarelSlidePopupViewRenderer : VisualElementRenderer<talrarelSlidePopupView>

@@ -6,7 +6,6 @@ using TALRAREL.Mobile.Controls;
 using static TALRAREL.Mobile.Utils.Shapes;
 using static TALRAREL.Mobile.Utils.IconSet;
 using static TALRAREL.Mobile.Utils.LabelTypes;
-using static TALRAREL.Mobile.Utils.talrarelTranslate;
 using System.ComponentModel;
 using TALRAREL.Mobile.Utils;
 using System.Net.Http;

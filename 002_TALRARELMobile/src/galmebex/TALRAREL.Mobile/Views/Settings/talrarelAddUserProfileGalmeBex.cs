@@ -58,7 +58,7 @@ namespace TALRAREL.Mobile.Views
         private void RenderLayout()
         {
             // Set title widget.
-            Title = Resources.FXResources.Settings_AuthenticationMode_Title;
+            Title = TALRAREL.Mobile.Resources.FXResources.Settings_AuthenticationMode_Title;
 
             // Layout for the page contents.
             layoutContent = new talrarelStackLayout
@@ -94,7 +94,7 @@ namespace TALRAREL.Mobile.Views
             talrarelLabel lblTitleCaldanexOne = new talrarelLabel
             {
                 LabelType = LabelTypes.PageSubTitle,
-                Text = Resources.FXResources.CaldanexOne,
+                Text = TALRAREL.Mobile.Resources.FXResources.CaldanexOne,
                 Margin = new Thickness(5, 0, 0, 0),
                 AccessibilityID = "acc_id_lbl_yardione"
             };
@@ -103,7 +103,7 @@ namespace TALRAREL.Mobile.Views
             // Set subtitle.
             talrarelLabel lblSubTitleCaldanexOne = new talrarelLabel
             {
-                Text = Resources.FXResources.Settings_AddUserProfile_CaldanexOne,
+                Text = TALRAREL.Mobile.Resources.FXResources.Settings_AddUserProfile_CaldanexOne,
                 LabelType = LabelTypes.SmallText,
                 Margin = new Thickness(5, 0, 0, 0)
             };
@@ -195,7 +195,7 @@ namespace TALRAREL.Mobile.Views
             talrarelLabel lblTitleManual = new talrarelLabel
             {
                 LabelType = LabelTypes.PageSubTitle,
-                Text = Resources.FXResources.SiteManager,
+                Text = TALRAREL.Mobile.Resources.FXResources.SiteManager,
                 Margin = new Thickness(5, 0, 0, 0),
                 AccessibilityID = "acc_id_lbl_manual"
             };
@@ -204,7 +204,7 @@ namespace TALRAREL.Mobile.Views
             // Set subtitle.
             talrarelLabel lblSubTitleManual = new talrarelLabel
             {
-                Text = Resources.FXResources.Settings_AddUserProfileGalmeBex_Manual,
+                Text = TALRAREL.Mobile.Resources.FXResources.Settings_AddUserProfileGalmeBex_Manual,
                 LabelType = LabelTypes.SmallText,
                 Margin = new Thickness(5, 0, 0, 0)
             };

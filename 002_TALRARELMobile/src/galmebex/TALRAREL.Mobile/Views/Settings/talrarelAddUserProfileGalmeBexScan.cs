@@ -34,7 +34,7 @@ namespace TALRAREL.Mobile.Views
         /// </summary>
         private void RenderLayout()
         {
-            Title = Resources.FXResources.Settings_AddEditProfile_Title_Add;
+            Title = TALRAREL.Mobile.Resources.FXResources.Settings_AddEditProfile_Title_Add;
 
             // Layout for the page contents.
             layoutContent = new talrarelStackLayout

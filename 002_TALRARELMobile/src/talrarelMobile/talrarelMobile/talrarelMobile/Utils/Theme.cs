@@ -729,6 +729,14 @@ namespace TALRAREL.Mobile.Utils
             public toolbar Toolbar { get; set; } = new toolbar();
             public searchbar SearchBar { get; set; } = new searchbar();
 
+            /// <summary>
+            /// Deep copy of the style sheet (JSON round trip).
+            /// </summary>
+            public talrarelMobileStyleSheet Clone()
+            {
+                return NewtonsoftUtil<talrarelMobileStyleSheet>.DeserializeObject(NewtonsoftUtil<talrarelMobileStyleSheet>.SerializeObject(this), new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+            }
+
             public class defaultvalues
             {
                 public string FontFamily { get; set; }

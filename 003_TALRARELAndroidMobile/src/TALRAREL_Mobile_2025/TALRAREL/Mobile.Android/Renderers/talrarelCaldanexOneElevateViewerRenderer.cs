@@ -5,10 +5,10 @@ using Android.Views;
 using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using talrarelBaseClasses = TALRAREL.Mobile.BaseClasses;
 using talrarelControls = TALRAREL.Mobile.Controls;
 using talrarelCaldanexOneElevateView = TALRAREL.Mobile.Droid.Utils.talrarelCaldanexOneElevateView;
 
+[assembly: ExportRenderer(typeof(talrarelControls.talrarelCaldanexOneElevateViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelCaldanexOneElevateViewerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelCaldanexOneElevateViewerRenderer : ViewRenderer<talrarelControls.talrarelCaldanexOneElevateViewer, talrarelCaldanexOneElevateView>

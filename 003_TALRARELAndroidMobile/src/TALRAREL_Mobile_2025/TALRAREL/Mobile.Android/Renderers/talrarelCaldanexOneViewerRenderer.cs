@@ -5,10 +5,10 @@ using Android.Views;
 using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using talrarelBaseClasses = TALRAREL.Mobile.BaseClasses;
 using talrarelControls = TALRAREL.Mobile.Controls;
 using talrarelCaldanexOneView = TALRAREL.Mobile.Droid.Utils.talrarelCaldanexOneView;
 
+[assembly: ExportRenderer(typeof(talrarelControls.talrarelCaldanexOneViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelCaldanexOneViewerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelCaldanexOneViewerRenderer : ViewRenderer<talrarelControls.talrarelCaldanexOneViewer, talrarelCaldanexOneView>

@@ -12,6 +12,7 @@ using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Utils.Theme;
 using Android.Util;
 using XWidget = Android.Widget;
+[assembly: ExportRenderer(typeof(talrarelBaseTimePicker), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelTimePickerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelTimePickerRenderer : TimePickerRenderer

@@ -9,6 +9,7 @@ using Android.Webkit;
 using XWebView = Xamarin.Forms.WebView;
 using Android.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(talrarelWebView), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelWebViewRenderer : ds1

@@ -11,6 +11,7 @@ using System;
 using TALRAREL.Mobile.Droid;
 using System.Threading.Tasks;
 
+[assembly: ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelWebViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelWebViewerRenderer : ds1

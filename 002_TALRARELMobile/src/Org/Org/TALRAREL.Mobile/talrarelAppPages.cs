@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace TALRAREL.Mobile.Views
+{
+    using BaseApp;
+    using Controls;
+    using Utils;
+
+    #region Login pages of the app.
+    /// <summary>
+    /// The app's password login page; a successful login opens the app's home.
+    /// </summary>
+    public class talrarelAppLoginPage : talrarelLoginPage
+    {
+        public talrarelAppLoginPage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+    }
+
+    /// <summary>
+    /// The app's Elevate login page; a successful login opens the app's home.
+    /// </summary>
+    public class talrarelAppLoginElevatePage : talrarelLoginElevatePage
+    {
+        public talrarelAppLoginElevatePage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, ForceLogOut);
+    }
+
+    /// <summary>
+    /// The app's GalmeBex (RentCafé) login page; a successful login opens the app's home.
+    /// </summary>
+    public class talrarelAppLoginGalmeBexPage : talrarelLoginGalmeBexPage
+    {
+        public talrarelAppLoginGalmeBexPage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+    }
+    #endregion
+
+    /// <summary>
+    /// The app's voice assistant.
+    /// </summary>
+    public class talrarelAppAssistant : talrarelAssistant
+    {
+    }
+
+    /// <summary>
+    /// The app's home after a login: the biometric setting and the user's photos; its menu opens the app's screens.
+    /// </summary>
+    public class talrarelAppHome : talrarelBaseContentPage3
+    {
+        #region Variables.
+        static talrarelBaseContentPage3 loginPage;
+        static Action logOut;
+        #endregion
+
+        #region Constructors.
+        public talrarelAppHome() : base(0, "", "")
+        {
+            Title = "Home";
+            talrarelPhotoRoll photoRoll = new talrarelPhotoRoll();
+            photoRoll.PhotoClicked += (s, e) => Navigation.PushAsync(new talrarelPhotoGalleryPage(photoRoll, 0, e.PhotoIndex));
+            Content = new talrarelStackLayout { Children = { new talrarelBiometricSettingView(), photoRoll } };
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Opens the app's master-detail after a successful login on <paramref name="sender"/>.
+        /// </summary>
+        internal static void Open(talrarelBaseContentPage3 sender, Action senderLogOut)
+        {
+            loginPage = sender;
+            logOut = senderLogOut;
+
+            talrarelMasterDetail masterDetail = new talrarelMasterDetail();
+            talrarelMenuSet menu = new talrarelMenuSet();
+            menu.AddMenuItem<talrarelAppHome>("Home", IconSet.md_Home);
+            menu.AddMenuItem<talrarelLogsPage>("Logs", IconSet.md_Info_Outline);
+            menu.AddMenuItem<talrarelAppAssistant>("Assistant", IconSet.md_Help);
+            foreach (string tag in new[] { "Attachments", "My Sites", "Log Out" })
+                menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag });
+            menu.OnMenuItemClicked += (s, e) =>
+            {
+                switch (e.MenuItem?.MenuItemTag)
+                {
+                    case "Attachments":
+                        masterDetail.IsPresented = false;
+                        ((talrarelBaseContentPage)((NavigationPage)masterDetail.Detail).CurrentPage).ShowAttachments(AttachmentObjectType.Property, talrarelSession.Properties?.FirstOrDefault()?.PropertyId ?? 0);
+                        break;
+                    case "My Sites":
+                        masterDetail.LoadDetail(new talrarelNavigationPage(masterDetail, new talrarelProfilesPage(loginPage), false, true));
+                        break;
+                    case "Log Out":
+                        logOut();
+                        Application.Current.MainPage = new talrarelNavigationPage((talrarelBaseContentPage)Activator.CreateInstance(loginPage.GetType()), false);
+                        break;
+                }
+            };
+            masterDetail.AddMenuSet<talrarelAppHome>("Home", IconSet.md_Home, menu, true);
+            Application.Current.MainPage = masterDetail;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,292 @@
+// Stand-in for Mono.Android: Android.App (Activity with its lifecycle, Application.Context, dialogs, the manifest attributes)
+// and the device side the runner and the tests drive:
+//   Android.App.DeviceHost: DataDirectory (app data: FilesDir, CacheDir, databases, external files), AssetsDirectory,
+//   PackageName, PackageManager, Resources (DisplayMetrics), Launch<T>(Intent),
+//   DeliverNewIntent, DeliverActivityResult, Toasts, OpenDialogs, StartedActivities (intent, request code; -1 = no result),
+//   GrantedPermissions / PermissionAnswers (runtime permissions), AndroidId.
+//   AlertDialog (and the date/time picker dialogs) have the stand-in members Title, Message, ContentView, ButtonTexts, Press(text).
+// Touch the UI state only on the UI thread (Xamarin.Forms.Internals.MainLoop.Invoke).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string Camera = "android.permission.CAMERA";
+            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
+        }
+    }
+}
+
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+            public static string GetString(Android.Content.ContentResolver resolver, string name) =>
+                name == AndroidId ? Android.App.DeviceHost.AndroidId : null;
+        }
+    }
+}
+
+namespace Android.App
+{
+    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
+        public string Theme { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+        public string[] DataSchemes { get; set; }
+        public string DataMimeType { get; set; }
+    }
+
+    /// <summary>The application object; Application.Context is the process-wide context.</summary>
+    public class Application : Context
+    {
+        public static Context Context { get; } = new Application();
+    }
+
+    /// <summary>An activity: its intent, window, content view and lifecycle callbacks (called by DeviceHost).</summary>
+    public class Activity : Context
+    {
+        public Intent Intent { get; set; }
+        public Window Window { get; } = new Window();
+        /// <summary>Stand-in: the view given to SetContentView.</summary>
+        public View ContentView { get; private set; }
+        public bool IsFinishing { get; private set; }
+        public bool IsDestroyed { get; private set; }
+
+        public void SetContentView(View view) => ContentView = view;
+        public void Finish() => IsFinishing = true;
+        public void FinishAffinity() => Finish();
+        public View CurrentFocus => View.Focused;
+
+        /// <summary>Granted when the user has allowed it (DeviceHost.GrantedPermissions).</summary>
+        public Permission CheckSelfPermission(string permission) =>
+            DeviceHost.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
+
+        /// <summary>Asks the user; the answers (DeviceHost.PermissionAnswers, missing = allowed) come back in OnRequestPermissionsResult.</summary>
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            var results = permissions.Select(p => DeviceHost.PermissionAnswers.TryGetValue(p, out var answer) ? answer : Permission.Granted).ToArray();
+            for (int i = 0; i < permissions.Length; i++) if (results[i] == Permission.Granted) DeviceHost.GrantedPermissions.Add(permissions[i]);
+            Xamarin.Forms.Internals.MainLoop.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+        }
+        /// <summary>The back key (device side); by default the activity finishes.</summary>
+        public virtual void OnBackPressed() => Finish();
+        public void StartActivityForResult(Intent intent, int requestCode) => DeviceHost.StartedActivities.Add((intent, requestCode));
+
+        protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+        protected internal virtual void OnStart() { }
+        protected internal virtual void OnResume() { }
+        protected internal virtual void OnPause() { }
+        protected internal virtual void OnStop() { }
+        protected internal virtual void OnDestroy() => IsDestroyed = true;
+        protected internal virtual void OnNewIntent(Intent intent) { }
+        protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
+    }
+
+    /// <summary>A dialog window; shown alert dialogs are listed in DeviceHost.OpenDialogs until dismissed or hidden.</summary>
+    public class Dialog : Java.Lang.Object
+    {
+        public Dialog(Context context) { Context = context; }
+        public Context Context { get; }
+        public Window Window { get; } = new Window();
+        public bool IsShowing { get; private set; }
+        public event EventHandler DismissEvent;
+
+        public void Show()
+        {
+            if (IsShowing) return;
+            IsShowing = true;
+            if (this is AlertDialog alert) DeviceHost.OpenDialogs.Add(alert);
+        }
+        public void Hide()
+        {
+            IsShowing = false;
+            if (this is AlertDialog alert) DeviceHost.OpenDialogs.Remove(alert);
+        }
+        public void Dismiss()
+        {
+            if (!IsShowing) return;
+            Hide();
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>A dialog with a title, a message or a view, and up to three buttons (positive, negative, neutral).</summary>
+    public class AlertDialog : Dialog
+    {
+        const int Positive = -1, Negative = -2, Neutral = -3;
+        readonly SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> buttons =
+            new SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>(Comparer<int>.Create((a, b) => b.CompareTo(a)));
+
+        protected AlertDialog(Context context) : base(context) { }
+
+        public string Title { get; private set; }
+        public string Message { get; private set; }
+        public bool Cancelable { get; private set; } = true;
+        /// <summary>Stand-in: the view given to the builder's SetView (fields the user types into).</summary>
+        public View ContentView { get; private set; }
+        /// <summary>Stand-in: the texts of the buttons (positive, negative, neutral).</summary>
+        public IReadOnlyList<string> ButtonTexts => buttons.Values.Select(b => b.Key).ToList();
+
+        public void SetTitle(string title) => Title = title;
+        public void SetMessage(string message) => Message = message;
+        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Positive, text, handler);
+        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Negative, text, handler);
+        public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Neutral, text, handler);
+        void SetButton(int which, string text, EventHandler<DialogClickEventArgs> handler) =>
+            buttons[which] = new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(text, handler);
+
+        /// <summary>Stand-in: the user presses the button with this text: its handler runs, then the dialog is dismissed.</summary>
+        public void Press(string text)
+        {
+            var button = buttons.FirstOrDefault(b => b.Value.Key == text);
+            if (button.Value.Key == null) throw new ArgumentException("No button \"" + text + "\" in the dialog");
+            button.Value.Value?.Invoke(this, new DialogClickEventArgs(button.Key));
+            Dismiss();
+        }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly AlertDialog dialog;
+            public Builder(Context context) { dialog = new AlertDialog(context); }
+            public Builder SetTitle(string title) { dialog.Title = title; return this; }
+            public Builder SetMessage(string message) { dialog.Message = message; return this; }
+            public Builder SetView(View view) { dialog.ContentView = view; return this; }
+            public Builder SetCancelable(bool cancelable) { dialog.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(text, handler); return this; }
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton2(text, handler); return this; }
+            public AlertDialog Create() => dialog;
+            public AlertDialog Show() { dialog.Show(); return dialog; }
+        }
+    }
+
+    /// <summary>Picks a date: "OK" hands the picker's date to the callback. Device side: DatePicker.UpdateDate, then Press.</summary>
+    public class DatePickerDialog : AlertDialog
+    {
+        public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
+        {
+            DatePicker = new DatePicker(context);
+            DatePicker.UpdateDate(year, monthOfYear, dayOfMonth);
+            SetButton("OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
+            SetButton2("Cancel", null);
+        }
+        public DatePicker DatePicker { get; }
+        public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
+
+        public class DateSetEventArgs : EventArgs
+        {
+            public DateSetEventArgs(int year, int monthOfYear, int dayOfMonth) { Year = year; MonthOfYear = monthOfYear; DayOfMonth = dayOfMonth; }
+            public int Year { get; }
+            public int MonthOfYear { get; }
+            public int DayOfMonth { get; }
+            public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
+        }
+    }
+
+    /// <summary>Picks a time: "OK" hands the chosen time to the callback. Device side: UpdateTime, then Press.</summary>
+    public class TimePickerDialog : AlertDialog
+    {
+        public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base(context)
+        {
+            UpdateTime(hourOfDay, minute);
+            Is24HourView = is24HourView;
+            SetButton("OK", (s, e) => callBack?.Invoke(this, new TimeSetEventArgs(HourOfDay, Minute)));
+            SetButton2("Cancel", null);
+        }
+        public int HourOfDay { get; private set; }
+        public int Minute { get; private set; }
+        public bool Is24HourView { get; }
+        public void UpdateTime(int hourOfDay, int minuteOfHour) { HourOfDay = hourOfDay; Minute = minuteOfHour; }
+
+        public class TimeSetEventArgs : EventArgs
+        {
+            public TimeSetEventArgs(int hourOfDay, int minute) { HourOfDay = hourOfDay; Minute = minute; }
+            public int HourOfDay { get; }
+            public int Minute { get; }
+        }
+    }
+
+    /// <summary>The phone the app runs on (see the file comment).</summary>
+    public static class DeviceHost
+    {
+        static string dataDirectory;
+        /// <summary>The app-data folder (created when needed); by default a folder of this process under the temp folder.</summary>
+        public static string DataDirectory
+        {
+            get => dataDirectory ??= Path.Combine(Path.GetTempPath(), "talrarel-device-" + System.Environment.ProcessId);
+            set => dataDirectory = value;
+        }
+        /// <summary>The folder of the app's assets (fonts, pdfviewer); null = none.</summary>
+        public static string AssetsDirectory { get; set; }
+        public static string PackageName { get; set; } = "talrarel.mobile.droid";
+        public static ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
+        public static PackageManager PackageManager { get; } = new PackageManager();
+        public static Resources Resources { get; } = new Resources();
+        public static AssetManager Assets { get; } = new AssetManager();
+        public static ContentResolver ContentResolver { get; } = new ContentResolver();
+        public static List<string> Toasts { get; } = new List<string>();
+        /// <summary>Runtime permissions the user has allowed, and how the user answers a request (missing = allow).</summary>
+        public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
+        public static Dictionary<string, Permission> PermissionAnswers { get; } = new Dictionary<string, Permission>();
+        /// <summary>Settings.Secure.ANDROID_ID of the device.</summary>
+        public static string AndroidId { get; set; } = Guid.NewGuid().ToString("N").Substring(0, 16);
+        public static List<AlertDialog> OpenDialogs { get; } = new List<AlertDialog>();
+        public static List<(Intent Intent, int RequestCode)> StartedActivities { get; } = new List<(Intent, int)>();
+
+        /// <summary>Starts an activity on the UI thread: Intent set, then OnCreate(null), OnStart(), OnResume().</summary>
+        public static T Launch<T>(Intent intent) where T : Activity, new()
+        {
+            Xamarin.Forms.Internals.MainLoop.Start();
+            return Xamarin.Forms.Internals.MainLoop.Invoke(() =>
+            {
+                var activity = new T { Intent = intent };
+                activity.OnCreate(null);
+                activity.OnStart();
+                activity.OnResume();
+                return activity;
+            });
+        }
+
+        /// <summary>Hands a running (single-instance) activity a new intent: OnNewIntent on the UI thread.</summary>
+        public static void DeliverNewIntent(Activity activity, Intent intent) =>
+            Xamarin.Forms.Internals.MainLoop.Invoke(() => activity.OnNewIntent(intent));
+
+        /// <summary>Answers a StartActivityForResult: OnActivityResult on the UI thread.</summary>
+        public static void DeliverActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) =>
+            Xamarin.Forms.Internals.MainLoop.Invoke(() => activity.OnActivityResult(requestCode, resultCode, data));
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for Xamarin.Forms: Device (platform "Android", phone idiom, main-thread dispatch and timers on MainLoop, named font sizes, OpenUri).
+// Device side: Device.OpenedUris lists every URI the app asked to open.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Device
+    {
+        public const string iOS = "iOS";
+        public const string Android = "Android";
+        public const string UWP = "UWP";
+
+        public static string RuntimePlatform => Android;
+        public static TargetIdiom Idiom => TargetIdiom.Phone;
+        public static List<Uri> OpenedUris { get; } = new List<Uri>();
+        public static bool IsInvokeRequired => !MainLoop.IsMainThread;
+
+        public static void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
+
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            MainLoop.Post(() => { try { action(); tcs.SetResult(null); } catch (Exception e) { tcs.SetException(e); } });
+            return tcs.Task;
+        }
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
+        {
+            var tcs = new TaskCompletionSource<T>();
+            MainLoop.Post(() => { try { tcs.SetResult(func()); } catch (Exception e) { tcs.SetException(e); } });
+            return tcs.Task;
+        }
+
+        // Calls callback on the UI thread every interval for as long as it returns true.
+        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            if (callback == null) throw new ArgumentNullException(nameof(callback));
+            MainLoop.AddTimer(interval, callback);
+        }
+
+        public static void OpenUri(Uri uri) { lock (OpenedUris) OpenedUris.Add(uri); }
+
+        // Android's sizes (sp) for the named sizes.
+        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 14;
+                case NamedSize.Medium: return 17;
+                case NamedSize.Large: return 22;
+                case NamedSize.Body: return 16;
+                case NamedSize.Caption: return 12;
+                case NamedSize.Header: return 96;
+                case NamedSize.Title: return 24;
+                case NamedSize.Subtitle: return 16;
+                default: return targetElementType == typeof(Button) ? 14 : targetElementType == typeof(Label) ? 14 : 18;
+            }
+        }
+
+        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType() ?? typeof(Label));
+
+        public static T OnPlatform<T>(T iOS, T Android, T WinPhone) => Android;
+    }
+}

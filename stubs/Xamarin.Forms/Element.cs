@@ -1,0 +1,230 @@
+// Stand-in for Xamarin.Forms: Element tree (Parent, LogicalChildren, Child/Descendant events, inherited BindingContext, implicit styles, effects).
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+
+namespace Xamarin.Forms
+{
+    public class ElementEventArgs : EventArgs
+    {
+        public ElementEventArgs(Element element) { Element = element ?? throw new ArgumentNullException(nameof(element)); }
+        public Element Element { get; }
+    }
+
+    public interface IElementController
+    {
+        void SetValueFromRenderer(BindableProperty property, object value);
+        void SetValueFromRenderer(BindablePropertyKey propertyKey, object value);
+        IReadOnlyList<Element> LogicalChildren { get; }
+    }
+
+    public class Element : BindableObject, IElementController
+    {
+        readonly List<Element> _logicalChildren = new List<Element>();
+        Element _parent;
+        ObservableCollection<Effect> _effects;
+
+        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
+        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
+
+        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
+        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
+        public string StyleId { get; set; }
+        public Guid Id { get; } = Guid.NewGuid();
+
+        public IReadOnlyList<Element> LogicalChildren => _logicalChildren;
+
+        public event EventHandler<ElementEventArgs> ChildAdded;
+        public event EventHandler<ElementEventArgs> ChildRemoved;
+        public event EventHandler<ElementEventArgs> DescendantAdded;
+        public event EventHandler<ElementEventArgs> DescendantRemoved;
+
+        public Element Parent
+        {
+            get => _parent;
+            set
+            {
+                if (_parent == value) return;
+                OnPropertyChanging();
+                _parent = value;
+                SetInheritedBindingContext(this, value?.BindingContext);
+                OnParentSet();
+                if (value != null) ApplyImplicitStyles();
+                OnPropertyChanged();
+            }
+        }
+
+        public IList<Effect> Effects
+        {
+            get
+            {
+                if (_effects == null)
+                {
+                    _effects = new ObservableCollection<Effect>();
+                    _effects.CollectionChanged += (s, e) =>
+                    {
+                        if (e.OldItems != null) foreach (Effect x in e.OldItems) x.Detach();
+                        if (e.NewItems != null) foreach (Effect x in e.NewItems) x.Attach(this);
+                    };
+                }
+                return _effects;
+            }
+        }
+
+        protected virtual void OnParentSet() { }
+
+        internal void AddLogicalChild(Element child)
+        {
+            if (child == null || _logicalChildren.Contains(child)) return;
+            _logicalChildren.Add(child);
+            OnChildAdded(child);
+        }
+
+        internal void RemoveLogicalChild(Element child)
+        {
+            if (child == null || !_logicalChildren.Remove(child)) return;
+            OnChildRemoved(child);
+        }
+
+        protected virtual void OnChildAdded(Element child)
+        {
+            child.Parent = this;
+            ChildAdded?.Invoke(this, new ElementEventArgs(child));
+            foreach (var d in child.SelfAndDescendants()) OnDescendantAdded(d);
+        }
+
+        protected virtual void OnChildRemoved(Element child)
+        {
+            if (child.Parent == this) child.Parent = null;
+            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
+            foreach (var d in child.SelfAndDescendants()) OnDescendantRemoved(d);
+        }
+
+        void OnDescendantAdded(Element d) { DescendantAdded?.Invoke(this, new ElementEventArgs(d)); _parent?.OnDescendantAdded(d); }
+        void OnDescendantRemoved(Element d) { DescendantRemoved?.Invoke(this, new ElementEventArgs(d)); _parent?.OnDescendantRemoved(d); }
+
+        internal IEnumerable<Element> SelfAndDescendants()
+        {
+            yield return this;
+            foreach (var c in _logicalChildren.ToList()) foreach (var d in c.SelfAndDescendants()) yield return d;
+        }
+
+        internal IEnumerable<Element> Ancestors() { for (var p = _parent; p != null; p = p._parent) yield return p; }
+
+        protected override void OnBindingContextChanged()
+        {
+            foreach (var c in _logicalChildren.ToList()) SetInheritedBindingContext(c, BindingContext);
+            if (_effects != null) foreach (var e in _effects) SetInheritedBindingContext(e, BindingContext);
+            base.OnBindingContextChanged();
+        }
+
+        public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value, null, false);
+        public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, null, false);
+
+        public T FindByName<T>(string name) where T : Element => (T)SelfAndDescendants().FirstOrDefault(e => e.StyleId == name && e is T);
+
+        Dictionary<BindableProperty, object> _styleValues;
+
+        // Implicit styles of Application.Current.Resources (TargetType, or a base type with ApplyToDerivedTypes): a setter
+        // fills a property the code has not set (or that an earlier style set).
+        internal void ApplyImplicitStyles()
+        {
+            var res = Application.Current?.Resources;
+            if (res == null || res.Count == 0) return;
+            foreach (var style in res.ImplicitStyles)
+            {
+                bool applies = style.TargetType == GetType() || (style.ApplyToDerivedTypes && style.TargetType.IsInstanceOfType(this));
+                if (!applies) continue;
+                foreach (var setter in style.Setters)
+                {
+                    var p = setter.Property;
+                    if (p == null || (IsSet(p) && !(_styleValues != null && _styleValues.TryGetValue(p, out var v) && Equals(GetValue(p), v)))) continue;
+                    try { SetValue(p, setter.Value); (_styleValues ??= new Dictionary<BindableProperty, object>())[p] = GetValue(p); }
+                    catch (ArgumentException) { }
+                    catch (InvalidOperationException) { }
+                }
+            }
+        }
+    }
+
+    public class NavigableElement : Element
+    {
+        INavigation _navigation;
+        public INavigation Navigation => _navigation ??= new NavigationProxy(this);
+    }
+
+    public class Effect : BindableObject
+    {
+        internal Effect() { }
+        public Element Element { get; private set; }
+        public bool IsAttached { get; private set; }
+        public string ResolveId { get; internal set; }
+        internal void Attach(Element element) { Element = element; IsAttached = true; OnAttached(); }
+        internal void Detach() { if (!IsAttached) return; OnDetached(); IsAttached = false; Element = null; }
+        protected virtual void OnAttached() { }
+        protected virtual void OnDetached() { }
+        public static Effect Resolve(string name) => new RoutingEffect(name);
+    }
+
+    public class RoutingEffect : Effect
+    {
+        protected internal RoutingEffect(string effectId) { ResolveId = effectId; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : Attribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) { Handler = handler; Target = target; }
+        public Type Handler { get; }
+        public Type Target { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportEffectAttribute : Attribute
+    {
+        public ExportEffectAttribute(Type effectType, string uniqueName) { Type = effectType; Id = uniqueName; }
+        public Type Type { get; }
+        public string Id { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResolutionGroupNameAttribute : Attribute
+    {
+        public ResolutionGroupNameAttribute(string name) { ShortName = name; }
+        public string ShortName { get; }
+    }
+
+    public sealed class Setter
+    {
+        public BindableProperty Property { get; set; }
+        public object Value { get; set; }
+    }
+
+    public sealed class Style
+    {
+        public Style(Type targetType) { TargetType = targetType ?? throw new ArgumentNullException(nameof(targetType)); }
+        public Type TargetType { get; }
+        public bool ApplyToDerivedTypes { get; set; }
+        public Style BasedOn { get; set; }
+        public string Class { get; set; }
+        public IList<Setter> Setters { get; } = new List<Setter>();
+    }
+
+    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    {
+        readonly Dictionary<string, object> _items = new Dictionary<string, object>();
+        public void Add(string key, object value) => _items.Add(key, value);
+        public void Add(Style style) => _items[style.TargetType.FullName] = style;
+        public object this[string key] { get => _items[key]; set => _items[key] = value; }
+        public bool ContainsKey(string key) => _items.ContainsKey(key);
+        public bool TryGetValue(string key, out object value) => _items.TryGetValue(key, out value);
+        public bool Remove(string key) => _items.Remove(key);
+        public int Count => _items.Count;
+        public ICollection<string> Keys => _items.Keys;
+        internal IEnumerable<Style> ImplicitStyles => _items.Where(kv => kv.Value is Style s && kv.Key == s.TargetType.FullName).Select(kv => (Style)kv.Value).ToList();
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _items.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

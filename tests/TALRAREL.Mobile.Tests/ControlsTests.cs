@@ -1,0 +1,159 @@
+// Tests of the base page and controls (issue 4) through the project's own pages: the layered page (talrarelBaseContentPage3)
+// with its title bar, the required-field check, the switch, the lookup list and its search bar, the action alert.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TALRAREL.Mobile.BaseData;
+using TALRAREL.Mobile.Controls;
+using TALRAREL.Mobile.Interfaces;
+using TALRAREL.Mobile.Models;
+using TALRAREL.Mobile.Utils;
+using TALRAREL.Mobile.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace TALRAREL.Mobile.Tests
+{
+    public class ControlsTests
+    {
+        /// <summary>The app-data folder of the DALs (IFileSystem of the phone): a fresh temporary folder.</summary>
+        public class AppFolder : DispatchProxy
+        {
+            internal static string Path;
+            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+            {
+                nameof(IFileSystem.GetApplicationFileDirectory) => Path,
+                nameof(IFileSystem.GetFileNames) => Directory.GetFiles((string)args[0], "*" + args[1]).Select(System.IO.Path.GetFileName),
+                nameof(IFileSystem.FileExists) => File.Exists((string)args[0]),
+                _ => throw new NotSupportedException(method.Name)
+            };
+        }
+
+        /// <summary>Runs <paramref name="action"/> on the app's UI thread, then waits until the app is idle, as the phone does.</summary>
+        static T Ui<T>(Func<T> action)
+        {
+            T result = MainLoop.Invoke(action);
+            Assert.True(MainLoop.WaitIdle());
+            return result;
+        }
+
+        static void Ui(Action action) => Ui<object>(() => { action(); return null; });
+
+        static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Tree));
+
+        static List<string> Texts(Page page) => Tree(page).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList();
+
+        static void Tap(View view)
+        {
+            foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(view);
+        }
+
+        /// <summary>A new "Add Profile" page (talrarelBaseContentPage3) of the app, on a fresh app-data folder.</summary>
+        static talrarelAddEditProfile NewProfilePage()
+        {
+            MainLoop.Start();
+            AppFolder.Path = Path.Combine(Path.GetTempPath(), "talrarel-controls-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(AppFolder.Path);
+            if (DependencyService.Get<IFileSystem>() == null)
+                DependencyService.RegisterSingleton(DispatchProxy.Create<IFileSystem, AppFolder>());
+            talrarelSystemDAL.ResetConnection();
+            return Ui(() =>
+            {
+                if (!(Application.Current is talrarelApp))
+                    new talrarelApp();
+                return new talrarelAddEditProfile(null, null);
+            });
+        }
+
+        [Fact]
+        public void ProfilePage_IsBuiltWithItsTitleBarAboveItsFields()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+
+            List<Element> tree = Tree(page).ToList();
+            Assert.Equal("Add Profile - Voyager", page.PageTitle.Text);
+            Assert.Contains(page.PageTitle, tree);
+            Assert.Contains(page.PageIcon, tree);
+            Assert.Contains(tree.OfType<talrarelEntry>(), entry => entry.Caption == "Profile" && entry.IsRequired);
+            Assert.Contains(tree.OfType<talrarelButton>(), button => button.Text == "Save & Login");
+        }
+
+        [Fact]
+        public void ProfilePage_SavedWithRequiredFieldsEmpty_ShowsTheFirstMissingField()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+            talrarelButton save = Tree(page).OfType<talrarelButton>().Single(button => button.Text == "Save & Login");
+
+            Ui(() => save.SendClicked());
+            Assert.Contains("Profile is a required field.", Texts(page));
+            Assert.False(Ui(() => page.ValidateControls()));
+
+            Ui(() => Tree(page).OfType<talrarelEntry>().Single(entry => entry.Caption == "Profile").Text = "Office");
+            Ui(() => save.SendClicked());
+            Assert.Contains("URL is a required field.", Texts(page));
+        }
+
+        [Fact]
+        public void Switch_TappedOnItsCaptionOrSetByCode_TogglesAndRaisesToggled()
+        {
+            MainLoop.Start();
+            var toggles = new List<string>();
+            talrarelSwitch biometric = Ui(() =>
+            {
+                var created = new talrarelSwitch { Caption = "Use Touch ID for authentication?", CaptionPosition = talrarelBaseInput.CaptionPositions.Left };
+                created.Toggled += (sender, e) => toggles.Add(e.NewValue);
+                return created;
+            });
+
+            Ui(() => Tap(biometric.labelCaption));
+            Assert.True(biometric.IsToggled);
+            Ui(() => biometric.IsToggled = false);
+
+            Assert.Equal(new[] { "True", "False" }, toggles);
+            Assert.Equal("False", biometric.Value);
+        }
+
+        [Fact]
+        public void Lookup_SearchBarFiltersTheListAndATappedRowBecomesTheValue()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+            CaldanexOneTenant Tenant(long id, string company, string name) => new CaldanexOneTenant { hMy = id, CompanyName = company, TenantName = name };
+            talrarelLookup lookup = Ui(() => new talrarelLookup(page)
+            {
+                Title = "Company",
+                Placeholder = "Select a company",
+                DataSource = new List<ILookup> { Tenant(1, "Acme Corp", "acme"), Tenant(2, "Globex", "globex"), Tenant(3, "Initech", "initech") }
+            });
+
+            Ui(() => lookup.ShowLookupList());
+            talrarelSearchBar search = Tree(page).OfType<talrarelSearchBar>().Single();
+            ListView list = Tree(page).OfType<ListView>().Single();
+            Assert.Equal(3, list.TemplatedItems.Count);
+
+            Ui(() => search.Text = "GLOB");
+            Assert.Equal(new[] { "Globex" }, list.TemplatedItems.Select(cell => ((talrarelListView.ListViewItem)cell.BindingContext).LookupHeader));
+
+            Ui(() => list.NotifyRowTapped(0));
+            Assert.Equal("Globex", lookup.Text);
+            Assert.Empty(Tree(page).OfType<talrarelSearchBar>());
+        }
+
+        [Fact]
+        public void ActionAlert_AnsweredByItsButtons_RunsTheChosenActionAndCloses()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+            string answer = null;
+
+            Ui(() => page.DisplayActionAlert("Delete this profile?", ActionAlertTypes.Question, "YES", () => answer = "yes", "NO", () => answer = "no"));
+            Assert.Contains("Delete this profile?", Texts(page));
+
+            Ui(() => Tree(page).OfType<talrarelButton>().Single(button => button.Text == "NO").SendClicked());
+            Assert.Equal("no", answer);
+            Assert.DoesNotContain("Delete this profile?", Texts(page));
+        }
+    }
+}
