@@ -18,32 +18,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 
-namespace Android
-{
-    public static class Manifest
-    {
-        public static class Permission
-        {
-            public const string Camera = "android.permission.CAMERA";
-            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string RecordAudio = "android.permission.RECORD_AUDIO";
-        }
-    }
-}
-
-namespace Android.Provider
-{
-    public static class Settings
-    {
-        public static class Secure
-        {
-            public const string AndroidId = "android_id";
-            public static string GetString(Android.Content.ContentResolver resolver, string name) =>
-                name == AndroidId ? Android.App.DeviceHost.AndroidId : null;
-        }
-    }
-}
-
 namespace Android.App
 {
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }

@@ -21,7 +21,6 @@ namespace Android.Content
         public virtual ContentResolver ContentResolver => DeviceHost.ContentResolver;
         public virtual PackageManager PackageManager => DeviceHost.PackageManager;
         public virtual Resources Resources => DeviceHost.Resources;
-        public virtual Context ApplicationContext => Application.Context;
 
         static Java.IO.File Dir(params string[] parts)
         {
@@ -159,9 +158,8 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         public const string FeatureFace = "android.hardware.biometrics.face";
-        public const string FeatureFingerprint = "android.hardware.fingerprint";
 
-        public HashSet<string> SystemFeatures { get; } = new HashSet<string> { FeatureFingerprint };
+        public HashSet<string> SystemFeatures { get; } = new HashSet<string>();
         public string InstallerPackageName { get; set; }
         public List<Signature> Signatures { get; } = new List<Signature>();
 

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android: Android.OS (Build, Bundle, Environment, Message, StrictMode), Android.Net.Uri (parsed for real),
-// Android.Net.Http, Android.Provider.MediaStore and Android.Runtime, as the app calls them.
+// Android.Net.Http, Android.Manifest, Android.Provider (MediaStore, Settings.Secure) and Android.Runtime, as the app calls them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -162,8 +162,30 @@ namespace Android.Net.Http
     }
 }
 
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
+        }
+    }
+}
+
 namespace Android.Provider
 {
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+            public static string GetString(Android.Content.ContentResolver resolver, string name) =>
+                name == AndroidId ? Android.App.DeviceHost.AndroidId : null;
+        }
+    }
+
     public static class MediaStore
     {
         public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";

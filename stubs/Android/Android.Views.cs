@@ -71,7 +71,6 @@ namespace Android.Views
         public Context Context { get; }
         public Resources Resources => Context?.Resources ?? Android.App.DeviceHost.Resources;
         public IViewParent Parent { get; internal set; }
-        public int Id { get; set; }
         public ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public float Alpha { get; set; } = 1f;
@@ -89,7 +88,6 @@ namespace Android.Views
         public int PaddingBottom { get; private set; }
         public bool Clickable { get; set; }
         public bool IsFocused => focused == this;
-        public bool HasFocus => IsFocused;
 
         public void SetBackground(Drawable background) => Background = background;
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
@@ -120,8 +118,6 @@ namespace Android.Views
             if (Width != oldW || Height != oldH) OnSizeChanged(Width, Height, oldW, oldH);
             OnLayout(changed, l, t, r, b);
         }
-        public void RequestLayout() { }
-        public void Invalidate() { }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         #endregion

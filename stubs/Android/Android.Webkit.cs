@@ -254,7 +254,7 @@ namespace Android.Webkit
                     client.OnPageStarted(this, url, null);
                     continue;
                 }
-                var challenge = response.Headers.WwwAuthenticate.FirstOrDefault();
+                var challenge = response.Headers.WwwAuthenticate.OrderBy(c => c.Scheme == "Basic" ? 0 : 1).FirstOrDefault();
                 if (status == 401 && challenge != null)
                 {
                     var realm = System.Text.RegularExpressions.Regex.Match(challenge.Parameter ?? "", "realm=\"?([^\",]*)").Groups[1].Value;

@@ -89,7 +89,6 @@ namespace Java.Util
         /// <summary>Milliseconds since 1970-01-01 UTC.</summary>
         public long Time { get; set; }
         public Date(long time) { Time = time; }
-        public Date() : this(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()) { }
     }
 }
 

@@ -56,8 +56,11 @@ namespace TALRAREL.Device
             }
         }
 
+        /// <summary>A name as a person reads it: a required field's "*" is not part of its caption.</summary>
+        static string Plain(string name) => name.Trim().Trim('*').Trim();
+
         static bool Matches(Element element, string name) =>
-            Screen.Names(element).Any(n => !string.IsNullOrWhiteSpace(n) && string.Equals(n.Trim(), name, StringComparison.OrdinalIgnoreCase));
+            Screen.Names(element).Any(n => !string.IsNullOrWhiteSpace(n) && string.Equals(Plain(n), Plain(name), StringComparison.OrdinalIgnoreCase));
 
         static IEnumerable<Element> Ancestors(Element element)
         {
@@ -105,6 +108,15 @@ namespace TALRAREL.Device
                     return true;
                 }
             }
+            // A caption beside the one thing of its row that can be tapped (the row's arrow icon, its button).
+            foreach (Element row in Ancestors(element).Take(3))
+            {
+                var actions = Descendants(row).Where(d => d is Button || d is View v && Screen.Tappable(v)).ToList();
+                if (actions.Count == 1)
+                    return TapOn(actions[0]);
+                if (actions.Count > 1)
+                    break;
+            }
             return false;
         }
 
@@ -126,7 +138,7 @@ namespace TALRAREL.Device
                 return found;
             foreach (T input in candidates.AsEnumerable().Reverse())
             {
-                foreach (Element ancestor in Ancestors(input).Take(4))
+                foreach (Element ancestor in Ancestors(input).Take(6))
                 {
                     var below = Descendants(ancestor).ToList();
                     if (below.OfType<T>().Count() != 1)
@@ -189,7 +201,7 @@ namespace TALRAREL.Device
 
         void Back()
         {
-            Page main = Application.Current.MainPage;
+            Page main = Xamarin.Forms.Application.Current.MainPage;
             if (main.Navigation.ModalStack.Count > 0)
             {
                 Page modal = main.Navigation.ModalStack.Last();

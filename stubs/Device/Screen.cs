@@ -20,7 +20,7 @@ namespace TALRAREL.Device
         {
             get
             {
-                Page page = Application.Current?.MainPage;
+                Page page = Xamarin.Forms.Application.Current?.MainPage;
                 if (page == null)
                     return null;
                 if (page.Navigation.ModalStack.Count > 0)
@@ -110,7 +110,7 @@ namespace TALRAREL.Device
                 text.AppendLine("toast: " + toast);
             toastsShown = DeviceHost.Toasts.Count;
             foreach (var mail in Xamarin.Essentials.Email.Composed.Skip(emailsShown))
-                text.AppendLine($"email to {string.Join(", ", mail.To ?? new List<string>())}: {mail.Subject} | {mail.Body} | attachments: {string.Join(", ", (mail.Attachments ?? new List<Xamarin.Essentials.EmailAttachment>()).Select(a => a.FullPath))}");
+                text.AppendLine($"email to {string.Join(", ", mail.To ?? new List<string>())}: {mail.Subject} | attachments: {string.Join(", ", (mail.Attachments ?? new List<Xamarin.Essentials.EmailAttachment>()).Select(a => a.FullPath))}");
             emailsShown = Xamarin.Essentials.Email.Composed.Count;
             return text.ToString().TrimEnd();
         }
@@ -140,7 +140,7 @@ namespace TALRAREL.Device
                 case TimePicker time:
                     return $"time{tag}: {time.Time}";
                 case Label label:
-                    string text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                    string text = Text(label);
                     if (string.IsNullOrWhiteSpace(text) || IsGlyph(text))
                         return null;
                     return $"label{tag}: {text}";
@@ -157,6 +157,9 @@ namespace TALRAREL.Device
             }
             return null;
         }
+
+        /// <summary>The text a label shows: its formatted text's spans, else its text.</summary>
+        public static string Text(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
         /// <summary>Text that is only an icon font's glyph (private-use code points): the icon itself is printed instead.</summary>
         static bool IsGlyph(string text) => text.All(c => c >= '\ue000' && c <= '\uf8ff' || char.IsWhiteSpace(c));
@@ -186,7 +189,7 @@ namespace TALRAREL.Device
             switch (element)
             {
                 case Button b: yield return b.Text; break;
-                case Label l: yield return l.Text; break;
+                case Label l: yield return Text(l); break;
                 case Entry e: yield return e.Placeholder; break;
                 case Editor e: yield return e.Placeholder; break;
                 case SearchBar s: yield return s.Placeholder; break;

@@ -14,50 +14,26 @@ namespace Xamarin.Forms
         readonly Func<double, double> _f;
         public Easing(Func<double, double> easingFunc) { _f = easingFunc ?? throw new ArgumentNullException(nameof(easingFunc)); }
         public double Ease(double v) => _f(v);
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
         public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
-        public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
         public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
         public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
         public static readonly Easing BounceOut = new Easing(p => p < 1 / 2.75f ? 7.5625f * p * p : p < 2 / 2.75f ? 7.5625f * (p -= 1.5f / 2.75f) * p + .75f : p < 2.5 / 2.75 ? 7.5625f * (p -= 2.25f / 2.75f) * p + .9375f : 7.5625f * (p -= 2.625f / 2.75f) * p + .984375f);
-        public static readonly Easing BounceIn = new Easing(p => 1.0 - BounceOut.Ease(1 - p));
-        public static readonly Easing SpringIn = new Easing(x => x * x * ((1.70158 + 1) * x - 1.70158));
         public static readonly Easing SpringOut = new Easing(x => (x - 1) * (x - 1) * ((1.70158 + 1) * (x - 1) + 1.70158) + 1);
     }
 
-    public class Animation : IEnumerable<Animation>
+    public class Animation
     {
-        readonly List<Animation> _children = new List<Animation>();
         readonly Action<double> _step;
         readonly Action _finished;
-        readonly double _start, _end;
+        readonly double _end;
 
-        public Animation() { _step = v => { }; _end = 1; }
         public Animation(Action<double> callback, double start = 0.0f, double end = 1.0f, Easing easing = null, Action finished = null)
         {
-            _step = callback ?? throw new ArgumentNullException(nameof(callback)); _start = start; _end = end; _finished = finished;
+            _step = callback ?? throw new ArgumentNullException(nameof(callback)); _end = end; _finished = finished;
         }
 
-        public void Add(double beginAt, double finishAt, Animation animation) => _children.Add(animation);
-        public Animation Insert(double beginAt, double finishAt, Animation animation) { _children.Add(animation); return this; }
-        public Animation WithConcurrent(Animation animation, double beginAt = 0.0f, double finishAt = 1.0f) { _children.Add(animation); return this; }
-
-        // Runs to the end at once: the end value to this animation and every child, then their finished callbacks.
-        internal void Complete()
-        {
-            _step(_end);
-            foreach (var c in _children) c.Complete();
-            _finished?.Invoke();
-        }
-
-        public void Commit(IAnimatable owner, string name, uint rate = 16, uint length = 250, Easing easing = null, Action<double, bool> finished = null, Func<bool> repeat = null)
-            => owner.Animate(name, this, rate, length, easing, finished, repeat);
-
-        public IEnumerator<Animation> GetEnumerator() => _children.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        // Runs to the end at once.
+        internal void Complete() { _step(_end); _finished?.Invoke(); }
     }
 
     public static class AnimationExtensions
@@ -79,20 +55,7 @@ namespace Xamarin.Forms
             finished?.Invoke(end, false);
         }
 
-        public static void Animate(this IAnimatable self, string name, Action<double> callback, uint rate = 16, uint length = 250, Easing easing = null,
-            Action<double, bool> finished = null, Func<bool> repeat = null)
-            => self.Animate(name, callback, 0, 1, rate, length, easing, finished, repeat);
-
-        public static void Animate<T>(this IAnimatable self, string name, Func<double, T> transform, Action<T> callback, uint rate = 16, uint length = 250,
-            Easing easing = null, Action<T, bool> finished = null, Func<bool> repeat = null)
-        {
-            var v = transform(1.0);
-            callback(v);
-            finished?.Invoke(v, false);
-        }
-
         public static bool AbortAnimation(this IAnimatable self, string handle) => Running.Abort(self, handle);
-        public static bool AnimationIsRunning(this IAnimatable self, string handle) => Running.IsRunning(self, handle);
     }
 
     // The tasks of the view animations still waiting for their frame.
@@ -120,15 +83,6 @@ namespace Xamarin.Forms
             lock (s_tasks) { if (!s_tasks.TryGetValue((view, name), out tcs)) return false; s_tasks.Remove((view, name)); }
             return tcs.TrySetResult(true);
         }
-
-        internal static bool IsRunning(IAnimatable view, string name) { lock (s_tasks) return s_tasks.ContainsKey((view, name)); }
-
-        internal static void AbortAll(IAnimatable view)
-        {
-            List<string> names;
-            lock (s_tasks) names = s_tasks.Keys.Where(k => k.Item1 == view).Select(k => k.Item2).ToList();
-            foreach (var n in names) Abort(view, n);
-        }
     }
 
     public static class ViewExtensions
@@ -143,10 +97,6 @@ namespace Xamarin.Forms
         public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null) => Run(view, nameof(FadeTo), () => view.Opacity = opacity);
         public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null) => Run(view, nameof(TranslateTo), () => { view.TranslationX = x; view.TranslationY = y; });
         public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null) => Run(view, nameof(ScaleTo), () => view.Scale = scale);
-        public static Task<bool> RelScaleTo(this VisualElement view, double dscale, uint length = 250, Easing easing = null) => Run(view, nameof(RelScaleTo), () => view.Scale += dscale);
         public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null) => Run(view, nameof(RotateTo), () => view.Rotation = rotation);
-        public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null) => Run(view, nameof(RelRotateTo), () => view.Rotation += drotation);
-        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null) => Run(view, nameof(LayoutTo), () => view.Layout(bounds));
-        public static void CancelAnimations(this VisualElement view) => Running.AbortAll(view);
     }
 }

@@ -18,13 +18,12 @@ namespace Xamarin.Forms
 
         public static Application Current { get => s_current; set => s_current = value; }
 
-        public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set { OnPropertyChanging(); _resources = value; OnPropertyChanged(); foreach (var e in SelfAndDescendants()) if (e != this) e.ApplyImplicitStyles(); } }
+        public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set { _resources = value; OnPropertyChanged(); foreach (var e in SelfAndDescendants()) if (e != this) e.ApplyImplicitStyles(); } }
 
         public IReadOnlyList<Page> ModalStack => _modal.ToList();
 
         public event EventHandler<Page> PageAppearing;
         public event EventHandler<Page> PageDisappearing;
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
         public event EventHandler<ModalPoppedEventArgs> ModalPopped;
 
         // The page the user sees: the top modal page, else MainPage.
@@ -37,13 +36,16 @@ namespace Xamarin.Forms
             {
                 if (value == null) throw new ArgumentNullException(nameof(value));
                 if (_mainPage == value) return;
-                OnPropertyChanging();
+                
                 var old = _mainPage;
-                if (old != null) { if (_modal.Count == 0) old.SendDisappearing(); RemoveLogicalChild(old); }
+                TopPage?.SendDisappearing();
+                // A new root replaces the whole screen: the modal pages go with the old one.
+                foreach (var m in _modal.ToList()) { _modal.Remove(m); RemoveLogicalChild(m); }
+                RemoveLogicalChild(old);
                 _mainPage = value;
                 AddLogicalChild(value);
-                value.Layout(new Rectangle(Point.Zero, ScreenSize));
-                if (_modal.Count == 0) value.SendAppearing();
+                value.Layout(new Rectangle(0, 0, ScreenSize.Width, ScreenSize.Height));
+                value.SendAppearing();
                 OnPropertyChanged();
             }
         }
@@ -54,10 +56,9 @@ namespace Xamarin.Forms
             var top = TopPage;
             _modal.Add(page);
             AddLogicalChild(page);
-            page.Layout(new Rectangle(Point.Zero, ScreenSize));
+            page.Layout(new Rectangle(0, 0, ScreenSize.Width, ScreenSize.Height));
             top?.SendDisappearing();
             page.SendAppearing();
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
         }
 
         internal void PopModal(Page page)
@@ -82,6 +83,5 @@ namespace Xamarin.Forms
         public void SendResume() => OnResume();
     }
 
-    public class ModalPushedEventArgs : EventArgs { public ModalPushedEventArgs(Page modal) { Modal = modal; } public Page Modal { get; } }
     public class ModalPoppedEventArgs : EventArgs { public ModalPoppedEventArgs(Page modal) { Modal = modal; } public Page Modal { get; } }
 }

@@ -25,8 +25,6 @@ namespace Xamarin.Forms
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
-        public static readonly object UnsetValue = new object();
-
         BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
             ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
             CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator, bool isReadOnly)
@@ -113,8 +111,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => b.BindingContextChangedCore());
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event Xamarin.Forms.PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext { get => GetValue(BindingContextProperty); set => SetValue(BindingContextProperty, value); }
 
@@ -138,7 +134,7 @@ namespace Xamarin.Forms
             return property.DefaultValue;
         }
 
-        public bool IsSet(BindableProperty property) => GetSlot(property, false)?.IsSet == true;
+        internal bool IsSet(BindableProperty property) => GetSlot(property, false)?.IsSet == true;
 
         public void SetValue(BindableProperty property, object value)
         {
@@ -161,27 +157,11 @@ namespace Xamarin.Forms
             slot.IsSet = true;
             if (same) { slot.Value = value; return; }
             property.PropertyChanging?.Invoke(this, old, value);
-            OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             OnPropertyChanged(property.PropertyName);
             property.PropertyChanged?.Invoke(this, old, value);
             if (slot.Binding != null && slot.Binding != fromBinding) slot.Binding.TargetChanged(value);
         }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot == null || !slot.IsSet) return;
-            object old = slot.Value;
-            property.PropertyChanging?.Invoke(this, old, property.DefaultValue);
-            OnPropertyChanging(property.PropertyName);
-            slot.IsSet = false; slot.HasDefault = false; slot.Value = null;
-            object now = GetValue(property);
-            OnPropertyChanged(property.PropertyName);
-            if (!Equals(old, now)) property.PropertyChanged?.Invoke(this, old, now);
-        }
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
@@ -193,15 +173,13 @@ namespace Xamarin.Forms
             b.Apply();
         }
 
-        public void RemoveBinding(BindableProperty property)
+        void RemoveBinding(BindableProperty property)
         {
             var slot = GetSlot(property, false);
             if (slot?.Binding == null) return;
             slot.Binding.Unapply();
             slot.Binding = null;
         }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding;
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
@@ -218,24 +196,10 @@ namespace Xamarin.Forms
             OnBindingContextChanged();
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged() { }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-            => PropertyChanging?.Invoke(this, new Xamarin.Forms.PropertyChangingEventArgs(propertyName));
-
-        protected void UnapplyBindings() { foreach (var s in _slots.Values) s.Binding?.Unapply(); }
-        protected void ApplyBindings() { foreach (var s in _slots.Values.ToList()) s.Binding?.Apply(); }
-    }
-
-    public delegate void PropertyChangingEventHandler(object sender, PropertyChangingEventArgs e);
-
-    public class PropertyChangingEventArgs : EventArgs
-    {
-        public PropertyChangingEventArgs(string propertyName) { PropertyName = propertyName; }
-        public virtual string PropertyName { get; }
     }
 
     public static class BindableObjectExtensions

@@ -18,8 +18,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object TargetNullValue { get; set; }
-        public object FallbackValue { get; set; }
         internal BindableObject Target;
         internal BindableProperty Property;
         internal abstract BindingBase CloneFor(BindableObject target, BindableProperty property);
@@ -31,7 +29,6 @@ namespace Xamarin.Forms
 
     public sealed class Binding : BindingBase
     {
-        public const string SelfPath = ".";
         readonly List<(INotifyPropertyChanged, PropertyChangedEventHandler)> _subs = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
         bool _applied, _updating;
 
@@ -51,7 +48,7 @@ namespace Xamarin.Forms
         internal override BindingBase CloneFor(BindableObject target, BindableProperty property) => new Binding
         {
             Path = Path, Mode = Mode, Converter = Converter, ConverterParameter = ConverterParameter, StringFormat = StringFormat, Source = Source,
-            TargetNullValue = TargetNullValue, FallbackValue = FallbackValue, Target = target, Property = property
+            Target = target, Property = property
         };
 
         string[] Parts => (Path ?? ".").Split('.').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
@@ -78,19 +75,18 @@ namespace Xamarin.Forms
             if (mode == BindingMode.OneWayToSource) { if (first) TargetChanged(Target.GetValue(Property)); return; }
             if (mode == BindingMode.OneTime && !first) return;
             object value;
-            if (!ok) value = FallbackValue ?? Property.DefaultValue;
+            if (!ok) value = Property.DefaultValue;
             else
             {
                 value = cur;
                 if (Converter != null) value = Converter.Convert(value, Property.ReturnType, ConverterParameter, CultureInfo.CurrentUICulture);
                 if (StringFormat != null && value != null) value = string.Format(StringFormat, value);
-                if (value == null && TargetNullValue != null) value = TargetNullValue;
             }
             _updating = true;
             try
             {
                 try { value = BindableProperty.ConvertTo(value, Property.ReturnType); }
-                catch (Exception) { value = FallbackValue ?? Property.DefaultValue; }
+                catch (Exception) { value = Property.DefaultValue; }
                 Target.SetValueCore(Property, value, this, Property == BindableObject.BindingContextProperty);
             }
             finally { _updating = false; }

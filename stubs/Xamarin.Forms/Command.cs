@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: Command and Command<T> (ICommand with CanExecute and ChangeCanExecute).
+// Stand-in for Xamarin.Forms: Command (an ICommand running an action).
 using System;
 using System.Windows.Input;
 
@@ -7,20 +7,10 @@ namespace Xamarin.Forms
     public class Command : ICommand
     {
         readonly Action<object> _execute;
-        readonly Func<object, bool> _canExecute;
         public Command(Action<object> execute) { _execute = execute ?? throw new ArgumentNullException(nameof(execute)); }
         public Command(Action execute) : this(o => execute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
-        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute) { _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute)); }
-        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute()) { }
         public event EventHandler CanExecuteChanged;
-        public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
+        public bool CanExecute(object parameter) => true;
         public void Execute(object parameter) => _execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    public sealed class Command<T> : Command
-    {
-        public Command(Action<T> execute) : base(o => execute((T)o)) { }
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => execute((T)o), o => o is T t ? canExecute(t) : o == null && canExecute(default)) { }
     }
 }

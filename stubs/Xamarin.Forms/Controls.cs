@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: controls (Label, Span, FormattedString, Button, Image, InputView, Entry, Editor, SearchBar, Picker, DatePicker, TimePicker, Switch, ActivityIndicator, BoxView, Keyboard).
+// Stand-in for Xamarin.Forms: controls (Label, Span, FormattedString, Button, Image, InputView, Entry, Editor, SearchBar, Picker, DatePicker, TimePicker, Switch, CheckBox, ActivityIndicator, BoxView, Keyboard).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +30,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty VerticalTextAlignmentProperty = Bp.Of<Label, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Start);
         public static readonly BindableProperty LineBreakModeProperty = Bp.Of<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
         public static readonly BindableProperty PaddingProperty = Bp.Of<Label, Thickness>(nameof(Padding), default(Thickness), Bp.Remeasure);
-        public static readonly BindableProperty MaxLinesProperty = Bp.Of<Label, int>(nameof(MaxLines), -1);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
@@ -43,7 +42,6 @@ namespace Xamarin.Forms
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
 
         internal override Size IntrinsicSize(double w) => TextSize(Text ?? FormattedText?.ToString(), FontSize, w, Padding.HorizontalThickness, Padding.VerticalThickness);
     }
@@ -52,13 +50,11 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = Bp.Of<Span, string>(nameof(Text), "");
         public static readonly BindableProperty TextColorProperty = Bp.Of<Span, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty BackgroundColorProperty = Bp.Of<Span, Color>(nameof(BackgroundColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = Bp.Of<Span, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<Span, string>(nameof(FontFamily));
         public static readonly BindableProperty FontAttributesProperty = Bp.Of<Span, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
@@ -77,8 +73,6 @@ namespace Xamarin.Forms
         }
         public IList<Span> Spans => _spans;
         readonly ObservableCollection<Span> _spans = new ObservableCollection<Span>();
-        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
-        public static explicit operator string(FormattedString formatted) => formatted.ToString();
         public override string ToString() => string.Concat(_spans.Select(s => s.Text));
     }
 
@@ -93,8 +87,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderWidthProperty = Bp.Of<Button, double>(nameof(BorderWidth), -1d);
         public static readonly BindableProperty CornerRadiusProperty = Bp.Of<Button, int>(nameof(CornerRadius), -1);
         public static readonly BindableProperty PaddingProperty = Bp.Of<Button, Thickness>(nameof(Padding), default(Thickness));
-        public static readonly BindableProperty CommandProperty = Bp.Of<Button, ICommand>(nameof(Command), null, (b, o, n) => ((Button)b).CommandChanged((ICommand)o, (ICommand)n));
-        public static readonly BindableProperty CommandParameterProperty = Bp.Of<Button, object>(nameof(CommandParameter));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -105,29 +97,11 @@ namespace Xamarin.Forms
         public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
         public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
 
         public event EventHandler Clicked;
-        public event EventHandler Pressed;
-        public event EventHandler Released;
 
-        void CommandChanged(ICommand o, ICommand n)
-        {
-            if (o != null) o.CanExecuteChanged -= OnCanExecuteChanged;
-            if (n != null) { n.CanExecuteChanged += OnCanExecuteChanged; OnCanExecuteChanged(n, EventArgs.Empty); }
-        }
-        void OnCanExecuteChanged(object s, EventArgs e) { if (Command != null) IsEnabled = Command.CanExecute(CommandParameter); }
-
-        // The user taps the button: Pressed, Released, the command, then Clicked (nothing happens while disabled).
-        public void SendClicked()
-        {
-            if (!IsEnabled) return;
-            Pressed?.Invoke(this, EventArgs.Empty);
-            Released?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
-        }
+        // The user taps the button (nothing happens while it is disabled).
+        public void SendClicked() { if (IsEnabled) Clicked?.Invoke(this, EventArgs.Empty); }
 
         internal override Size IntrinsicSize(double w) => TextSize(Text, FontSize, w, 32 + Padding.HorizontalThickness, 24 + Padding.VerticalThickness);
     }
@@ -136,11 +110,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty SourceProperty = Bp.Of<Image, ImageSource>(nameof(Source), null, Bp.Remeasure);
         public static readonly BindableProperty AspectProperty = Bp.Of<Image, Aspect>(nameof(Aspect), Aspect.AspectFit);
-        public static readonly BindableProperty IsOpaqueProperty = Bp.Of<Image, bool>(nameof(IsOpaque), false);
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-        public bool IsOpaque { get => (bool)GetValue(IsOpaqueProperty); set => SetValue(IsOpaqueProperty, value); }
-        public bool IsLoading => false;
     }
 
     public class TextChangedEventArgs : EventArgs
@@ -155,10 +126,6 @@ namespace Xamarin.Forms
         readonly string _name;
         Keyboard(string name) { _name = name; }
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
-        public static Keyboard Text { get; } = new Keyboard("Text");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Url { get; } = new Keyboard("Url");
         public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Telephone { get; } = new Keyboard("Telephone");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
@@ -168,24 +135,17 @@ namespace Xamarin.Forms
     public class InputView : View
     {
         public static readonly BindableProperty TextProperty = Bp.Of<InputView, string>(nameof(Text), null,
-            (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)), BindingMode.TwoWay,
-            (b, v) => v is string s && ((InputView)b).MaxLength >= 0 && s.Length > ((InputView)b).MaxLength ? s.Substring(0, ((InputView)b).MaxLength) : v);
+            (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)), BindingMode.TwoWay);
         public static readonly BindableProperty KeyboardProperty = Bp.Of<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default, null, BindingMode.OneWay, (b, v) => v ?? Keyboard.Default);
         public static readonly BindableProperty PlaceholderProperty = Bp.Of<InputView, string>(nameof(Placeholder));
         public static readonly BindableProperty PlaceholderColorProperty = Bp.Of<InputView, Color>(nameof(PlaceholderColor), Color.Default);
         public static readonly BindableProperty TextColorProperty = Bp.Of<InputView, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty MaxLengthProperty = Bp.Of<InputView, int>(nameof(MaxLength), int.MaxValue);
-        public static readonly BindableProperty IsReadOnlyProperty = Bp.Of<InputView, bool>(nameof(IsReadOnly), false);
-        public static readonly BindableProperty IsSpellCheckEnabledProperty = Bp.Of<InputView, bool>(nameof(IsSpellCheckEnabled), true);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
         public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
-        public bool IsSpellCheckEnabled { get => (bool)GetValue(IsSpellCheckEnabledProperty); set => SetValue(IsSpellCheckEnabledProperty, value); }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -204,32 +164,17 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<Entry, string>(nameof(FontFamily));
         public static readonly BindableProperty FontAttributesProperty = Bp.Of<Entry, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = Bp.Of<Entry, TextAlignment>(nameof(HorizontalTextAlignment), TextAlignment.Start);
-        public static readonly BindableProperty VerticalTextAlignmentProperty = Bp.Of<Entry, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty ReturnTypeProperty = Bp.Of<Entry, ReturnType>(nameof(ReturnType), ReturnType.Default);
-        public static readonly BindableProperty ReturnCommandProperty = Bp.Of<Entry, ICommand>(nameof(ReturnCommand));
-        public static readonly BindableProperty ReturnCommandParameterProperty = Bp.Of<Entry, object>(nameof(ReturnCommandParameter));
-        public static readonly BindableProperty CursorPositionProperty = Bp.Of<Entry, int>(nameof(CursorPosition), 0);
 
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
-        public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
-        public ReturnType ReturnType { get => (ReturnType)GetValue(ReturnTypeProperty); set => SetValue(ReturnTypeProperty, value); }
-        public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-        public object ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
-        public int CursorPosition { get => (int)GetValue(CursorPositionProperty); set => SetValue(CursorPositionProperty, value); }
 
         public event EventHandler Completed;
 
         // The user presses the keyboard's return key.
-        public void SendCompleted()
-        {
-            if (!IsEnabled) return;
-            Completed?.Invoke(this, EventArgs.Empty);
-            if (ReturnCommand?.CanExecute(ReturnCommandParameter) == true) ReturnCommand.Execute(ReturnCommandParameter);
-        }
+        public void SendCompleted() { if (IsEnabled) Completed?.Invoke(this, EventArgs.Empty); }
 
         internal override double TextFontSize => FontSize;
     }
@@ -263,22 +208,13 @@ namespace Xamarin.Forms
         public static new readonly BindableProperty PlaceholderColorProperty = InputView.PlaceholderColorProperty;
         public static readonly BindableProperty FontSizeProperty = Bp.Of<SearchBar, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<SearchBar, string>(nameof(FontFamily));
-        public static readonly BindableProperty SearchCommandProperty = Bp.Of<SearchBar, ICommand>(nameof(SearchCommand));
-        public static readonly BindableProperty SearchCommandParameterProperty = Bp.Of<SearchBar, object>(nameof(SearchCommandParameter));
         public static readonly BindableProperty CancelButtonColorProperty = Bp.Of<SearchBar, Color>(nameof(CancelButtonColor), Color.Default);
+        public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-        public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
-        public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
         public event EventHandler SearchButtonPressed;
         // The user presses the search key.
-        public void OnSearchButtonPressed()
-        {
-            if (!IsEnabled) return;
-            if (SearchCommand?.CanExecute(SearchCommandParameter) == true) SearchCommand.Execute(SearchCommandParameter);
-            SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-        }
+        public void OnSearchButtonPressed() { if (IsEnabled) SearchButtonPressed?.Invoke(this, EventArgs.Empty); }
         internal override double TextFontSize => FontSize;
     }
 
@@ -288,27 +224,22 @@ namespace Xamarin.Forms
         public Picker() { _items.CollectionChanged += (s, e) => { if (ItemsSource == null) ClampIndex(); }; }
 
         public static readonly BindableProperty TitleProperty = Bp.Of<Picker, string>(nameof(Title));
-        public static readonly BindableProperty TitleColorProperty = Bp.Of<Picker, Color>(nameof(TitleColor), Color.Default);
         public static readonly BindableProperty TextColorProperty = Bp.Of<Picker, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = Bp.Of<Picker, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<Picker, string>(nameof(FontFamily));
-        public static readonly BindableProperty FontAttributesProperty = Bp.Of<Picker, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
         public static readonly BindableProperty ItemsSourceProperty = Bp.Of<Picker, IList>(nameof(ItemsSource), null, (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
         public static readonly BindableProperty SelectedIndexProperty = Bp.Of<Picker, int>(nameof(SelectedIndex), -1, (b, o, n) => ((Picker)b).OnSelectedIndexChanged(), BindingMode.TwoWay,
             (b, v) => { var p = (Picker)b; int c = p.Count; return c == 0 ? -1 : Math.Min(Math.Max((int)v, -1), c - 1); });
         public static readonly BindableProperty SelectedItemProperty = Bp.Of<Picker, object>(nameof(SelectedItem), null, (b, o, n) => ((Picker)b).OnSelectedItemChanged(n), BindingMode.TwoWay);
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public Color TitleColor { get => (Color)GetValue(TitleColorProperty); set => SetValue(TitleColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public IList<string> Items => _items;
-        public BindingBase ItemDisplayBinding { get; set; }
 
         public event EventHandler SelectedIndexChanged;
 
@@ -345,18 +276,10 @@ namespace Xamarin.Forms
         internal override Size IntrinsicSize(double w) => TextSize(SelectedIndex >= 0 ? _items[SelectedIndex] : Title ?? " ", FontSize, w, 16, 26);
     }
 
-    public class DateChangedEventArgs : EventArgs
-    {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
-        public DateTime OldDate { get; }
-        public DateTime NewDate { get; }
-    }
-
     public class DatePicker : View
     {
         public static readonly BindableProperty FormatProperty = Bp.Of<DatePicker, string>(nameof(Format), "d");
-        public static readonly BindableProperty DateProperty = Bp.Of<DatePicker, DateTime>(nameof(Date), null,
-            (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)), BindingMode.TwoWay,
+        public static readonly BindableProperty DateProperty = Bp.Of<DatePicker, DateTime>(nameof(Date), null, null, BindingMode.TwoWay,
             (b, v) => { var p = (DatePicker)b; var d = ((DateTime)v).Date; return d > p.MaximumDate ? p.MaximumDate : d < p.MinimumDate ? p.MinimumDate : d; },
             b => DateTime.Today);
         public static readonly BindableProperty MinimumDateProperty = Bp.Of<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
@@ -364,7 +287,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = Bp.Of<DatePicker, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = Bp.Of<DatePicker, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<DatePicker, string>(nameof(FontFamily));
-        public static readonly BindableProperty FontAttributesProperty = Bp.Of<DatePicker, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
@@ -372,8 +294,6 @@ namespace Xamarin.Forms
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public event EventHandler<DateChangedEventArgs> DateSelected;
         internal override Size IntrinsicSize(double w) => TextSize(Date.ToString(Format), FontSize, w, 16, 26);
     }
 
@@ -385,13 +305,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = Bp.Of<TimePicker, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = Bp.Of<TimePicker, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<TimePicker, string>(nameof(FontFamily));
-        public static readonly BindableProperty FontAttributesProperty = Bp.Of<TimePicker, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
         public TimeSpan Time { get => (TimeSpan)GetValue(TimeProperty); set => SetValue(TimeProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         internal override Size IntrinsicSize(double w) => TextSize(DateTime.Today.Add(Time).ToString(Format), FontSize, w, 16, 26);
     }
 
@@ -405,12 +323,14 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = Bp.Of<Switch, bool>(nameof(IsToggled), false,
             (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)), BindingMode.TwoWay);
-        public static readonly BindableProperty OnColorProperty = Bp.Of<Switch, Color>(nameof(OnColor), Color.Default);
-        public static readonly BindableProperty ThumbColorProperty = Bp.Of<Switch, Color>(nameof(ThumbColor), Color.Default);
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-        public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
         public event EventHandler<ToggledEventArgs> Toggled;
+    }
+
+    public class CheckBox : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = Bp.Of<CheckBox, bool>(nameof(IsChecked), false, null, BindingMode.TwoWay);
+        public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
     }
 
     public class ActivityIndicator : View

@@ -13,8 +13,6 @@ namespace Xamarin.Forms
         internal Type Implementor { get; }
     }
 
-    public enum DependencyFetchTarget { GlobalInstance, NewInstance }
-
     public static class DependencyService
     {
         static readonly object s_lock = new object();
@@ -23,18 +21,16 @@ namespace Xamarin.Forms
         static readonly HashSet<Assembly> s_scanned = new HashSet<Assembly>();
 
         public static void Register<T>() where T : class => Register(typeof(T));
-        public static void Register<T, TImpl>() where T : class where TImpl : class, T => Register(typeof(TImpl));
         public static void RegisterSingleton<T>(T instance) where T : class { lock (s_lock) { Register(instance.GetType()); s_instances[instance.GetType()] = instance; } }
         static void Register(Type t) { lock (s_lock) if (!s_types.Contains(t)) s_types.Add(t); }
 
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        public static T Get<T>() where T : class
         {
             lock (s_lock)
             {
                 var impl = Find(typeof(T));
                 if (impl == null) { Scan(); impl = Find(typeof(T)); }
                 if (impl == null) return null;
-                if (fetchTarget == DependencyFetchTarget.NewInstance) return (T)Activator.CreateInstance(impl);
                 if (!s_instances.TryGetValue(impl, out var inst)) s_instances[impl] = inst = Activator.CreateInstance(impl);
                 return (T)inst;
             }

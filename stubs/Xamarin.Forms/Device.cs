@@ -11,28 +11,12 @@ namespace Xamarin.Forms
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
 
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom => TargetIdiom.Phone;
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
-        public static bool IsInvokeRequired => !MainLoop.IsMainThread;
 
         public static void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
-
-        public static Task InvokeOnMainThreadAsync(Action action)
-        {
-            var tcs = new TaskCompletionSource<object>();
-            MainLoop.Post(() => { try { action(); tcs.SetResult(null); } catch (Exception e) { tcs.SetException(e); } });
-            return tcs.Task;
-        }
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
-        {
-            var tcs = new TaskCompletionSource<T>();
-            MainLoop.Post(() => { try { tcs.SetResult(func()); } catch (Exception e) { tcs.SetException(e); } });
-            return tcs.Task;
-        }
 
         // Calls callback on the UI thread every interval for as long as it returns true.
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -44,7 +28,7 @@ namespace Xamarin.Forms
         public static void OpenUri(Uri uri) { lock (OpenedUris) OpenedUris.Add(uri); }
 
         // Android's sizes (sp) for the named sizes.
-        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
+        public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
             switch (size)
             {
@@ -60,9 +44,5 @@ namespace Xamarin.Forms
                 default: return targetElementType == typeof(Button) ? 14 : targetElementType == typeof(Label) ? 14 : 18;
             }
         }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType() ?? typeof(Label));
-
-        public static T OnPlatform<T>(T iOS, T Android, T WinPhone) => Android;
     }
 }

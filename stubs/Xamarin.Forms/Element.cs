@@ -26,13 +26,7 @@ namespace Xamarin.Forms
         Element _parent;
         ObservableCollection<Effect> _effects;
 
-        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
-
-        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
-        public string StyleId { get; set; }
-        public Guid Id { get; } = Guid.NewGuid();
+        public string AutomationId { get; set; }
 
         public IReadOnlyList<Element> LogicalChildren => _logicalChildren;
 
@@ -47,7 +41,6 @@ namespace Xamarin.Forms
             set
             {
                 if (_parent == value) return;
-                OnPropertyChanging();
                 _parent = value;
                 SetInheritedBindingContext(this, value?.BindingContext);
                 OnParentSet();
@@ -123,8 +116,6 @@ namespace Xamarin.Forms
         public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value, null, false);
         public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, null, false);
 
-        public T FindByName<T>(string name) where T : Element => (T)SelfAndDescendants().FirstOrDefault(e => e.StyleId == name && e is T);
-
         Dictionary<BindableProperty, object> _styleValues;
 
         // Implicit styles of Application.Current.Resources (TargetType, or a base type with ApplyToDerivedTypes): a setter
@@ -165,7 +156,6 @@ namespace Xamarin.Forms
         internal void Detach() { if (!IsAttached) return; OnDetached(); IsAttached = false; Element = null; }
         protected virtual void OnAttached() { }
         protected virtual void OnDetached() { }
-        public static Effect Resolve(string name) => new RoutingEffect(name);
     }
 
     public class RoutingEffect : Effect
@@ -181,21 +171,6 @@ namespace Xamarin.Forms
         public Type Target { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportEffectAttribute : Attribute
-    {
-        public ExportEffectAttribute(Type effectType, string uniqueName) { Type = effectType; Id = uniqueName; }
-        public Type Type { get; }
-        public string Id { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class ResolutionGroupNameAttribute : Attribute
-    {
-        public ResolutionGroupNameAttribute(string name) { ShortName = name; }
-        public string ShortName { get; }
-    }
-
     public sealed class Setter
     {
         public BindableProperty Property { get; set; }
@@ -207,22 +182,14 @@ namespace Xamarin.Forms
         public Style(Type targetType) { TargetType = targetType ?? throw new ArgumentNullException(nameof(targetType)); }
         public Type TargetType { get; }
         public bool ApplyToDerivedTypes { get; set; }
-        public Style BasedOn { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
     }
 
     public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
     {
         readonly Dictionary<string, object> _items = new Dictionary<string, object>();
-        public void Add(string key, object value) => _items.Add(key, value);
         public void Add(Style style) => _items[style.TargetType.FullName] = style;
-        public object this[string key] { get => _items[key]; set => _items[key] = value; }
-        public bool ContainsKey(string key) => _items.ContainsKey(key);
-        public bool TryGetValue(string key, out object value) => _items.TryGetValue(key, out value);
-        public bool Remove(string key) => _items.Remove(key);
-        public int Count => _items.Count;
-        public ICollection<string> Keys => _items.Keys;
+        internal int Count => _items.Count;
         internal IEnumerable<Style> ImplicitStyles => _items.Where(kv => kv.Value is Style s && kv.Key == s.TargetType.FullName).Select(kv => (Style)kv.Value).ToList();
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -6,24 +6,18 @@ using System.Linq;
 
 namespace Xamarin.Forms
 {
-    public interface IDefinition { event EventHandler SizeChanged; }
+    public class DefinitionCollection<T> : ObservableCollection<T> { }
 
-    public class DefinitionCollection<T> : ObservableCollection<T> where T : IDefinition { }
-
-    public sealed class RowDefinition : BindableObject, IDefinition
+    public sealed class RowDefinition : BindableObject
     {
-        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((RowDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
-    public sealed class ColumnDefinition : BindableObject, IDefinition
+    public sealed class ColumnDefinition : BindableObject
     {
-        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((ColumnDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
     public sealed class RowDefinitionCollection : DefinitionCollection<RowDefinition> { }
@@ -61,8 +55,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         sealed class GridElementCollection : ElementCollection<View>, IGridList<View>
@@ -72,15 +64,13 @@ namespace Xamarin.Forms
             public void Add(View view, int left, int top)
             {
                 if (left < 0 || top < 0) throw new ArgumentOutOfRangeException(left < 0 ? nameof(left) : nameof(top));
-                SetRow(view, top); SetColumn(view, left); SetRowSpan(view, 1); SetColumnSpan(view, 1); Add(view);
+                SetRow(view, top); SetColumn(view, left); SetRowSpan(view, 1); SetColumnSpan(view, 1); base.Add(view);
             }
             public void Add(View view, int left, int right, int top, int bottom)
             {
                 if (left < 0 || top < 0 || left >= right || top >= bottom) throw new ArgumentOutOfRangeException();
-                SetRow(view, top); SetColumn(view, left); SetRowSpan(view, bottom - top); SetColumnSpan(view, right - left); Add(view);
+                SetRow(view, top); SetColumn(view, left); SetRowSpan(view, bottom - top); SetColumnSpan(view, right - left); base.Add(view);
             }
-            public void AddHorizontal(View view) { int c = this.Any() ? this.Max(v => GetColumn(v) + GetColumnSpan(v)) : 0; Add(view, c, 0); }
-            public void AddVertical(View view) { int r = this.Any() ? this.Max(v => GetRow(v) + GetRowSpan(v)) : 0; Add(view, 0, r); }
         }
 
         internal override ElementCollection<View> CreateChildren() => new GridElementCollection(this);
@@ -147,14 +137,12 @@ namespace Xamarin.Forms
         public interface IAbsoluteList<T> : IList<T> where T : View
         {
             void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None);
-            void Add(View view, Point position);
         }
 
         sealed class AbsoluteElementCollection : ElementCollection<View>, IAbsoluteList<View>
         {
             public AbsoluteElementCollection(AbsoluteLayout owner) : base(owner) { }
-            public void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None) { SetLayoutBounds(view, bounds); SetLayoutFlags(view, flags); Add(view); }
-            public void Add(View view, Point position) { SetLayoutBounds(view, new Rectangle(position.X, position.Y, AutoSize, AutoSize)); Add(view); }
+            public void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None) { SetLayoutBounds(view, bounds); SetLayoutFlags(view, flags); base.Add(view); }
         }
 
         internal override ElementCollection<View> CreateChildren() => new AbsoluteElementCollection(this);
@@ -178,9 +166,7 @@ namespace Xamarin.Forms
     public sealed class Constraint
     {
         Func<RelativeLayout, double> _measure;
-        public static Constraint Constant(double size) => new Constraint { _measure = p => size };
         public static Constraint RelativeToParent(Func<RelativeLayout, double> measure) => new Constraint { _measure = measure };
-        public static Constraint RelativeToView(View view, Func<RelativeLayout, View, double> measure) => new Constraint { _measure = p => measure(p, view) };
         internal double Compute(RelativeLayout parent) => _measure(parent);
     }
 
@@ -203,7 +189,7 @@ namespace Xamarin.Forms
             {
                 view.SetValue(XConstraintProperty, xConstraint); view.SetValue(YConstraintProperty, yConstraint);
                 view.SetValue(WidthConstraintProperty, widthConstraint); view.SetValue(HeightConstraintProperty, heightConstraint);
-                Add(view);
+                base.Add(view);
             }
         }
 

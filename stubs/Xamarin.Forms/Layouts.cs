@@ -40,13 +40,9 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((Layout)b).InvalidateParentLayout(), defaultValueCreator: b => ((Layout)b).DefaultPadding);
         internal virtual Thickness DefaultPadding => default;
         public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
-
-        public event EventHandler LayoutChanged;
 
         internal virtual void RemoveChild(Element child) => RemoveLogicalChild(child);
 
@@ -56,12 +52,9 @@ namespace Xamarin.Forms
         {
             var p = Padding;
             LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected abstract void LayoutChildren(double x, double y, double width, double height);
-
-        protected void UpdateChildrenLayout() => ForceLayout();
 
         internal IEnumerable<View> VisibleViews => LogicalChildren.OfType<View>().Where(v => v.IsVisible);
 
@@ -112,10 +105,6 @@ namespace Xamarin.Forms
         public IList<T> Children => _children ??= CreateChildren();
         internal virtual ElementCollection<T> CreateChildren() => new ElementCollection<T>(this);
         internal override void RemoveChild(Element child) { if (child is T t) Children.Remove(t); else base.RemoveChild(child); }
-        protected virtual void OnAdded(T view) { }
-        protected virtual void OnRemoved(T view) { }
-        protected override void OnChildAdded(Element child) { base.OnChildAdded(child); if (child is T t) OnAdded(t); }
-        protected override void OnChildRemoved(Element child) { base.OnChildRemoved(child); if (child is T t) OnRemoved(t); }
         protected override void LayoutChildren(double x, double y, double width, double height)
         {
             foreach (var v in VisibleViews) LayoutChildIntoBoundingRegion(v, new Rectangle(x, y, width, height));
@@ -196,15 +185,7 @@ namespace Xamarin.Forms
         internal override Thickness DefaultPadding => new Thickness(20);
         public bool HasShadow { get => (bool)GetValue(HasShadowProperty); set => SetValue(HasShadowProperty, value); }
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
-        public Color OutlineColor { get => BorderColor; set => BorderColor = value; }
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-    }
-
-    public class ScrolledEventArgs : EventArgs
-    {
-        public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-        public double ScrollX { get; }
-        public double ScrollY { get; }
     }
 
     public class ScrollView : Layout
@@ -218,13 +199,11 @@ namespace Xamarin.Forms
             set
             {
                 if (_content == value) return;
-                OnPropertyChanging(); RemoveLogicalChild(_content); _content = value; AddLogicalChild(value); OnPropertyChanged(); InvalidateParentLayout();
+                RemoveLogicalChild(_content); _content = value; AddLogicalChild(value); OnPropertyChanged(); InvalidateParentLayout();
             }
         }
         public double ScrollX { get; private set; }
         public double ScrollY { get; private set; }
-        public Size ContentSize { get; private set; }
-        public event EventHandler<ScrolledEventArgs> Scrolled;
 
         internal override void RemoveChild(Element child) { if (child == _content) Content = null; }
 
@@ -232,20 +211,12 @@ namespace Xamarin.Forms
         {
             ScrollX = Math.Max(0, x); ScrollY = Math.Max(0, y);
             OnPropertyChanged(nameof(ScrollX)); OnPropertyChanged(nameof(ScrollY));
-            Scrolled?.Invoke(this, new ScrolledEventArgs(ScrollX, ScrollY));
             return Task.CompletedTask;
-        }
-
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated)
-        {
-            double x = 0, y = 0;
-            for (var e = element as VisualElement; e != null && e != this; e = e.Parent as VisualElement) { x += Math.Max(0, e.X); y += Math.Max(0, e.Y); }
-            return ScrollToAsync(Orientation == ScrollOrientation.Vertical ? ScrollX : x, Orientation == ScrollOrientation.Horizontal ? ScrollY : y, animated);
         }
 
         internal override Size MeasureChildren(double w, double h)
         {
-            if (_content == null || !_content.IsVisible) return Size.Zero;
+            if (_content == null || !_content.IsVisible) return default;
             bool vert = Orientation != ScrollOrientation.Horizontal, hor = Orientation != ScrollOrientation.Vertical;
             return _content.Measure(hor ? double.PositiveInfinity : w, vert ? double.PositiveInfinity : h, MeasureFlags.IncludeMargins).Request;
         }
@@ -254,9 +225,8 @@ namespace Xamarin.Forms
         {
             if (_content == null) return;
             var s = MeasureChildren(width, height);
-            ContentSize = new Size(Math.Max(width, s.Width), Math.Max(height, s.Height));
             bool vert = Orientation != ScrollOrientation.Horizontal, hor = Orientation != ScrollOrientation.Vertical;
-            LayoutChildIntoBoundingRegion(_content, new Rectangle(x, y, hor ? ContentSize.Width : width, vert ? ContentSize.Height : height));
+            LayoutChildIntoBoundingRegion(_content, new Rectangle(x, y, hor ? Math.Max(width, s.Width) : width, vert ? Math.Max(height, s.Height) : height));
         }
     }
 }

@@ -19,6 +19,9 @@ namespace Xamarin.Forms.Internals
             public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
             public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
             public override SynchronizationContext CreateCopy() => this;
+            // async void methods started on the UI thread (event handlers, OnAppearing...) count as unfinished work.
+            public override void OperationStarted() => Interlocked.Increment(ref s_asyncVoid);
+            public override void OperationCompleted() { Interlocked.Decrement(ref s_asyncVoid); lock (s_lock) s_lastBusy = DateTime.UtcNow; }
         }
 
         sealed class Timer { public DateTime Due; public TimeSpan Interval; public Func<bool> Callback; }
@@ -29,7 +32,7 @@ namespace Xamarin.Forms.Internals
         static readonly Context s_context = new Context();
         static Thread s_thread;
         static bool s_running;
-        static int s_http;
+        static int s_http, s_asyncVoid;
         static DateTime s_lastBusy = DateTime.UtcNow;
 
         internal static bool IsStarted => s_thread != null;
@@ -113,7 +116,8 @@ namespace Xamarin.Forms.Internals
             }
         }
 
-        // True once the UI queue is empty, no timer is due within a second, and no HttpClient request is in flight, for a quiet ~250 ms.
+        // True once the UI queue is empty, no timer is due within a second, and no HttpClient request is in flight, for a quiet ~250 ms
+        // (1 s while an async void handler of the UI thread is still unfinished, e.g. awaiting a Task.Delay).
         public static bool WaitIdle(int timeoutMs = 20000)
         {
             Start();
@@ -126,7 +130,8 @@ namespace Xamarin.Forms.Internals
                 {
                     DateTime last; lock (s_lock) last = s_lastBusy;
                     if (quietSince == DateTime.MinValue) quietSince = DateTime.UtcNow;
-                    if (DateTime.UtcNow - quietSince >= TimeSpan.FromMilliseconds(250) && DateTime.UtcNow - last >= TimeSpan.FromMilliseconds(250)) return true;
+                    var quiet = TimeSpan.FromMilliseconds(Volatile.Read(ref s_asyncVoid) > 0 ? 1000 : 250);
+                    if (DateTime.UtcNow - quietSince >= quiet && DateTime.UtcNow - last >= quiet) return true;
                 }
                 Thread.Sleep(10);
             }

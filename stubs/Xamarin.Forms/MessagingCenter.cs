@@ -5,15 +5,11 @@ using System.Linq;
 
 namespace Xamarin.Forms
 {
-    public interface IMessagingCenter { }
-
-    public class MessagingCenter : IMessagingCenter
+    public class MessagingCenter
     {
         sealed class Sub { public object Subscriber; public object Source; public Action<object, object> Callback; }
 
         static readonly Dictionary<(string, Type, Type), List<Sub>> s_subs = new Dictionary<(string, Type, Type), List<Sub>>();
-
-        public static IMessagingCenter Instance { get; } = new MessagingCenter();
 
         public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
             => InnerSend(message, typeof(TSender), typeof(TArgs), sender, args);

@@ -13,22 +13,13 @@ namespace Xamarin.Forms
         bool _appeared;
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness), propertyChanged: (b, o, n) => ((Page)b).ForceLayout());
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
-        [Obsolete("Use BackgroundImageSource")]
-        public string BackgroundImage { get => (BackgroundImageSource as FileImageSource)?.File; set => BackgroundImageSource = value; }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public IList<ToolbarItem> ToolbarItems { get; } = new ObservableCollection<ToolbarItem>();
+        public string BackgroundImage { get; set; }
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         // Pages shown inside this one (the current page of a NavigationPage, flyout and detail of a FlyoutPage).
         internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
@@ -77,7 +68,6 @@ namespace Xamarin.Forms
         {
             var p = Padding;
             LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void LayoutChildren(double x, double y, double width, double height)
@@ -98,21 +88,6 @@ namespace Xamarin.Forms
         public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
             int maxLength = -1, Keyboard keyboard = default, string initialValue = "")
             => Dialogs.Show(this, "prompt", title, message, accept, cancel, null, null, placeholder, initialValue, maxLength);
-    }
-
-    public class ToolbarItem : Element
-    {
-        public string Text { get; set; }
-        public System.Windows.Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-        public ImageSource IconImageSource { get; set; }
-        public int Priority { get; set; }
-        public event EventHandler Clicked;
-        public void Activate()
-        {
-            if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class ControlTemplate
@@ -160,48 +135,28 @@ namespace Xamarin.Forms
         internal override View TemplatedContent => Content;
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page) { Page = page ?? throw new ArgumentNullException(nameof(page)); }
-        public Page Page { get; }
-    }
-
     public class NavigationPage : Page
     {
         readonly List<Page> _stack = new List<Page>();
 
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
-        public static readonly BindableProperty TitleIconImageSourceProperty = BindableProperty.CreateAttached("TitleIconImageSource", typeof(ImageSource), typeof(NavigationPage), null);
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
+        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create("BarBackgroundColor", typeof(Color), typeof(NavigationPage), Color.Default);
+        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create("BarTextColor", typeof(Color), typeof(NavigationPage), Color.Default);
         static readonly BindablePropertyKey CurrentPagePropertyKey = BindableProperty.CreateReadOnly(nameof(CurrentPage), typeof(Page), typeof(NavigationPage), null);
         public static readonly BindableProperty CurrentPageProperty = CurrentPagePropertyKey.BindableProperty;
 
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
         public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
 
         public NavigationPage() { }
         public NavigationPage(Page root) { Push(root); }
 
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page CurrentPage => (Page)GetValue(CurrentPageProperty);
         public Page RootPage => _stack.FirstOrDefault();
         internal IReadOnlyList<Page> Stack => _stack;
         internal override IEnumerable<Page> ShownChildren => CurrentPage == null ? Enumerable.Empty<Page>() : new[] { CurrentPage };
-
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         const double NavigationBarHeight = 56;
 
@@ -228,7 +183,6 @@ namespace Xamarin.Forms
             _stack.Add(page);
             AddLogicalChild(page);
             Show(old, page);
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
         }
 
         public Task PushAsync(Page page) => PushAsync(page, true);
@@ -242,7 +196,6 @@ namespace Xamarin.Forms
             _stack.RemoveAt(_stack.Count - 1);
             Show(page, _stack[_stack.Count - 1]);
             RemoveLogicalChild(page);
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
         }
 
@@ -255,7 +208,6 @@ namespace Xamarin.Forms
             _stack.RemoveRange(1, _stack.Count - 1);
             Show(old, _stack[0]);
             foreach (var p in removed) RemoveLogicalChild(p);
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(_stack[0]));
             return Task.CompletedTask;
         }
 
@@ -288,15 +240,8 @@ namespace Xamarin.Forms
     public class FlyoutPage : Page
     {
         Page _flyout, _detail;
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((FlyoutPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(FlyoutPage), true);
-        public static readonly BindableProperty FlyoutLayoutBehaviorProperty = BindableProperty.Create(nameof(FlyoutLayoutBehavior), typeof(FlyoutLayoutBehavior), typeof(FlyoutPage), FlyoutLayoutBehavior.Default);
-
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay);
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
-        public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
-        public FlyoutLayoutBehavior FlyoutLayoutBehavior { get => (FlyoutLayoutBehavior)GetValue(FlyoutLayoutBehaviorProperty); set => SetValue(FlyoutLayoutBehaviorProperty, value); }
-        public event EventHandler IsPresentedChanged;
 
         public Page Flyout { get => _flyout; set => Replace(ref _flyout, value, true); }
         public Page Detail { get => _detail; set => Replace(ref _detail, value, false); }
@@ -307,7 +252,7 @@ namespace Xamarin.Forms
             if (flyout && value.Title == null) throw new InvalidOperationException("Title property must be set on Flyout page");
             if (field == value) return;
             var old = field;
-            OnPropertyChanging(flyout ? nameof(Flyout) : nameof(Detail));
+            
             if (old != null) { if (HasAppeared) old.SendDisappearing(); RemoveLogicalChild(old); }
             field = value;
             AddLogicalChild(value);
@@ -337,40 +282,7 @@ namespace Xamarin.Forms
     public class MasterDetailPage : FlyoutPage
     {
         public Page Master { get => Flyout; set => Flyout = value; }
-        public MasterBehavior MasterBehavior { get => (MasterBehavior)FlyoutLayoutBehavior; set => FlyoutLayoutBehavior = (FlyoutLayoutBehavior)value; }
     }
 
-    public abstract class MultiPage<T> : Page where T : Page
-    {
-        readonly ObservableCollection<T> _children = new ObservableCollection<T>();
-        T _current;
-        protected MultiPage()
-        {
-            _children.CollectionChanged += (s, e) =>
-            {
-                if (e.OldItems != null) foreach (T p in e.OldItems) RemoveLogicalChild(p);
-                if (e.NewItems != null) foreach (T p in e.NewItems) AddLogicalChild(p);
-                if (_current == null || !_children.Contains(_current)) CurrentPage = _children.FirstOrDefault();
-            };
-        }
-        public IList<T> Children => _children;
-        public event EventHandler CurrentPageChanged;
-        public T CurrentPage
-        {
-            get => _current;
-            set
-            {
-                if (Equals(_current, value)) return;
-                var old = _current;
-                OnPropertyChanging(); _current = value; OnPropertyChanged();
-                ForceLayout();
-                if (HasAppeared) { old?.SendDisappearing(); value?.SendAppearing(); }
-                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-        internal override IEnumerable<Page> ShownChildren => _current == null ? Enumerable.Empty<Page>() : new Page[] { _current };
-        protected override void LayoutChildren(double x, double y, double width, double height) => _current?.Layout(new Rectangle(x, y + 48, width, Math.Max(0, height - 48)));
-    }
-
-    public class TabbedPage : MultiPage<Page> { }
+    public class TabbedPage : Page { }
 }

@@ -16,9 +16,7 @@ namespace Xamarin.Forms
         public double Bottom { get; set; }
         public double HorizontalThickness => Left + Right;
         public double VerticalThickness => Top + Bottom;
-        public bool IsDefault => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
-        public static implicit operator Thickness(Size size) => new Thickness(size.Width, size.Height);
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
@@ -79,7 +77,6 @@ namespace Xamarin.Forms
         public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
-        public static Point Zero => new Point();
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
@@ -92,8 +89,6 @@ namespace Xamarin.Forms
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static readonly Size Zero = new Size();
-        public bool IsZero => Width == 0 && Height == 0;
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
@@ -105,19 +100,10 @@ namespace Xamarin.Forms
     public struct Rectangle : IEquatable<Rectangle>
     {
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left => X;
-        public double Top => Y;
-        public double Right => X + Width;
-        public double Bottom => Y + Height;
-        public Point Location => new Point(X, Y);
-        public Size Size => new Size(Width, Height);
-        public static readonly Rectangle Zero = new Rectangle();
-        public bool Contains(Point p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
@@ -128,10 +114,8 @@ namespace Xamarin.Forms
 
     public struct SizeRequest
     {
-        public SizeRequest(Size request, Size minimum) { Request = request; Minimum = minimum; }
-        public SizeRequest(Size request) : this(request, request) { }
+        public SizeRequest(Size request) { Request = request; }
         public Size Request { get; set; }
-        public Size Minimum { get; set; }
     }
 
     public enum GridUnitType { Absolute, Star, Auto }
@@ -161,16 +145,9 @@ namespace Xamarin.Forms
     {
         public string FontFamily { get; private set; }
         public double FontSize { get; private set; }
-        public NamedSize NamedSize { get; private set; }
         public FontAttributes FontAttributes { get; private set; }
-        public bool IsDefault => FontFamily == null && FontSize == 0 && NamedSize == NamedSize.Default && FontAttributes == FontAttributes.None;
-        public static Font Default => default;
         public static Font OfSize(string name, double size) => new Font { FontFamily = name, FontSize = size };
-        public static Font SystemFontOfSize(double size) => new Font { FontSize = size };
-        public static Font SystemFontOfSize(double size, FontAttributes attributes) => new Font { FontSize = size, FontAttributes = attributes };
-        public static Font SystemFontOfSize(NamedSize size) => new Font { NamedSize = size };
         public Font WithAttributes(FontAttributes fontAttributes) { var f = this; f.FontAttributes = fontAttributes; return f; }
-        public Font WithSize(double size) { var f = this; f.FontSize = size; return f; }
     }
 
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
@@ -179,17 +156,12 @@ namespace Xamarin.Forms
     public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
     public enum StackOrientation { Vertical, Horizontal }
     public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
     public enum Aspect { AspectFit, AspectFill, Fill }
     public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
     public enum GestureStatus { Started = 0, Running = 1, Completed = 2, Canceled = 3 }
     public enum EditorAutoSizeOption { Disabled = 0, TextChanges = 1 }
     public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-    public enum SeparatorVisibility { Default = 0, None = 1 }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
     [Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, SizeProportional = 12, All = ~0 }
     public enum WebNavigationEvent { Back = 1, Forward = 2, NewPage = 3, Refresh = 4 }
     public enum WebNavigationResult { Success = 1, Cancel = 2, Timeout = 3, Failure = 4 }
-    public enum MasterBehavior { Default = 0, Split = 1, SplitOnLandscape = 2, SplitOnPortrait = 4, Popover = 3 }
-    public enum FlyoutLayoutBehavior { Default = 0, Split = 1, SplitOnLandscape = 2, SplitOnPortrait = 4, Popover = 3 }
 }

@@ -38,7 +38,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty RotationProperty = P<double>(nameof(Rotation), 0d);
         public static readonly BindableProperty AnchorXProperty = P<double>(nameof(AnchorX), .5d);
         public static readonly BindableProperty AnchorYProperty = P<double>(nameof(AnchorY), .5d);
-        public static readonly BindableProperty StyleProperty = P<Style>(nameof(Style), null, (b, o, n) => ((VisualElement)b).ApplyStyle((Style)n));
         static readonly BindablePropertyKey IsFocusedPropertyKey = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false,
             propertyChanged: (b, o, n) => ((VisualElement)b).OnIsFocusedChanged((bool)n));
         public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
@@ -58,20 +57,16 @@ namespace Xamarin.Forms
         public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double AnchorX { get => (double)GetValue(AnchorXProperty); set => SetValue(AnchorXProperty, value); }
         public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         public double X { get; private set; }
         public double Y { get; private set; }
         public double Width { get; private set; } = -1;
         public double Height { get; private set; } = -1;
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
         public event EventHandler SizeChanged;
-        public event EventHandler MeasureInvalidated;
 
         public void BatchBegin() { }
         public void BatchCommit() { }
@@ -96,12 +91,12 @@ namespace Xamarin.Forms
         public void Layout(Rectangle bounds)
         {
             bool sizeChanged = bounds.Width != Width || bounds.Height != Height;
-            if (bounds.X != X) { OnPropertyChanging(nameof(X)); X = bounds.X; OnPropertyChanged(nameof(X)); }
-            if (bounds.Y != Y) { OnPropertyChanging(nameof(Y)); Y = bounds.Y; OnPropertyChanged(nameof(Y)); }
+            if (bounds.X != X) { X = bounds.X; OnPropertyChanged(nameof(X)); }
+            if (bounds.Y != Y) { Y = bounds.Y; OnPropertyChanged(nameof(Y)); }
             if (sizeChanged)
             {
-                OnPropertyChanging(nameof(Width)); Width = bounds.Width; OnPropertyChanged(nameof(Width));
-                OnPropertyChanging(nameof(Height)); Height = bounds.Height; OnPropertyChanged(nameof(Height));
+                Width = bounds.Width; OnPropertyChanged(nameof(Width));
+                Height = bounds.Height; OnPropertyChanged(nameof(Height));
                 SizeAllocated(Width, Height);
             }
             else LayoutContent();
@@ -117,13 +112,11 @@ namespace Xamarin.Forms
 
         internal virtual void LayoutContent() { }
 
-        public virtual SizeRequest GetSizeRequest(double widthConstraint, double heightConstraint) => OnMeasure(widthConstraint, heightConstraint);
-
         public SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
         {
             var margin = this is View v && (flags & MeasureFlags.IncludeMargins) != 0 ? v.Margin : default;
-            if (!IsVisible) return new SizeRequest(Size.Zero);
-            var r = GetSizeRequest(widthConstraint - margin.HorizontalThickness, heightConstraint - margin.VerticalThickness).Request;
+            if (!IsVisible) return new SizeRequest(default(Size));
+            var r = OnMeasure(widthConstraint - margin.HorizontalThickness, heightConstraint - margin.VerticalThickness).Request;
             double w = WidthRequest >= 0 ? WidthRequest : r.Width, h = HeightRequest >= 0 ? HeightRequest : r.Height;
             if (MinimumWidthRequest >= 0) w = Math.Max(w, MinimumWidthRequest);
             if (MinimumHeightRequest >= 0) h = Math.Max(h, MinimumHeightRequest);
@@ -151,8 +144,6 @@ namespace Xamarin.Forms
             return new Size(Math.Ceiling(maxW) + padW, n * lineH + padH);
         }
 
-        protected void InvalidateMeasure() { MeasureInvalidated?.Invoke(this, EventArgs.Empty); InvalidateParentLayout(); }
-
         bool _layoutPending;
         // Re-lays out the laid-out root (page) of this element: at once off the UI thread, else once per UI turn.
         internal void InvalidateParentLayout()
@@ -163,12 +154,6 @@ namespace Xamarin.Forms
             root._layoutPending = true;
             Action run = () => { root._layoutPending = false; root.LayoutContent(); };
             if (Internals.MainLoop.IsMainThread) Internals.MainLoop.Post(run); else run();
-        }
-
-        void ApplyStyle(Style style)
-        {
-            for (var s = style; s != null; s = s.BasedOn)
-                foreach (var setter in s.Setters) if (setter.Property != null) SetValue(setter.Property, setter.Value);
         }
     }
 

@@ -23,13 +23,8 @@ namespace TALRAREL.Mobile.Tests
         public class AppFolder : DispatchProxy
         {
             internal static string Path;
-            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
-            {
-                nameof(IFileSystem.GetApplicationFileDirectory) => Path,
-                nameof(IFileSystem.GetFileNames) => Directory.GetFiles((string)args[0], "*" + args[1]).Select(System.IO.Path.GetFileName),
-                nameof(IFileSystem.FileExists) => File.Exists((string)args[0]),
-                _ => throw new NotSupportedException(method.Name)
-            };
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name == nameof(IFileSystem.GetApplicationFileDirectory) ? Path : throw new NotSupportedException(method.Name);
         }
 
         /// <summary>Runs <paramref name="action"/> on the app's UI thread, then waits until the app is idle, as the phone does.</summary>

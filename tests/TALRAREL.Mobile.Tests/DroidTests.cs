@@ -12,6 +12,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Droid;
 using TALRAREL.Mobile.Droid.Renderers;
 using TALRAREL.Mobile.Utils;
+using TALRAREL.Mobile.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -36,7 +37,7 @@ namespace TALRAREL.Mobile.Tests
             T view = MainLoop.Invoke(() =>
             {
                 T created = create();
-                Application.Current.MainPage = new ContentPage { Content = created };
+                Xamarin.Forms.Application.Current.MainPage = new ContentPage { Content = created };
                 return created;
             });
             Assert.True(MainLoop.WaitIdle());
@@ -59,7 +60,7 @@ namespace TALRAREL.Mobile.Tests
         {
             Launch();
             FieldInfo inner = typeof(talrarelEntry).GetField("baseEntry", BindingFlags.NonPublic | BindingFlags.Instance);
-            var layout = Show(() => new StackLayout { Children = { new talrarelEntry { IsBorderLess = true }, new talrarelEntry() } });
+            var layout = Show(() => new StackLayout { Children = { new talrarelEntry { IsBorderLess = true }, new talrarelEntry { BorderType = BorderTypes.None, IsBorderLess = false } } });
 
             var renderers = layout.Children.Select(entry => Assert.IsType<talrarelEntryRenderer>(Platform.GetRenderer((VisualElement)inner.GetValue(entry)))).ToList();
 
@@ -95,6 +96,55 @@ namespace TALRAREL.Mobile.Tests
 
             Assert.Contains(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.WARNING), log => log.LogDescription == "disk full");
             Assert.DoesNotContain(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.ERROR), log => log.LogDescription == "disk full");
+        }
+        [Fact]
+        public void NewIntent_SharedProfileFile_ImportsItsProfiles()
+        {
+            var activity = Launch();
+            string file = Path.Combine(DeviceHost.DataDirectory, "shared.tprof");
+            File.WriteAllText(file, "{\"ConnectionProfiles\":[{\"Alias\":\"HQ\",\"WebShare\":\"http://127.0.0.1:5000/webshare\",\"DatabaseName\":\"hq_live\"}]}");
+
+            DeviceHost.DeliverNewIntent(activity, new Intent(Intent.ActionView, Android.Net.Uri.Parse("content://downloads" + file)));
+
+            var profile = Assert.Single(new talrarelConnectionProfileDAL().GetAllProfiles());
+            Assert.Equal("hq_live", profile.DatabaseName);
+            Assert.True(profile.IsDefault);
+        }
+
+        [Fact]
+        public void NewIntent_FileSchemeProfile_IsNotImported()
+        {
+            var activity = Launch();
+            string file = Path.Combine(DeviceHost.DataDirectory, "shared.tprof");
+            File.WriteAllText(file, "{\"ConnectionProfiles\":[{\"Alias\":\"HQ\",\"WebShare\":\"http://127.0.0.1:5000/webshare\",\"DatabaseName\":\"hq_live\"}]}");
+
+            DeviceHost.DeliverNewIntent(activity, new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(file))));
+
+            Assert.Empty(new talrarelConnectionProfileDAL().GetAllProfiles());
+        }
+        [Fact]
+        public void PageSlider_IsShownOverThePageRendererAndRemovedWhenHidden()
+        {
+            Launch();
+            var page = MainLoop.Invoke(() =>
+            {
+                var logs = new talrarelLogsPage();
+                Xamarin.Forms.Application.Current.MainPage = logs;
+                return logs;
+            });
+            Assert.True(MainLoop.WaitIdle());
+            var pageRenderer = Assert.IsType<talrarelBaseContentPageRenderer>(Platform.GetRenderer(page));
+
+            MainLoop.Invoke(() => page.DisplayPageSlider(new Label { Text = "Choose" }, SliderOrientation.BottomToTop, sliderHeight: 200));
+            var menuRenderer = Assert.IsType<talrarelSlideMenuViewRenderer>(Platform.GetRenderer(page.SlideMenu));
+
+            Assert.True(page.SlideMenu.GetIsShown());
+            Assert.Same(pageRenderer, menuRenderer.Parent);
+
+            MainLoop.Invoke(() => page.HideMenu());
+
+            Assert.False(page.SlideMenu.GetIsShown());
+            Assert.Null(menuRenderer.Parent);
         }
     }
 }

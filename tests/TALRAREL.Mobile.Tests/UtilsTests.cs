@@ -20,7 +20,7 @@ namespace TALRAREL.Mobile.Tests
 {
     public class UtilsTests
     {
-        /// <summary>The app-data folder of the DALs: a fresh temporary folder (IFileSystem.GetApplicationFileDirectory).</summary>
+        /// <summary>The app-data folder of the DALs (IFileSystem.GetApplicationFileDirectory) when no IFileSystem is registered.</summary>
         public class AppFolder : DispatchProxy
         {
             internal static string Path;
@@ -32,6 +32,7 @@ namespace TALRAREL.Mobile.Tests
         {
             AppFolder.Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talrarel-utils-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(AppFolder.Path);
+            Android.App.DeviceHost.DataDirectory = AppFolder.Path;
             if (DependencyService.Get<IFileSystem>() == null)
                 DependencyService.RegisterSingleton(DispatchProxy.Create<IFileSystem, AppFolder>());
             talrarelSystemDAL.ResetConnection();

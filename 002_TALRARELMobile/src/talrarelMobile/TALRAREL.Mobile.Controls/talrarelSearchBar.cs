@@ -5,14 +5,13 @@ using TALRAREL.Mobile.Utils;
 namespace TALRAREL.Mobile.Controls
 {
     /// <summary>
-    /// The search bar of the lookup list; the renderer reads the icon and keyboard settings.
+    /// The search bar of the lookup list; the renderer reads its icon settings.
     /// </summary>
     public class talrarelSearchBar : SearchBar
     {
         public static readonly BindableProperty AccessibilityIDProperty = BindableProperty.Create(nameof(AccessibilityID), typeof(string), typeof(talrarelSearchBar), "", BindingMode.TwoWay);
         public static readonly BindableProperty SearchIconColorProperty = BindableProperty.Create(nameof(SearchIconColor), typeof(Color), typeof(talrarelSearchBar), Color.Default);
         public static readonly BindableProperty SearchCancelIconProperty = BindableProperty.Create(nameof(SearchCancelIcon), typeof(bool), typeof(talrarelSearchBar), true);
-        public static readonly BindableProperty SearchBarInputTypeProperty = BindableProperty.Create(nameof(SearchBarInputType), typeof(Keyboard), typeof(talrarelSearchBar), null);
 
         public string AccessibilityID
         {
@@ -40,8 +39,8 @@ namespace TALRAREL.Mobile.Controls
         /// </summary>
         public Keyboard SearchBarInputType
         {
-            get { return (Keyboard)GetValue(SearchBarInputTypeProperty); }
-            set { SetValue(SearchBarInputTypeProperty, value); }
+            get { return Keyboard; }
+            set { Keyboard = value; }
         }
 
         public talrarelSearchBar()

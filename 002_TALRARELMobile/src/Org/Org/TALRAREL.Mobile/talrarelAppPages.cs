@@ -75,8 +75,8 @@ namespace TALRAREL.Mobile.Views
             menu.AddMenuItem<talrarelAppHome>("Home", IconSet.md_Home);
             menu.AddMenuItem<talrarelLogsPage>("Logs", IconSet.md_Info_Outline);
             menu.AddMenuItem<talrarelAppAssistant>("Assistant", IconSet.md_Help);
-            foreach (string tag in new[] { "Attachments", "My Sites", "Log Out" })
-                menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag });
+            foreach (var (tag, icon) in new[] { ("Attachments", IconSet.fa_FileO), ("My Sites", IconSet.fa_Globe), ("Log Out", IconSet.md_Close) })
+                menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag, MenuItemIcon = new talrarelIcon { Icon = icon } });
             menu.OnMenuItemClicked += (s, e) =>
             {
                 switch (e.MenuItem?.MenuItemTag)

@@ -107,7 +107,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 }
                 catch (System.Exception e)
                 {
-                    talrarelDatabaseLogging.LogMessage(e.Message, talrarelDatabaseLogging.talrarelLogType.L, "", "", "", "");
+                    talrarelDatabaseLogging.LogMessage(e.Message, talrarelDatabaseLogging.talrarelLogType.LogLocal, "", "", "", "");
                 }
                 return true;
             }
