@@ -64,6 +64,9 @@ namespace Android.Graphics.Drawables
 {
     public abstract class Drawable : Java.Lang.Object { }
 
+    /// <summary>The theme's state-dependent background of fields and buttons (the underline of an EditText).</summary>
+    public class StateListDrawable : Drawable { }
+
     public class ColorDrawable : Drawable
     {
         public ColorDrawable(Color color) { Color = color; }

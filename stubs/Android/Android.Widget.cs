@@ -67,6 +67,7 @@ namespace Android.Widget
         {
             KeyListener = new TextKeyListener();
             InputType = InputTypes.ClassText;
+            Background = new Android.Graphics.Drawables.StateListDrawable();
         }
 
         public override bool OnTouchEvent(MotionEvent e)
@@ -79,7 +80,7 @@ namespace Android.Widget
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context) { Clickable = true; }
+        public Button(Context context) : base(context) { Clickable = true; Background = new Android.Graphics.Drawables.StateListDrawable(); }
     }
 
     public class FrameLayout : ViewGroup

@@ -1,6 +1,6 @@
 // What a person does to the phone, one command a line:
 //   screen                      show the screen again
-//   tap <text|id|icon>          a button, icon, label or view with a tap gesture, list row, menu item, switch
+//   tap <text|id|icon> [near <text>]   a button, icon, label or view with a tap gesture, list row, menu item, switch
 //   type <field> = <text>       into an entry/editor/search bar found by its caption, placeholder or id
 //   pick <field> = <item>       in a picker
 //   answer <button>             the open alert, action sheet or native dialog
@@ -70,6 +70,17 @@ namespace TALRAREL.Device
 
         void Tap(string name)
         {
+            // "tap <thing> near <text>": the thing in the smallest part of the screen that holds both.
+            int near = name.IndexOf(" near ", StringComparison.Ordinal);
+            if (near > 0)
+            {
+                string thing = name.Substring(0, near).Trim(), text = name.Substring(near + 6).Trim();
+                foreach (Element anchor in Screen.Visible().Select(v => v.element).Where(e => Matches(e, text)).Reverse())
+                    foreach (Element part in Ancestors(anchor))
+                        if (Descendants(part).FirstOrDefault(e => Matches(e, thing)) is Element target && TapOn(target))
+                            return;
+                throw new CommandException("nothing to tap: " + name);
+            }
             // The thing on top wins: popups and sliders come last in reading order.
             foreach (Element element in Screen.Visible().Select(v => v.element).Where(e => Matches(e, name)).Reverse())
             {

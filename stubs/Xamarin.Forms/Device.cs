@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Forms: Device (platform "Android", phone idiom, main-thread dispatch and timers on MainLoop, named font sizes, OpenUri).
-// Device side: Device.OpenedUris lists every URI the app asked to open.
+// Stand-in for Xamarin.Forms: Device (platform "Android", phone idiom, main-thread dispatch and timers on MainLoop, named font sizes).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -14,7 +13,6 @@ namespace Xamarin.Forms
 
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom => TargetIdiom.Phone;
-        public static List<Uri> OpenedUris { get; } = new List<Uri>();
 
         public static void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
 
@@ -24,8 +22,6 @@ namespace Xamarin.Forms
             if (callback == null) throw new ArgumentNullException(nameof(callback));
             MainLoop.AddTimer(interval, callback);
         }
-
-        public static void OpenUri(Uri uri) { lock (OpenedUris) OpenedUris.Add(uri); }
 
         // Android's sizes (sp) for the named sizes.
         public static double GetNamedSize(NamedSize size, Type targetElementType)

@@ -16,7 +16,6 @@ namespace Xamarin.Forms
     public interface IElementController
     {
         void SetValueFromRenderer(BindableProperty property, object value);
-        void SetValueFromRenderer(BindablePropertyKey propertyKey, object value);
         IReadOnlyList<Element> LogicalChildren { get; }
     }
 
@@ -114,7 +113,6 @@ namespace Xamarin.Forms
         }
 
         public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value, null, false);
-        public void SetValueFromRenderer(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, null, false);
 
         Dictionary<BindableProperty, object> _styleValues;
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: gesture recognizers (tap, pan, pinch) that the device side fires.
+// Stand-in for Xamarin.Forms: gesture recognizers. Device side: TapGestureRecognizer.SendTapped, PanGestureRecognizer.SendPan, PinchGestureRecognizer.SendPinch.
 using System;
 using System.ComponentModel;
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: layouts as containers (Layout, Layout<T>, StackLayout, Grid, AbsoluteLayout, RelativeLayout, ContentView, Frame, ScrollView, ContentPresenter) with a simple layout pass.
+// Stand-in for Xamarin.Forms: layouts as containers (Layout, Layout<T>, StackLayout, ContentView, ContentPresenter, Frame, ScrollView) with a simple layout pass.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -80,18 +80,18 @@ namespace Xamarin.Forms
                 region = new Rectangle(region.X + m.Left, region.Y + m.Top, Math.Max(0, region.Width - m.HorizontalThickness), Math.Max(0, region.Height - m.VerticalThickness));
                 var req = child.Measure(region.Width, region.Height).Request;
                 double w = Math.Min(req.Width, region.Width), h = Math.Min(req.Height, region.Height);
-                double x = Align(view.HorizontalOptions.Alignment, region.X, region.Width, ref w, child.WidthRequest >= 0);
-                double y = Align(view.VerticalOptions.Alignment, region.Y, region.Height, ref h, child.HeightRequest >= 0);
+                double x = Align(view.HorizontalOptions.Alignment, region.X, region.Width, ref w);
+                double y = Align(view.VerticalOptions.Alignment, region.Y, region.Height, ref h);
                 child.Layout(new Rectangle(x, y, w, h));
             }
             else child.Layout(region);
         }
 
-        static double Align(LayoutAlignment a, double start, double avail, ref double size, bool requested)
+        static double Align(LayoutAlignment a, double start, double avail, ref double size)
         {
             switch (a)
             {
-                case LayoutAlignment.Fill: if (!requested) size = avail; return start + (avail - size) / 2;
+                case LayoutAlignment.Fill: size = avail; return start;
                 case LayoutAlignment.Center: return start + (avail - size) / 2;
                 case LayoutAlignment.End: return start + avail - size;
                 default: return start;

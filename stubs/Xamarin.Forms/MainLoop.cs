@@ -143,11 +143,15 @@ namespace Xamarin.Forms.Internals
         {
             static bool s_installed;
             internal static void Install() { if (s_installed) return; s_installed = true; DiagnosticListener.AllListeners.Subscribe(new HttpWatch()); }
-            public void OnNext(DiagnosticListener listener) { if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, (name, a, b) => true); }
+            // Only the request/response events: no Activity is created, so no trace header is added to the app's requests.
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, (name, a, b) => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+            }
             public void OnNext(KeyValuePair<string, object> e)
             {
-                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref s_http);
-                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref s_http); lock (s_lock) s_lastBusy = DateTime.UtcNow; }
+                if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref s_http);
+                else if (e.Key == "System.Net.Http.Response") { Interlocked.Decrement(ref s_http); lock (s_lock) s_lastBusy = DateTime.UtcNow; }
             }
             public void OnCompleted() { }
             public void OnError(Exception error) { }

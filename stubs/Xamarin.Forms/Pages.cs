@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: pages (Page lifecycle, dialogs, ContentPage, TemplatedPage/ControlTemplate, NavigationPage, FlyoutPage/MasterDetailPage, TabbedPage).
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -94,7 +93,6 @@ namespace Xamarin.Forms
     {
         readonly Func<object> _create;
         public ControlTemplate(Type type) { if (type == null) throw new ArgumentNullException(nameof(type)); _create = () => Activator.CreateInstance(type); }
-        public ControlTemplate(Func<object> createTemplate) { _create = createTemplate ?? throw new ArgumentNullException(nameof(createTemplate)); }
         public object CreateContent() => _create();
     }
 
@@ -113,6 +111,7 @@ namespace Xamarin.Forms
             if (TemplateRoot != null) { RemoveLogicalChild(TemplateRoot); TemplateRoot = null; }
             if (template != null) { TemplateRoot = template.CreateContent() as Element; AddLogicalChild(TemplateRoot); }
             OnTemplatedContentChanged(null, content);
+            ForceLayout();
         }
 
         internal virtual View TemplatedContent => null;
@@ -252,7 +251,6 @@ namespace Xamarin.Forms
             if (flyout && value.Title == null) throw new InvalidOperationException("Title property must be set on Flyout page");
             if (field == value) return;
             var old = field;
-            
             if (old != null) { if (HasAppeared) old.SendDisappearing(); RemoveLogicalChild(old); }
             field = value;
             AddLogicalChild(value);
@@ -278,7 +276,6 @@ namespace Xamarin.Forms
         }
     }
 
-    [Obsolete("MasterDetailPage is obsolete; use FlyoutPage")]
     public class MasterDetailPage : FlyoutPage
     {
         public Page Master { get => Flyout; set => Flyout = value; }

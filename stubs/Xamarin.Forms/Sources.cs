@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: ImageSource (file, URI, stream, resource; implicit from string/Uri) and WebView with its sources and navigation events.
+// Stand-in for Xamarin.Forms: ImageSource (file, URI, stream; implicit from string) and WebView with its sources, navigation events and script requests.
 using System;
 using System.IO;
 using System.Reflection;

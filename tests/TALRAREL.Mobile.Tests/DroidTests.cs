@@ -88,6 +88,26 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void CaldanexOneView_ErrorFromSignInPage_RaisesErrorOnceWithDescription()
+        {
+            Launch();
+            var viewer = Show(() => new talrarelCaldanexOneViewer { DomainName = "127.0.0.1", ClientID = "democlient" });
+            var view = ((talrarelCaldanexOneViewerRenderer)Platform.GetRenderer(viewer)).Control;
+            var errors = new System.Collections.Generic.List<string>();
+            view.Error += (sender, e) => errors.Add(e.Message);
+
+            MainLoop.Invoke(() =>
+            {
+                viewer.Authorize();
+                var webView = new Android.Webkit.WebView(view.Context);
+                view.webViewClient.OnPageStarted(webView, viewer.Authority + "login?error=access_denied&error_description=Nope", null);
+                view.webViewClient.OnPageFinished(webView, viewer.RedirectUrl + "?code=C0DE&state=S1");
+            });
+
+            Assert.Equal(new[] { "Nope" }, errors);
+        }
+
+        [Fact]
         public void DatabaseLog_WrittenThroughIDBLogging_IsReadByLogsPageQuery()
         {
             Launch();

@@ -46,6 +46,7 @@ namespace TALRAREL.Mobile.Tests
     public sealed class Phone : IDisposable
     {
         readonly Process process;
+        readonly StringBuilder errors = new StringBuilder();
         public string DataFolder { get; }
         /// <summary>The last screen the phone printed.</summary>
         public string Screen { get; private set; }
@@ -62,6 +63,8 @@ namespace TALRAREL.Mobile.Tests
                 env["SSL_CERT_FILE"] = server.CaFile;
             }
             process = Start(Built("Device", "TALRAREL.Device"), $"--data \"{DataFolder}\"" + (login == null ? "" : " --login " + login), env);
+            process.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
+            process.BeginErrorReadLine();
             Screen = ReadScreen();
         }
 
@@ -73,13 +76,18 @@ namespace TALRAREL.Mobile.Tests
             return Screen = ReadScreen();
         }
 
+        /// <summary>The screen the phone prints after a command; a phone that prints none within a minute has hung.</summary>
         string ReadScreen()
         {
             var text = new StringBuilder();
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && line != "----")
-                text.AppendLine(line);
-            Assert.True(line != null, "the phone stopped: " + text + process.StandardError.ReadToEnd());
+            var read = System.Threading.Tasks.Task.Run(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null && line != "----")
+                    text.AppendLine(line);
+                return line != null;
+            });
+            Assert.True(read.Wait(TimeSpan.FromSeconds(60)) && read.Result, "the phone stopped or hung: " + text + errors);
             return text.ToString();
         }
 

@@ -10,27 +10,39 @@ namespace TALRAREL.Mobile.Views
 
     #region Login pages of the app.
     /// <summary>
-    /// The app's password login page; a successful login opens the app's home.
+    /// The app's password login page; a successful login opens the app's home, a failed one shows why.
     /// </summary>
     public class talrarelAppLoginPage : talrarelLoginPage
     {
-        public talrarelAppLoginPage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+        public talrarelAppLoginPage()
+        {
+            OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+            OnAuthenticationFailure += (s, e) => DisplayToast(e.ErrorMessage, ToastType.Error);
+        }
     }
 
     /// <summary>
-    /// The app's Elevate login page; a successful login opens the app's home.
+    /// The app's Elevate login page; a successful login opens the app's home, a failed one shows why.
     /// </summary>
     public class talrarelAppLoginElevatePage : talrarelLoginElevatePage
     {
-        public talrarelAppLoginElevatePage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, ForceLogOut);
+        public talrarelAppLoginElevatePage()
+        {
+            OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, ForceLogOut);
+            OnAuthenticationFailure += (s, e) => DisplayToast(e.ErrorMessage, ToastType.Error);
+        }
     }
 
     /// <summary>
-    /// The app's GalmeBex (RentCafé) login page; a successful login opens the app's home.
+    /// The app's GalmeBex (RentCafé) login page; a successful login opens the app's home, a failed one shows why.
     /// </summary>
     public class talrarelAppLoginGalmeBexPage : talrarelLoginGalmeBexPage
     {
-        public talrarelAppLoginGalmeBexPage() => OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+        public talrarelAppLoginGalmeBexPage()
+        {
+            OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
+            OnAuthenticationFailure += (s, e) => DisplayToast(e.ErrorMessage, ToastType.Error);
+        }
     }
     #endregion
 

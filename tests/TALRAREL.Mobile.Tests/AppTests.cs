@@ -1,0 +1,114 @@
+// The app's jobs from its start, through the phone's own commands, against stubs/Server.
+using Xunit;
+
+namespace TALRAREL.Mobile.Tests
+{
+    public class AppTests : IClassFixture<Server>
+    {
+        readonly Server server;
+
+        public AppTests(Server server) => this.server = server;
+
+        /// <summary>A phone whose one profile, added by hand, points at the server's Voyager web share.</summary>
+        Phone PhoneWithProfile(string login = null)
+        {
+            var phone = new Phone(server, login);
+            phone.Do("tap Manual Setup");
+            phone.Do("type Profile = Main office");
+            phone.Do($"type URL = {server.Url}/voyager");
+            phone.Do("type Database = voyprod");
+            phone.Do("type Server = db1");
+            Assert.Contains("page: Login", phone.Do("tap Save & Login"));
+            return phone;
+        }
+
+        [Fact]
+        public void StartsOnSignInOptions_AddsAProfileByHand_AndKeepsItAfterARestart()
+        {
+            string data;
+            using (var phone = new Phone(server))
+            {
+                data = phone.DataFolder;
+                Assert.Contains("page: Sign In Options", phone.Screen);
+                Assert.Contains("page: Add Profile - Voyager", phone.Do("tap Manual Setup"));
+                Assert.Contains("Profile is a required field.", phone.Do("tap Save & Login"));
+                phone.Do("type Profile = Main office");
+                phone.Do($"type URL = {server.Url}/voyager");
+                phone.Do("type Database = voyprod");
+                phone.Do("type Server = db1");
+                string login = phone.Do("tap Save & Login");
+                Assert.Contains("page: Login", login);
+                Assert.Contains("label: Main office", login);
+                string sites = phone.Do("tap md_Settings");
+                Assert.Contains("page: My Sites", sites);
+                Assert.Contains($"label: {server.Url}/voyager", sites);
+            }
+            using (var again = new Phone(server, dataFolder: data))
+            {
+                Assert.Contains("page: Login", again.Screen);
+                Assert.Contains("label: Main office", again.Screen);
+            }
+        }
+
+        [Fact]
+        public void PasswordLogin_ReachesHome_AndAWrongPasswordIsDenied()
+        {
+            using var phone = PhoneWithProfile();
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = not-it");
+            Assert.Contains("Access Denied. Invalid username or password.", phone.Do("tap Login"));
+            phone.Do("type Password = Secret#1");
+            Assert.Contains("Would you like to setup Fingerprint/Face recognition for login?", phone.Do("tap Login"));
+            string home = phone.Do("tap No");
+            Assert.Contains("page: Home", home);
+            Assert.Contains("Use Fingerprint/Face recognition for authentication?", home);
+        }
+
+        [Fact]
+        public void ForcedPasswordChange_ShowsThePopup_AndTheNewPasswordLogsIn()
+        {
+            using var phone = PhoneWithProfile();
+            phone.Do("type Username = forced");
+            phone.Do("type Password = Expired#3");
+            Assert.Contains("label: Change Password", phone.Do("tap Login"));
+            phone.Do("type Old Password = Expired#3");
+            phone.Do("type New Password = Renewed#33");
+            phone.Do("type Confirm New Password = Renewed#33");
+            phone.Do("tap Change");
+            phone.Do("type Password = Renewed#33");
+            Assert.Contains("Would you like to setup Fingerprint/Face recognition for login?", phone.Do("tap Login"));
+        }
+
+        [Fact]
+        public void CafeCompanyCode_ListsItsSites()
+        {
+            using var phone = new Phone(server);
+            phone.Do("type Enter a Company Code = acmeproperties");
+            string sites = phone.Do("tap md_Keyboard_Arrow_Right near Cafe");
+            Assert.Contains("page: Imported Sites", sites);
+            Assert.Contains("label: Acme Voyager Test", sites);
+            Assert.Contains($"label: {server.Url}/voyagertest", sites);
+        }
+
+        [Fact]
+        public void ElevateLogin_PicksRoleAndDatabase_AndReachesHome()
+        {
+            using var phone = new Phone(server, "elevate");
+            phone.Do("type Company Domain = acme.elevate.example");
+            Assert.Contains("actionsheet: Role Selection", phone.Do("tap Next"));
+            Assert.Contains("actionsheet: Database Selection", phone.Do("answer Property Manager"));
+            phone.Do("answer voyprod");
+            Assert.Contains("page: Home", phone.Do("tap No"));
+        }
+
+        [Fact]
+        public void GalmeBexLogin_ReachesHome()
+        {
+            using var phone = new Phone(server, "galmebex");
+            phone.Do("type Username = manager@rent.example");
+            phone.Do("type Password = Rent#123");
+            phone.Do("tap Login");
+            Assert.Contains("page: Home", phone.Do("tap No"));
+        }
+    }
+}
