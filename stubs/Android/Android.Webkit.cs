@@ -146,11 +146,12 @@ namespace Android.Webkit
     /// <summary>A browser view; see the file comment for what loading does.</summary>
     public class WebView : ViewGroup
     {
-        static readonly HttpClient http = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false });
-        static readonly HttpClient httpAnyCertificate = new HttpClient(new SocketsHttpHandler
+        // HttpClientHandler (not a bare SocketsHttpHandler) so that the loads are seen in flight like the app's own requests.
+        static readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
+        static readonly HttpClient httpAnyCertificate = new HttpClient(new HttpClientHandler
         {
             AllowAutoRedirect = false, UseCookies = false,
-            SslOptions = new System.Net.Security.SslClientAuthenticationOptions { RemoteCertificateValidationCallback = delegate { return true; } }
+            ServerCertificateCustomValidationCallback = delegate { return true; }
         });
 
         WebViewClient client = new WebViewClient();

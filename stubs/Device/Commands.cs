@@ -5,7 +5,8 @@
 //   pick <field> = <item>       in a picker
 //   answer <button>             the open alert, action sheet or native dialog
 //   back                        the phone's back button
-//   camera <image file>         show an image to the camera (the scanner decodes it)
+//   menu                        swipe from the left edge (opens the master-detail's menu)
+//   camera <image file>         show an image to the camera (a scanner decodes it, else it is the photo taken)
 //   finger match|nomatch|cancel answer the fingerprint sensor
 //   permission <Name> <Granted|Denied>   the phone's answer for a permission (Camera, Media, StorageRead, ...)
 //   open <uri>                  hand the activity an intent viewing a URI (a deep link)
@@ -44,7 +45,8 @@ namespace TALRAREL.Device
                 case "pick": Pick(rest); break;
                 case "answer": Answer(rest); break;
                 case "back": Back(); break;
-                case "camera": ZXing.Net.Mobile.Forms.ZXingScannerView.ShowImage(Path.GetFullPath(rest)); break;
+                case "menu": OpenMenu(); break;
+                case "camera": Camera(Path.GetFullPath(rest)); break;
                 case "finger": Finger(rest); break;
                 case "permission":
                     string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -221,6 +223,25 @@ namespace TALRAREL.Device
             }
             else if (!main.SendBackButtonPressed())
                 activity.Finish();
+        }
+
+        /// <summary>A swipe from the screen's left edge: opens the master-detail's menu.</summary>
+        static void OpenMenu()
+        {
+            if (!(Xamarin.Forms.Application.Current.MainPage is MasterDetailPage masterDetail))
+                throw new CommandException("no menu to open");
+            masterDetail.IsPresented = true;
+        }
+
+        /// <summary>The camera sees an image: a scanner on screen decodes it, else it is the picture the app asked for.</summary>
+        static void Camera(string image)
+        {
+            if (ZXing.Net.Mobile.Forms.ZXingScannerView.Active.Count > 0)
+                ZXing.Net.Mobile.Forms.ZXingScannerView.ShowImage(image);
+            else if (TALRAREL.Mobile.Droid.Services.talrarelCameraProvider.IsWaiting)
+                TALRAREL.Mobile.Droid.Services.talrarelCameraProvider.Supply(image);
+            else
+                throw new CommandException("the camera is not on");
         }
 
         static void Finger(string answer)

@@ -13,7 +13,7 @@ namespace TALRAREL.Device
 {
     public class Screen
     {
-        int toastsShown, emailsShown;
+        int toastsShown, emailsShown, activitiesShown;
 
         /// <summary>The page on top: the modal page, else the current page of the navigation (or master-detail) stack.</summary>
         public static Page TopPage
@@ -67,7 +67,15 @@ namespace TALRAREL.Device
             switch (element)
             {
                 case ContentPage page:
-                    if (page.Content != null) yield return page.Content;
+                    // Its content, or the control template (title bar and all) that presents it.
+                    foreach (Element child in page.LogicalChildren)
+                        yield return child;
+                    // The slider the page shows over itself (action alerts, popups, attachments).
+                    if (page is TALRAREL.Mobile.Views.talrarelBaseContentPage basePage && basePage.SlideMenu?.GetIsShown?.Invoke() == true)
+                        yield return basePage.SlideMenu;
+                    break;
+                case ContentPresenter presenter:
+                    if (presenter.Content != null) yield return presenter.Content;
                     break;
                 case ScrollView scroll:
                     if (scroll.Content != null) yield return scroll.Content;
@@ -106,6 +114,13 @@ namespace TALRAREL.Device
                 text.AppendLine($"{dialog.Kind}: {dialog.Title} | {dialog.Message} [{string.Join("] [", dialog.Buttons)}]");
             foreach (AlertDialog dialog in DeviceHost.OpenDialogs)
                 text.AppendLine($"dialog: {dialog.Title} | {dialog.Message} [{string.Join("] [", dialog.ButtonTexts)}]");
+            foreach (var (intent, _) in DeviceHost.StartedActivities.Skip(activitiesShown))
+            {
+                // A chooser ("Open with") shows the intent it offers.
+                Android.Content.Intent shown = intent.Action == Android.Content.Intent.ActionChooser ? intent.Extras?.Get(Android.Content.Intent.ExtraIntent) as Android.Content.Intent ?? intent : intent;
+                text.AppendLine($"activity: {shown.Action} {shown.DataString} {shown.Type}".TrimEnd());
+            }
+            activitiesShown = DeviceHost.StartedActivities.Count;
             foreach (string toast in DeviceHost.Toasts.Skip(toastsShown))
                 text.AppendLine("toast: " + toast);
             toastsShown = DeviceHost.Toasts.Count;
@@ -148,8 +163,10 @@ namespace TALRAREL.Device
                     return $"row: {cell.Text} {cell.Detail}".TrimEnd();
                 case ViewCell _:
                     return "row:";
+                case Image image:
+                    return $"[image{tag}] {ImageName(image)}".TrimEnd();
                 case WebView web:
-                    return $"web{tag}: {(web.Source as UrlWebViewSource)?.Url}";
+                    return $"web{tag}: {(web.Source as UrlWebViewSource)?.Url ?? PlainText((web.Source as HtmlWebViewSource)?.Html)}";
                 case View view when Icon(view) is string icon:
                     return $"[icon{tag}] {icon}";
                 case View view when !string.IsNullOrEmpty(id) && Tappable(view):
@@ -160,6 +177,13 @@ namespace TALRAREL.Device
 
         /// <summary>The text a label shows: its formatted text's spans, else its text.</summary>
         public static string Text(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+
+        /// <summary>The file an image shows, if it shows one.</summary>
+        static string ImageName(Image image) => image.Source is FileImageSource file ? System.IO.Path.GetFileName(file.File) : null;
+
+        /// <summary>The text a page of HTML shows, without its tags.</summary>
+        static string PlainText(string html) =>
+            html == null ? null : System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
 
         /// <summary>Text that is only an icon font's glyph (private-use code points): the icon itself is printed instead.</summary>
         static bool IsGlyph(string text) => text.All(c => c >= '\ue000' && c <= '\uf8ff' || char.IsWhiteSpace(c));
@@ -195,6 +219,7 @@ namespace TALRAREL.Device
                 case SearchBar s: yield return s.Placeholder; break;
                 case Picker p: yield return p.Title; break;
                 case TextCell c: yield return c.Text; break;
+                case Image i: yield return ImageName(i); yield return "image"; break;
             }
             if (Icon(element) is string icon) yield return icon;
         }

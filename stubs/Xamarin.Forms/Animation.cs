@@ -2,6 +2,8 @@
 // completes at once: it sets the end value and calls the callbacks with the end value and "finished". The Task<bool> of
 // FadeTo/ScaleTo/... (false = ran to the end, true = aborted) completes one frame (16 ms) later on the UI loop, so that the
 // app's `while (running) await view.RotateTo(...)` loops yield instead of hanging the UI thread; AbortAnimation ends it at once.
+// An animation restarted on the same view over and over without a pause (an endless spinner) runs every 100 ms in the
+// background of the UI loop, where it no longer keeps MainLoop.WaitIdle waiting.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,18 +64,27 @@ namespace Xamarin.Forms
     static class Running
     {
         static readonly Dictionary<(IAnimatable, string), TaskCompletionSource<bool>> s_tasks = new Dictionary<(IAnimatable, string), TaskCompletionSource<bool>>();
+        static readonly Dictionary<(IAnimatable, string), (DateTime last, int count)> s_repeats = new Dictionary<(IAnimatable, string), (DateTime, int)>();
 
         internal static Task<bool> Start(IAnimatable view, string name)
         {
             var tcs = new TaskCompletionSource<bool>();
             Abort(view, name);
-            lock (s_tasks) s_tasks[(view, name)] = tcs;
-            Internals.MainLoop.AddTimer(TimeSpan.FromMilliseconds(16), () =>
+            bool endless;
+            lock (s_tasks)
+            {
+                s_tasks[(view, name)] = tcs;
+                var now = DateTime.UtcNow;
+                var r = s_repeats.TryGetValue((view, name), out var x) && now - x.last < TimeSpan.FromSeconds(1) ? (now, x.count + 1) : (now, 1);
+                s_repeats[(view, name)] = r;
+                endless = r.Item2 > 12;
+            }
+            Internals.MainLoop.AddTimer(TimeSpan.FromMilliseconds(endless ? 100 : 16), () =>
             {
                 lock (s_tasks) if (s_tasks.TryGetValue((view, name), out var t) && t == tcs) s_tasks.Remove((view, name));
                 tcs.TrySetResult(false);
                 return false;
-            });
+            }, endless);
             return tcs.Task;
         }
 

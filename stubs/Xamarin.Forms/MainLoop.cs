@@ -24,7 +24,7 @@ namespace Xamarin.Forms.Internals
             public override void OperationCompleted() { Interlocked.Decrement(ref s_asyncVoid); lock (s_lock) s_lastBusy = DateTime.UtcNow; }
         }
 
-        sealed class Timer { public DateTime Due; public TimeSpan Interval; public Func<bool> Callback; }
+        sealed class Timer { public DateTime Due; public TimeSpan Interval; public Func<bool> Callback; public bool Background; }
 
         static readonly object s_lock = new object();
         static readonly Queue<Action> s_queue = new Queue<Action>();
@@ -72,10 +72,11 @@ namespace Xamarin.Forms.Internals
             return result;
         }
 
-        internal static void AddTimer(TimeSpan interval, Func<bool> callback)
+        // A background timer (an endless animation loop) neither keeps WaitIdle waiting nor counts as activity.
+        internal static void AddTimer(TimeSpan interval, Func<bool> callback, bool background = false)
         {
             Start();
-            lock (s_lock) { s_timers.Add(new Timer { Due = DateTime.UtcNow + interval, Interval = interval, Callback = callback }); Monitor.PulseAll(s_lock); }
+            lock (s_lock) { s_timers.Add(new Timer { Due = DateTime.UtcNow + interval, Interval = interval, Callback = callback, Background = background }); Monitor.PulseAll(s_lock); }
         }
 
         static void Run()
@@ -84,6 +85,7 @@ namespace Xamarin.Forms.Internals
             while (true)
             {
                 Action next = null;
+                bool background = false;
                 lock (s_lock)
                 {
                     while (next == null)
@@ -95,7 +97,8 @@ namespace Xamarin.Forms.Internals
                         {
                             s_timers.Remove(due);
                             next = () => { if (due.Callback()) lock (s_lock) { due.Due = DateTime.UtcNow + due.Interval; s_timers.Add(due); } };
-                            s_running = true; break;
+                            background = due.Background;
+                            s_running = !background; break;
                         }
                         int wait = s_timers.Count == 0 ? 1000 : (int)Math.Clamp((s_timers.Min(t => t.Due) - now).TotalMilliseconds, 1, 1000);
                         Monitor.Wait(s_lock, wait);
@@ -103,7 +106,7 @@ namespace Xamarin.Forms.Internals
                 }
                 try { next(); }
                 catch (Exception e) { Console.Error.WriteLine("Unhandled exception on the UI thread: " + e); }
-                finally { lock (s_lock) { s_running = false; s_lastBusy = DateTime.UtcNow; } }
+                finally { lock (s_lock) { s_running = false; if (!background) s_lastBusy = DateTime.UtcNow; } }
             }
         }
 
@@ -112,7 +115,7 @@ namespace Xamarin.Forms.Internals
             lock (s_lock)
             {
                 var now = DateTime.UtcNow;
-                return s_running || s_queue.Count > 0 || Volatile.Read(ref s_http) > 0 || s_timers.Any(t => t.Due - now <= soon);
+                return s_running || s_queue.Count > 0 || Volatile.Read(ref s_http) > 0 || s_timers.Any(t => !t.Background && t.Due - now <= soon);
             }
         }
 

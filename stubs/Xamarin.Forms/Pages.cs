@@ -241,6 +241,8 @@ namespace Xamarin.Forms
         Page _flyout, _detail;
         public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay);
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
+        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(FlyoutPage), true);
+        public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
 
         public Page Flyout { get => _flyout; set => Replace(ref _flyout, value, true); }
         public Page Detail { get => _detail; set => Replace(ref _detail, value, false); }

@@ -91,6 +91,20 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void CaldanexOneTenant_SignsIn_ImportsItsProfiles_AndLogsIn()
+        {
+            using var phone = new Phone(server);
+            phone.Do("type Enter Subdomain = acme");
+            string imported = phone.Do("tap md_Keyboard_Arrow_Right near CaldanexOne");
+            Assert.Contains("page: Imported Sites", imported);
+            Assert.Contains("label: Voyager Test", imported);
+            phone.Do("tap Voyager Prod");
+            string login = phone.Do("tap Done");
+            Assert.Contains("label: Voyager Prod", login);
+            Assert.Contains("page: Home", phone.Do("tap No"));
+        }
+
+        [Fact]
         public void ElevateLogin_PicksRoleAndDatabase_AndReachesHome()
         {
             using var phone = new Phone(server, "elevate");

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xamarin.Forms;
 
 namespace TALRAREL.Mobile.Views
@@ -51,12 +50,13 @@ namespace TALRAREL.Mobile.Views
     /// </summary>
     public class talrarelAppAssistant : talrarelAssistant
     {
+        public talrarelAppAssistant() => Title = "Assistant";
     }
 
     /// <summary>
     /// The app's home after a login: the biometric setting and the user's photos; its menu opens the app's screens.
     /// </summary>
-    public class talrarelAppHome : talrarelBaseContentPage3
+    public class talrarelAppHome : talrarelBaseContentPage
     {
         #region Variables.
         static talrarelBaseContentPage3 loginPage;
@@ -89,13 +89,16 @@ namespace TALRAREL.Mobile.Views
             menu.AddMenuItem<talrarelAppAssistant>("Assistant", IconSet.md_Help);
             foreach (var (tag, icon) in new[] { ("Attachments", IconSet.fa_FileO), ("My Sites", IconSet.fa_Globe), ("Log Out", IconSet.md_Close) })
                 menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag, MenuItemIcon = new talrarelIcon { Icon = icon } });
-            menu.OnMenuItemClicked += (s, e) =>
+            menu.OnMenuItemClicked += async (s, e) =>
             {
                 switch (e.MenuItem?.MenuItemTag)
                 {
                     case "Attachments":
                         masterDetail.IsPresented = false;
-                        ((talrarelBaseContentPage)((NavigationPage)masterDetail.Detail).CurrentPage).ShowAttachments(AttachmentObjectType.Property, talrarelSession.Properties?.FirstOrDefault()?.PropertyId ?? 0);
+                        talrarelBaseContentPage page = (talrarelBaseContentPage)((NavigationPage)masterDetail.Detail).CurrentPage;
+                        string record = await page.DisplayPromptAsync("Attachments", "Tenant record number", keyboard: Keyboard.Numeric);
+                        if (long.TryParse(record, out long recordId))
+                            page.ShowAttachments(AttachmentObjectType.Tenant, recordId);
                         break;
                     case "My Sites":
                         masterDetail.LoadDetail(new talrarelNavigationPage(masterDetail, new talrarelProfilesPage(loginPage), false, true));

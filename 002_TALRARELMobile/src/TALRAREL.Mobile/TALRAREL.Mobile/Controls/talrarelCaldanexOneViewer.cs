@@ -72,7 +72,7 @@ namespace TALRAREL.Mobile.Controls
 
 			string url = Authority + "yAuth2/identity/connect/authorize?";
 			url += "client_id=" + ClientAppID;
-			url += "&redirect_uri=" + RedirectUrl;
+			url += "&redirect_uri=" + Uri.EscapeDataString(RedirectUrl);
 			url += "&response_type=code";
             url += "&scope=" + Uri.EscapeDataString("openid offline_access VoyagerAPI");
 			state = GenerateUID();
