@@ -1,4 +1,5 @@
 // The app's jobs from its start, through the phone's own commands, against stubs/Server.
+using System;
 using Xunit;
 
 namespace TALRAREL.Mobile.Tests
@@ -62,6 +63,36 @@ namespace TALRAREL.Mobile.Tests
             string home = phone.Do("tap No");
             Assert.Contains("page: Home", home);
             Assert.Contains("Use Fingerprint/Face recognition for authentication?", home);
+        }
+
+        [Fact]
+        public void HomeMenu_OpensLogsAttachmentsSitesAndPhotos_AndLogsOut()
+        {
+            using var phone = PhoneWithProfile();
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = Secret#1");
+            phone.Do("tap Login");
+            phone.Do("tap No");
+            Assert.Contains("page: Menu", phone.Do("menu"));
+            Assert.Contains("page: Logs", phone.Do("tap Logs"));
+            phone.Do("menu");
+            Assert.Contains("prompt: Attachments", phone.Do("tap Attachments"));
+            Assert.Contains("label: lease-101.txt", phone.Do("answer 101"));
+            Assert.Contains("activity: android.intent.action.VIEW file://" + phone.DataFolder, phone.Do("tap lease-101.txt"));
+            phone.Do("menu");
+            Assert.Contains("page: My Sites", phone.Do("tap My Sites"));
+            phone.Do("menu");
+            phone.Do("tap Home");
+            phone.Do("tap md_Photo_Camera");
+            string photo = System.IO.Path.Combine(phone.DataFolder, "photo.png");
+            System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGM4YWQEAALyAS2saifrAAAAAElFTkSuQmCC"));
+            Assert.Contains("[image]", phone.Do("camera " + photo));
+            Assert.Contains("label: Photo 1 of 1", phone.Do("tap image"));
+            phone.Do("back");
+            phone.Do("menu");
+            string login = phone.Do("tap Log Out");
+            Assert.Contains("page: Login", login);
+            Assert.Contains("[button #acc_id_btn_login] Login", login);
         }
 
         [Fact]

@@ -19,14 +19,6 @@ namespace TALRAREL.Mobile.Tests
 {
     public class ControlsTests
     {
-        /// <summary>The app-data folder of the DALs (IFileSystem of the phone): a fresh temporary folder.</summary>
-        public class AppFolder : DispatchProxy
-        {
-            internal static string Path;
-            protected override object Invoke(MethodInfo method, object[] args) =>
-                method.Name == nameof(IFileSystem.GetApplicationFileDirectory) ? Path : throw new NotSupportedException(method.Name);
-        }
-
         /// <summary>Runs <paramref name="action"/> on the app's UI thread, then waits until the app is idle, as the phone does.</summary>
         static T Ui<T>(Func<T> action)
         {
@@ -51,10 +43,10 @@ namespace TALRAREL.Mobile.Tests
         static talrarelAddEditProfile NewProfilePage()
         {
             MainLoop.Start();
-            AppFolder.Path = Path.Combine(Path.GetTempPath(), "talrarel-controls-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(AppFolder.Path);
-            if (DependencyService.Get<IFileSystem>() == null)
-                DependencyService.RegisterSingleton(DispatchProxy.Create<IFileSystem, AppFolder>());
+            // The phone's own file system (the Droid IFileSystem) on a fresh app-data folder.
+            Android.App.DeviceHost.DataDirectory = Path.Combine(Path.GetTempPath(), "talrarel-controls-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Android.App.DeviceHost.DataDirectory);
+            DependencyService.Register<TALRAREL.Mobile.Droid.Services.talrarelFileSystem>();
             talrarelSystemDAL.ResetConnection();
             return Ui(() =>
             {

@@ -20,21 +20,12 @@ namespace TALRAREL.Mobile.Tests
 {
     public class UtilsTests
     {
-        /// <summary>The app-data folder of the DALs (IFileSystem.GetApplicationFileDirectory) when no IFileSystem is registered.</summary>
-        public class AppFolder : DispatchProxy
-        {
-            internal static string Path;
-            protected override object Invoke(MethodInfo method, object[] args) =>
-                method.Name == nameof(IFileSystem.GetApplicationFileDirectory) ? Path : throw new NotSupportedException(method.Name);
-        }
-
         static void UseFreshAppFolder()
         {
-            AppFolder.Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talrarel-utils-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(AppFolder.Path);
-            Android.App.DeviceHost.DataDirectory = AppFolder.Path;
-            if (DependencyService.Get<IFileSystem>() == null)
-                DependencyService.RegisterSingleton(DispatchProxy.Create<IFileSystem, AppFolder>());
+            // The phone's own file system (the Droid IFileSystem) on a fresh app-data folder.
+            Android.App.DeviceHost.DataDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talrarel-utils-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Android.App.DeviceHost.DataDirectory);
+            DependencyService.Register<TALRAREL.Mobile.Droid.Services.talrarelFileSystem>();
             talrarelSystemDAL.ResetConnection();
         }
 
