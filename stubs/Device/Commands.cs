@@ -183,12 +183,15 @@ namespace TALRAREL.Device
             catch (CommandException) { input = FindInput<SearchBar>(name); }
             if (!input.IsEnabled)
                 throw new CommandException("not enabled: " + name);
+            // A person puts the cursor in the field, types, and leaves it.
+            input.Focus();
             switch (input)
             {
                 case Entry entry: entry.Text = value; break;
                 case Editor editor: editor.Text = value; break;
                 case SearchBar search: search.Text = value; break;
             }
+            input.Unfocus();
         }
 
         void Pick(string rest)
