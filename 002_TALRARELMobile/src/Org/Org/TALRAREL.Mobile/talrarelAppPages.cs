@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace TALRAREL.Mobile.Views
 {
-    using BaseApp;
     using Controls;
     using Utils;
 
