@@ -1,4 +1,4 @@
-// What a person does to the phone, one command a line:
+// Stand-in for the phone, what a person does to it, one command a line:
 //   screen                      show the screen again
 //   tap <text|id|icon> [near <text>]   a button, icon, label or view with a tap gesture, list row, menu item, switch
 //   type <field> = <text>       into an entry/editor/search bar found by its caption, placeholder or id

@@ -1,4 +1,4 @@
-// The phone's screen: walks what is on screen (the page on top, its open menu, popups and dialogs) and prints it as
+// Stand-in for the phone, its screen: walks what is on screen (the page on top, its open menu, popups and dialogs) and prints it as
 // text, one thing a line; finds things by their text or id for the commands. It prints only what it reads from the app.
 using System;
 using System.Collections.Generic;
