@@ -53,9 +53,25 @@ namespace TALRAREL.Mobile.Views
     }
 
     /// <summary>
+    /// The attachments of a record (a tenant), asked for when the page opens.
+    /// </summary>
+    public class talrarelAppAttachmentsPage : talrarelBaseContentPage
+    {
+        public talrarelAppAttachmentsPage() : base(0, "", "") => Title = "Attachments";
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            string record = await DisplayPromptAsync("Attachments", "Tenant record number", keyboard: Keyboard.Numeric);
+            if (long.TryParse(record, out long recordId))
+                ShowAttachments(AttachmentObjectType.Tenant, recordId);
+        }
+    }
+
+    /// <summary>
     /// The app's home after a login: the biometric setting and the user's photos; its menu opens the app's screens.
     /// </summary>
-    public class talrarelAppHome : talrarelBaseContentPage
+    public class talrarelAppHome : talrarelBaseContentPage3
     {
         #region Variables.
         static talrarelBaseContentPage3 loginPage;
@@ -86,19 +102,13 @@ namespace TALRAREL.Mobile.Views
             menu.AddMenuItem<talrarelAppHome>("Home", IconSet.md_Home);
             menu.AddMenuItem<talrarelLogsPage>("Logs", IconSet.md_Info_Outline);
             menu.AddMenuItem<talrarelAppAssistant>("Assistant", IconSet.md_Help);
-            foreach (var (tag, icon) in new[] { ("Attachments", IconSet.fa_FileO), ("My Sites", IconSet.fa_Globe), ("Log Out", IconSet.md_Close) })
+            menu.AddMenuItem<talrarelAppAttachmentsPage>("Attachments", IconSet.fa_FileO);
+            foreach (var (tag, icon) in new[] { ("My Sites", IconSet.fa_Globe), ("Log Out", IconSet.md_Close) })
                 menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag, MenuItemIcon = new talrarelIcon { Icon = icon } });
-            menu.OnMenuItemClicked += async (s, e) =>
+            menu.OnMenuItemClicked += (s, e) =>
             {
                 switch (e.MenuItem?.MenuItemTag)
                 {
-                    case "Attachments":
-                        masterDetail.IsPresented = false;
-                        talrarelBaseContentPage page = (talrarelBaseContentPage)((NavigationPage)masterDetail.Detail).CurrentPage;
-                        string record = await page.DisplayPromptAsync("Attachments", "Tenant record number", keyboard: Keyboard.Numeric);
-                        if (long.TryParse(record, out long recordId))
-                            page.ShowAttachments(AttachmentObjectType.Tenant, recordId);
-                        break;
                     case "My Sites":
                         masterDetail.LoadDetail(new talrarelNavigationPage(masterDetail, new talrarelProfilesPage(loginPage), false, true));
                         break;
