@@ -168,12 +168,16 @@ namespace TALRAREL.Device
                 case WebView web:
                     return $"web{tag}: {(web.Source as UrlWebViewSource)?.Url ?? PlainText((web.Source as HtmlWebViewSource)?.Html)}";
                 case View view when Icon(view) is string icon:
-                    return $"[icon{tag}] {icon}";
+                    // An icon shows its glyph in its labels; one that was never given an icon shows nothing.
+                    return ShowsGlyph(view) ? $"[icon{tag}] {icon}" : null;
                 case View view when !string.IsNullOrEmpty(id) && Tappable(view):
                     return $"[tap{tag}]";
             }
             return null;
         }
+
+        static bool ShowsGlyph(Element element) =>
+            Children(element).Any(c => c is Label label && !string.IsNullOrWhiteSpace(Text(label)) || ShowsGlyph(c));
 
         /// <summary>The text a label shows: its formatted text's spans, else its text.</summary>
         public static string Text(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
