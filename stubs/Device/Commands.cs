@@ -8,6 +8,7 @@
 //   menu                        swipe from the left edge (opens the master-detail's menu)
 //   camera <image file>         show an image to the camera (a scanner decodes it, else it is the photo taken)
 //   finger match|nomatch|cancel answer the fingerprint sensor
+//   say <words>                 speak to the listening microphone (the speech recogniser hears them)
 //   permission <Name> <Granted|Denied>   the phone's answer for a permission (Camera, Media, StorageRead, ...)
 //   open <uri>                  hand the activity an intent viewing a URI (a deep link)
 //   share <file>                hand the activity a shared file (a content:// intent)
@@ -48,6 +49,11 @@ namespace TALRAREL.Device
                 case "menu": OpenMenu(); break;
                 case "camera": Camera(Path.GetFullPath(rest)); break;
                 case "finger": Finger(rest); break;
+                case "say":
+                    if (!TALRAREL.Mobile.Droid.Services.talrarelSpeechRecognizer.IsWaiting)
+                        throw new CommandException("the microphone is not listening");
+                    TALRAREL.Mobile.Droid.Services.talrarelSpeechRecognizer.Speak(rest);
+                    break;
                 case "permission":
                     string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     Xamarin.Essentials.Permissions.DeviceAnswers[words[0]] = Enum.Parse<Xamarin.Essentials.PermissionStatus>(words[1], true);

@@ -96,6 +96,23 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void VoiceAssistant_SyncsItsActions_AndAsksTheFirstQuestionOfASpokenOne()
+        {
+            using var phone = PhoneWithProfile();
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = Secret#1");
+            phone.Do("tap Login");
+            phone.Do("tap No");
+            phone.Do("menu");
+            Assert.Contains("label: What do you want to do?", phone.Do("tap Assistant"));
+            phone.Do("tap acc_id_icontile_mic");
+            phone.Do("tap acc_id_icontile_mic");
+            string asked = phone.Do("say create work order");
+            Assert.Contains("label: create work order", asked);
+            Assert.Contains("label: Describe the problem.", asked);
+        }
+
+        [Fact]
         public void ForcedPasswordChange_ShowsThePopup_AndTheNewPasswordLogsIn()
         {
             using var phone = PhoneWithProfile();

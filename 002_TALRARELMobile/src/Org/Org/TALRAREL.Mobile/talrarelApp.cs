@@ -51,6 +51,10 @@ namespace TALRAREL.Mobile
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             #endregion
 
+            //  This app's name (sent to the web API), and its voice assistant, whose tables sync after a login.
+            BaseApp.talrarelConfigurations.AppName = "TALRAREL Mobile";
+            BaseApp.talrarelConfigurations.UseAssistant = true;
+
             //  The login page the launching intent names ("elevate", "galmebex"), else the password login.
             MainPage = new Views.talrarelNavigationPage(loginPage == "elevate" ? new Views.talrarelAppLoginElevatePage() : loginPage == "galmebex" ? new Views.talrarelAppLoginGalmeBexPage() : (Views.talrarelBaseContentPage)new Views.talrarelAppLoginPage(), false);
         }
