@@ -52,6 +52,17 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void MySites_DeletingTheLastSite_AfterItsConfirmation_GoesBackToSignInOptions()
+        {
+            using var phone = PhoneWithProfile();
+            phone.Do("tap md_Settings");
+            Assert.Contains("Are you sure you want to delete this profile?", phone.Do("tap talrarel_Delete"));
+            Assert.DoesNotContain("Are you sure", phone.Do("tap No"));
+            phone.Do("tap talrarel_Delete");
+            Assert.Contains("page: Sign In Options", phone.Do("tap Yes"));
+        }
+
+        [Fact]
         public void PasswordLogin_ReachesHome_AndAWrongPasswordIsDenied()
         {
             using var phone = PhoneWithProfile();
