@@ -275,7 +275,7 @@ namespace TALRAREL.Mobile.Views
         }
         #endregion
 
-        private class ScannedProfiles
+        internal class ScannedProfiles
         {
             public List<ConnectionProfile> ConnectionProfiles { get; set; }
         }

@@ -309,7 +309,7 @@ namespace TALRAREL.Mobile.Utils
         /// </summary>
         public static int ImportProfiles(string profile)
         {
-            ImportedProfiles importedData = NewtonsoftUtil<ImportedProfiles>.DeserializeObject(profile);
+            var importedData = NewtonsoftUtil<Views.talrarelAddProfileViaQRCode.ScannedProfiles>.DeserializeObject(profile);
             if (importedData == null || importedData.ConnectionProfiles == null)
                 return 0;
 
@@ -337,14 +337,6 @@ namespace TALRAREL.Mobile.Utils
             }
 
             return iImported;
-        }
-
-        /// <summary>
-        /// Shape of a profile file.
-        /// </summary>
-        private class ImportedProfiles
-        {
-            public List<ConnectionProfile> ConnectionProfiles { get; set; }
         }
 
         #endregion
