@@ -10,19 +10,6 @@ namespace TALRAREL.Mobile.Tests
 
         public AppTests(Server server) => this.server = server;
 
-        /// <summary>A phone whose one profile, added by hand, points at the server's Voyager web share.</summary>
-        Phone PhoneWithProfile(string login = null)
-        {
-            var phone = new Phone(server, login);
-            phone.Do("tap Manual Setup");
-            phone.Do("type Profile = Main office");
-            phone.Do($"type URL = {server.Url}/voyager");
-            phone.Do("type Database = voyprod");
-            phone.Do("type Server = db1");
-            Assert.Contains("page: Login", phone.Do("tap Save & Login"));
-            return phone;
-        }
-
         [Fact]
         public void StartsOnSignInOptions_AddsAProfileByHand_AndKeepsItAfterARestart()
         {
@@ -54,7 +41,7 @@ namespace TALRAREL.Mobile.Tests
         [Fact]
         public void MySites_DeletingTheLastSite_AfterItsConfirmation_GoesBackToSignInOptions()
         {
-            using var phone = PhoneWithProfile();
+            using var phone = Phone.WithProfile(server);
             phone.Do("tap md_Settings");
             Assert.Contains("Are you sure you want to delete this profile?", phone.Do("tap talrarel_Delete"));
             Assert.DoesNotContain("Are you sure", phone.Do("tap No"));
@@ -65,7 +52,7 @@ namespace TALRAREL.Mobile.Tests
         [Fact]
         public void PasswordLogin_ReachesHome_AndAWrongPasswordIsDenied()
         {
-            using var phone = PhoneWithProfile();
+            using var phone = Phone.WithProfile(server);
             phone.Do("type Username = jsmith");
             phone.Do("type Password = not-it");
             Assert.Contains("Access Denied. Invalid username or password.", phone.Do("tap Login"));
@@ -79,11 +66,7 @@ namespace TALRAREL.Mobile.Tests
         [Fact]
         public void HomeMenu_OpensLogsAttachmentsSitesAndPhotos_AndLogsOut()
         {
-            using var phone = PhoneWithProfile();
-            phone.Do("type Username = jsmith");
-            phone.Do("type Password = Secret#1");
-            phone.Do("tap Login");
-            phone.Do("tap No");
+            using var phone = Phone.OnHome(server);
             Assert.Contains("page: Menu", phone.Do("menu"));
             Assert.Contains("page: Logs", phone.Do("tap Logs"));
             phone.Do("menu");
@@ -109,11 +92,7 @@ namespace TALRAREL.Mobile.Tests
         [Fact]
         public void VoiceAssistant_SyncsItsActions_AndAsksTheFirstQuestionOfASpokenOne()
         {
-            using var phone = PhoneWithProfile();
-            phone.Do("type Username = jsmith");
-            phone.Do("type Password = Secret#1");
-            phone.Do("tap Login");
-            phone.Do("tap No");
+            using var phone = Phone.OnHome(server);
             phone.Do("menu");
             Assert.Contains("label: What do you want to do?", phone.Do("tap Assistant"));
             phone.Do("tap acc_id_icontile_mic");
@@ -126,7 +105,7 @@ namespace TALRAREL.Mobile.Tests
         [Fact]
         public void ForcedPasswordChange_ShowsThePopup_AndTheNewPasswordLogsIn()
         {
-            using var phone = PhoneWithProfile();
+            using var phone = Phone.WithProfile(server);
             phone.Do("type Username = forced");
             phone.Do("type Password = Expired#3");
             Assert.Contains("label: Change Password", phone.Do("tap Login"));

@@ -68,6 +68,30 @@ namespace TALRAREL.Mobile.Tests
             Screen = ReadScreen();
         }
 
+        /// <summary>A phone whose one profile, added by hand, points at the server's Voyager web share; on Login.</summary>
+        public static Phone WithProfile(Server server)
+        {
+            var phone = new Phone(server);
+            phone.Do("tap Manual Setup");
+            phone.Do("type Profile = Main office");
+            phone.Do($"type URL = {server.Url}/voyager");
+            phone.Do("type Database = voyprod");
+            phone.Do("type Server = db1");
+            Assert.Contains("page: Login", phone.Do("tap Save & Login"));
+            return phone;
+        }
+
+        /// <summary>A phone with that profile, logged in as jsmith (no fingerprint setup), on Home.</summary>
+        public static Phone OnHome(Server server)
+        {
+            var phone = WithProfile(server);
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = Secret#1");
+            phone.Do("tap Login");
+            Assert.Contains("switch: off", phone.Do("tap No"));
+            return phone;
+        }
+
         /// <summary>Runs one device command and returns the screen after it.</summary>
         public string Do(string command)
         {

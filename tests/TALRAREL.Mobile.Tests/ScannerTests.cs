@@ -35,23 +35,6 @@ namespace TALRAREL.Mobile.Tests
             return path;
         }
 
-        /// <summary>A phone on a profile added by hand, logged in as jsmith, on Home with the biometric switch drawn.</summary>
-        Phone PhoneOnHome()
-        {
-            var phone = new Phone(server);
-            phone.Do("tap Manual Setup");
-            phone.Do("type Profile = Main office");
-            phone.Do($"type URL = {server.Url}/voyager");
-            phone.Do("type Database = voyprod");
-            phone.Do("type Server = db1");
-            phone.Do("tap Save & Login");
-            phone.Do("type Username = jsmith");
-            phone.Do("type Password = Secret#1");
-            phone.Do("tap Login");
-            Assert.Contains("switch: off", phone.Do("tap No"));
-            return phone;
-        }
-
         [Fact]
         public void ScanningAProfileQrCode_ShowsItsFields_AndSaveAndLoginLogsInThroughIt()
         {
@@ -95,7 +78,7 @@ namespace TALRAREL.Mobile.Tests
         public void BiometricSwitch_AMatchingFingerTurnsFingerprintLoginOn()
         {
             string data;
-            using (var phone = PhoneOnHome())
+            using (var phone = Phone.OnHome(server))
             {
                 data = phone.DataFolder;
                 phone.Do("tap Use Fingerprint/Face recognition for authentication?");
@@ -114,7 +97,7 @@ namespace TALRAREL.Mobile.Tests
         public void BiometricSwitch_ACancelledFingerLeavesItOff()
         {
             string data;
-            using (var phone = PhoneOnHome())
+            using (var phone = Phone.OnHome(server))
             {
                 data = phone.DataFolder;
                 Assert.Contains("switch: on", phone.Do("tap Use Fingerprint/Face recognition for authentication?"));
