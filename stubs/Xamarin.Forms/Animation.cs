@@ -13,9 +13,8 @@ namespace Xamarin.Forms
 {
     public class Easing
     {
-        readonly Func<double, double> _f;
-        public Easing(Func<double, double> easingFunc) { _f = easingFunc ?? throw new ArgumentNullException(nameof(easingFunc)); }
-        public double Ease(double v) => _f(v);
+        // Nothing is drawn, so the curve is never evaluated.
+        public Easing(Func<double, double> easingFunc) { if (easingFunc == null) throw new ArgumentNullException(nameof(easingFunc)); }
         public static readonly Easing Linear = new Easing(x => x);
         public static readonly Easing CubicIn = new Easing(x => x * x * x);
         public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);

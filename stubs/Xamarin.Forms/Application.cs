@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: Application (Current, MainPage with page lifecycle, modal stack, Resources, OnStart/OnSleep/OnResume, PageAppearing/PageDisappearing).
+// Stand-in for Xamarin.Forms: Application (Current, MainPage with page lifecycle, modal stack, Resources, OnStart/OnSleep/OnResume, PageAppearing).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +23,6 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> ModalStack => _modal.ToList();
 
         public event EventHandler<Page> PageAppearing;
-        public event EventHandler<Page> PageDisappearing;
         public event EventHandler<ModalPoppedEventArgs> ModalPopped;
 
         // The page the user sees: the top modal page, else MainPage.
@@ -71,7 +70,6 @@ namespace Xamarin.Forms
         }
 
         internal void OnPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
-        internal void OnPageDisappearing(Page page) => PageDisappearing?.Invoke(this, page);
 
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource }
 
     public sealed class BindablePropertyKey
     {
@@ -20,54 +20,51 @@ namespace Xamarin.Forms
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
         public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
-        BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
-            ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
+        BindableProperty(string propertyName, Type returnType, object defaultValue, BindingMode defaultBindingMode,
+            ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged,
             CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator, bool isReadOnly)
         {
             if (propertyName == null) throw new ArgumentNullException(nameof(propertyName));
-            PropertyName = propertyName; ReturnType = returnType ?? throw new ArgumentNullException(nameof(returnType)); DeclaringType = declaringType;
+            PropertyName = propertyName; ReturnType = returnType ?? throw new ArgumentNullException(nameof(returnType));
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null) defaultValue = Activator.CreateInstance(returnType);
             else if (defaultValue != null) defaultValue = ConvertTo(defaultValue, returnType);
             DefaultValue = defaultValue;
             DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode;
-            ValidateValue = validateValue; PropertyChanged = propertyChanged; PropertyChanging = propertyChanging;
+            ValidateValue = validateValue; PropertyChanged = propertyChanged;
             CoerceValue = coerceValue; DefaultValueCreator = defaultValueCreator; IsReadOnly = isReadOnly;
         }
 
         public string PropertyName { get; }
         public Type ReturnType { get; }
-        public Type DeclaringType { get; }
         public object DefaultValue { get; }
         public BindingMode DefaultBindingMode { get; }
         public bool IsReadOnly { get; }
         internal ValidateValueDelegate ValidateValue { get; }
         internal BindingPropertyChangedDelegate PropertyChanged { get; }
-        internal BindingPropertyChangingDelegate PropertyChanging { get; }
         internal CoerceValueDelegate CoerceValue { get; }
         internal CreateDefaultValueDelegate DefaultValueCreator { get; }
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, false);
+            => new BindableProperty(propertyName, returnType, defaultValue, defaultBindingMode, validateValue, propertyChanged, coerceValue, defaultValueCreator, false);
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, coerceValue, defaultValueCreator);
 
         public static BindablePropertyKey CreateReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue,
             BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true));
+            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, defaultValue, defaultBindingMode, validateValue, propertyChanged, coerceValue, defaultValueCreator, true));
 
         // Converts a value to the property type the way Forms does for SetValue, bindings and style setters.
         internal static object ConvertTo(object value, Type type)
@@ -156,7 +153,6 @@ namespace Xamarin.Forms
             bool same = Equals(old, value);
             slot.IsSet = true;
             if (same) { slot.Value = value; return; }
-            property.PropertyChanging?.Invoke(this, old, value);
             slot.Value = value;
             OnPropertyChanged(property.PropertyName);
             property.PropertyChanged?.Invoke(this, old, value);

@@ -62,7 +62,7 @@ namespace Xamarin.Forms
             bool ok = cur != null;
             for (int i = 0; i < parts.Length && ok; i++)
             {
-                if (mode != BindingMode.OneTime && cur is INotifyPropertyChanged npc)
+                if (cur is INotifyPropertyChanged npc)
                 {
                     string name = parts[i];
                     PropertyChangedEventHandler h = (s, e) => { if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || e.PropertyName == "Item[]") Apply(); };
@@ -73,7 +73,6 @@ namespace Xamarin.Forms
             }
             bool first = !_applied; _applied = true;
             if (mode == BindingMode.OneWayToSource) { if (first) TargetChanged(Target.GetValue(Property)); return; }
-            if (mode == BindingMode.OneTime && !first) return;
             object value;
             if (!ok) value = Property.DefaultValue;
             else

@@ -14,7 +14,6 @@ namespace Xamarin.Forms
             _isDefault = false;
             R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a);
         }
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
         Color(bool isDefault) { _isDefault = isDefault; R = G = B = A = -1; }
 
         public double R { get; }
@@ -25,8 +24,6 @@ namespace Xamarin.Forms
 
         public static Color Default => new Color(true);
 
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 

@@ -37,7 +37,6 @@ namespace Xamarin.Forms
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public Font Font { get => (Font)GetValue(FontProperty); set => SetValue(FontProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
@@ -155,10 +154,6 @@ namespace Xamarin.Forms
 
     public class Entry : InputView
     {
-        public static new readonly BindableProperty TextProperty = InputView.TextProperty;
-        public static new readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
-        public static new readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public static new readonly BindableProperty PlaceholderColorProperty = InputView.PlaceholderColorProperty;
         public static readonly BindableProperty IsPasswordProperty = Bp.Of<Entry, bool>(nameof(IsPassword), false);
         public static readonly BindableProperty FontSizeProperty = Bp.Of<Entry, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<Entry, string>(nameof(FontFamily));
@@ -168,7 +163,6 @@ namespace Xamarin.Forms
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
 
         public event EventHandler Completed;
@@ -181,10 +175,6 @@ namespace Xamarin.Forms
 
     public class Editor : InputView
     {
-        public static new readonly BindableProperty TextProperty = InputView.TextProperty;
-        public static new readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
-        public static new readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public static new readonly BindableProperty PlaceholderColorProperty = InputView.PlaceholderColorProperty;
         public static readonly BindableProperty FontSizeProperty = Bp.Of<Editor, double>(nameof(FontSize), -1d);
         public static readonly BindableProperty FontFamilyProperty = Bp.Of<Editor, string>(nameof(FontFamily));
         public static readonly BindableProperty FontAttributesProperty = Bp.Of<Editor, FontAttributes>(nameof(FontAttributes), FontAttributes.None);
@@ -192,7 +182,6 @@ namespace Xamarin.Forms
 
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public EditorAutoSizeOption AutoSize { get => (EditorAutoSizeOption)GetValue(AutoSizeProperty); set => SetValue(AutoSizeProperty, value); }
 
         public event EventHandler Completed;
@@ -202,16 +191,8 @@ namespace Xamarin.Forms
 
     public class SearchBar : InputView
     {
-        public static new readonly BindableProperty TextProperty = InputView.TextProperty;
-        public static new readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
-        public static new readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public static new readonly BindableProperty PlaceholderColorProperty = InputView.PlaceholderColorProperty;
         public static readonly BindableProperty FontSizeProperty = Bp.Of<SearchBar, double>(nameof(FontSize), -1d);
-        public static readonly BindableProperty FontFamilyProperty = Bp.Of<SearchBar, string>(nameof(FontFamily));
-        public static readonly BindableProperty CancelButtonColorProperty = Bp.Of<SearchBar, Color>(nameof(CancelButtonColor), Color.Default);
-        public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public event EventHandler SearchButtonPressed;
         // The user presses the search key.
         public void OnSearchButtonPressed() { if (IsEnabled) SearchButtonPressed?.Invoke(this, EventArgs.Empty); }

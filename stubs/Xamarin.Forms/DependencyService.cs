@@ -18,19 +18,15 @@ namespace Xamarin.Forms
         static readonly object s_lock = new object();
         static readonly List<Type> s_types = new List<Type>();
         static readonly Dictionary<Type, object> s_instances = new Dictionary<Type, object>();
-        static readonly Dictionary<Type, object> s_singletons = new Dictionary<Type, object>();
         static readonly HashSet<Assembly> s_scanned = new HashSet<Assembly>();
 
         public static void Register<T>() where T : class => Register(typeof(T));
-        // The instance answers Get<T> for this T from now on, before any registered or [assembly: Dependency] type.
-        public static void RegisterSingleton<T>(T instance) where T : class { lock (s_lock) s_singletons[typeof(T)] = instance; }
         static void Register(Type t) { lock (s_lock) if (!s_types.Contains(t)) s_types.Add(t); }
 
         public static T Get<T>() where T : class
         {
             lock (s_lock)
             {
-                if (s_singletons.TryGetValue(typeof(T), out var single)) return (T)single;
                 var impl = Find(typeof(T));
                 if (impl == null) { Scan(); impl = Find(typeof(T)); }
                 if (impl == null) return null;

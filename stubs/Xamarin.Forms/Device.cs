@@ -32,11 +32,6 @@ namespace Xamarin.Forms
                 case NamedSize.Small: return 14;
                 case NamedSize.Medium: return 17;
                 case NamedSize.Large: return 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Header: return 96;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
                 default: return targetElementType == typeof(Button) ? 14 : targetElementType == typeof(Label) ? 14 : 18;
             }
         }

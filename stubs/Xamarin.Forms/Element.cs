@@ -42,30 +42,12 @@ namespace Xamarin.Forms
                 if (_parent == value) return;
                 _parent = value;
                 SetInheritedBindingContext(this, value?.BindingContext);
-                OnParentSet();
                 if (value != null) ApplyImplicitStyles();
                 OnPropertyChanged();
             }
         }
 
-        public IList<Effect> Effects
-        {
-            get
-            {
-                if (_effects == null)
-                {
-                    _effects = new ObservableCollection<Effect>();
-                    _effects.CollectionChanged += (s, e) =>
-                    {
-                        if (e.OldItems != null) foreach (Effect x in e.OldItems) x.Detach();
-                        if (e.NewItems != null) foreach (Effect x in e.NewItems) x.Attach(this);
-                    };
-                }
-                return _effects;
-            }
-        }
-
-        protected virtual void OnParentSet() { }
+        public IList<Effect> Effects => _effects ??= new ObservableCollection<Effect>();
 
         internal void AddLogicalChild(Element child)
         {
@@ -147,26 +129,18 @@ namespace Xamarin.Forms
     public class Effect : BindableObject
     {
         internal Effect() { }
-        public Element Element { get; private set; }
-        public bool IsAttached { get; private set; }
-        public string ResolveId { get; internal set; }
-        internal void Attach(Element element) { Element = element; IsAttached = true; OnAttached(); }
-        internal void Detach() { if (!IsAttached) return; OnDetached(); IsAttached = false; Element = null; }
-        protected virtual void OnAttached() { }
-        protected virtual void OnDetached() { }
     }
 
     public class RoutingEffect : Effect
     {
-        protected internal RoutingEffect(string effectId) { ResolveId = effectId; }
+        protected internal RoutingEffect(string effectId) { }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : Attribute
     {
-        public ExportRendererAttribute(Type handler, Type target) { Handler = handler; Target = target; }
-        public Type Handler { get; }
-        public Type Target { get; }
+        // Read through CustomAttributeData by the platform (stubs/Android).
+        public ExportRendererAttribute(Type handler, Type target) { }
     }
 
     public sealed class Setter

@@ -9,12 +9,6 @@ namespace Xamarin.Forms
 
     public class GestureRecognizer : Element, IGestureRecognizer { }
 
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter) { Parameter = parameter; }
-        public object Parameter { get; }
-    }
-
     public sealed class TapGestureRecognizer : GestureRecognizer
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
@@ -27,15 +21,14 @@ namespace Xamarin.Forms
         public void SendTapped(View sender)
         {
             if (Command?.CanExecute(null) == true) Command.Execute(null);
-            Tapped?.Invoke(sender, new TappedEventArgs(null));
+            Tapped?.Invoke(sender, EventArgs.Empty);
         }
     }
 
     public class PanUpdatedEventArgs : EventArgs
     {
-        public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx, double totaly) { StatusType = type; GestureId = gestureId; TotalX = totalx; TotalY = totaly; }
+        public PanUpdatedEventArgs(GestureStatus type, double totalx, double totaly) { StatusType = type; TotalX = totalx; TotalY = totaly; }
         public GestureStatus StatusType { get; }
-        public int GestureId { get; }
         public double TotalX { get; }
         public double TotalY { get; }
     }
@@ -44,7 +37,7 @@ namespace Xamarin.Forms
     {
         public event EventHandler<PanUpdatedEventArgs> PanUpdated;
         // The user drags the view: Started, Running with the distance so far, Completed.
-        public void SendPan(Element sender, GestureStatus status, double totalX, double totalY) => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, 1, totalX, totalY));
+        public void SendPan(Element sender, GestureStatus status, double totalX, double totalY) => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, totalX, totalY));
     }
 
     public class PinchGestureUpdatedEventArgs : EventArgs

@@ -46,8 +46,6 @@ namespace Xamarin.Forms
 
         internal virtual void RemoveChild(Element child) => RemoveLogicalChild(child);
 
-        public void ForceLayout() { if (Width >= 0) LayoutContent(); }
-
         internal override void LayoutContent()
         {
             var p = Padding;
@@ -180,11 +178,9 @@ namespace Xamarin.Forms
     public class Frame : ContentView
     {
         public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(nameof(HasShadow), typeof(bool), typeof(Frame), true);
-        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1.0f);
         internal override Thickness DefaultPadding => new Thickness(20);
         public bool HasShadow { get => (bool)GetValue(HasShadowProperty); set => SetValue(HasShadowProperty, value); }
-        public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
 

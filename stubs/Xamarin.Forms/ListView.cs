@@ -19,10 +19,6 @@ namespace Xamarin.Forms
     public abstract class Cell : Element
     {
         internal const int DefaultCellHeight = 40;
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public event EventHandler Tapped;
-        internal void SendTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }
 
     public class ViewCell : Cell
@@ -68,18 +64,11 @@ namespace Xamarin.Forms
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
+        public SelectedItemChangedEventArgs(object selectedItem) { SelectedItem = selectedItem; }
         public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
-    public class ItemTappedEventArgs : EventArgs
-    {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public object Group { get; }
-        public object Item { get; }
-        public int ItemIndex { get; }
-    }
+    public class ItemTappedEventArgs : EventArgs { }
 
     public class ListView : ItemsView<Cell>
     {
@@ -90,7 +79,7 @@ namespace Xamarin.Forms
         public ListView(ListViewCachingStrategy strategy) { }
 
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, n == null ? -1 : ((ListView)b)._items.IndexOf(n))));
+            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
 
@@ -100,7 +89,6 @@ namespace Xamarin.Forms
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler Refreshing;
 
         // One cell per item, made from ItemTemplate (or its selector) with the item as BindingContext.
         public IReadOnlyList<Cell> TemplatedItems => _cells;
@@ -122,18 +110,17 @@ namespace Xamarin.Forms
             return cell;
         }
 
-        // The user taps row `index`: it becomes the SelectedItem (ItemSelected), then the cell's Tapped and ItemTapped fire.
+        // The user taps row `index`: it becomes the SelectedItem (ItemSelected), then ItemTapped fires.
         public void NotifyRowTapped(int index)
         {
             if (index < 0 || index >= _cells.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            if (!IsEnabled || !_cells[index].IsEnabled) return;
+            if (!IsEnabled) return;
             var item = _items[index];
             SelectedItem = item;
-            _cells[index].SendTapped();
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs());
         }
 
-        public void BeginRefresh() { IsRefreshing = true; Refreshing?.Invoke(this, EventArgs.Empty); }
+        public void BeginRefresh() => IsRefreshing = true;
         public void EndRefresh() => IsRefreshing = false;
 
         internal override Size IntrinsicSize(double w)

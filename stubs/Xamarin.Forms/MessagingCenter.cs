@@ -26,9 +26,6 @@ namespace Xamarin.Forms
         public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
             => InnerUnsubscribe(message, typeof(TSender), typeof(TArgs), subscriber);
 
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-            => InnerUnsubscribe(message, typeof(TSender), null, subscriber);
-
         static void InnerSend(string message, Type senderType, Type argType, object sender, object args)
         {
             if (message == null) throw new ArgumentNullException(nameof(message));

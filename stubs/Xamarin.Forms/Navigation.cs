@@ -15,8 +15,6 @@ namespace Xamarin.Forms
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
@@ -47,8 +45,6 @@ namespace Xamarin.Forms
             App.PopModal(page);
             return Task.FromResult(page);
         }
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Required.PopToRootAsync(animated);
         public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);

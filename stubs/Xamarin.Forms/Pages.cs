@@ -17,9 +17,6 @@ namespace Xamarin.Forms
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public string BackgroundImage { get; set; }
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
         // Pages shown inside this one (the current page of a NavigationPage, flyout and detail of a FlyoutPage).
         internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
         internal bool HasAppeared => _appeared;
@@ -29,7 +26,6 @@ namespace Xamarin.Forms
             if (_appeared) return;
             _appeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             foreach (var p in ShownChildren.ToList()) p.SendAppearing();
             FindApplication()?.OnPageAppearing(this);
         }
@@ -40,8 +36,6 @@ namespace Xamarin.Forms
             _appeared = false;
             foreach (var p in ShownChildren.ToList()) p.SendDisappearing();
             OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
-            FindApplication()?.OnPageDisappearing(this);
         }
 
         Application FindApplication() => Ancestors().OfType<Application>().FirstOrDefault() ?? Application.Current;
@@ -184,7 +178,6 @@ namespace Xamarin.Forms
             Show(old, page);
         }
 
-        public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) { Push(page); return Task.CompletedTask; }
 
         public Task<Page> PopAsync() => PopAsync(true);
@@ -196,18 +189,6 @@ namespace Xamarin.Forms
             Show(page, _stack[_stack.Count - 1]);
             RemoveLogicalChild(page);
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count <= 1) return Task.CompletedTask;
-            var old = CurrentPage;
-            var removed = _stack.Skip(1).ToList();
-            _stack.RemoveRange(1, _stack.Count - 1);
-            Show(old, _stack[0]);
-            foreach (var p in removed) RemoveLogicalChild(p);
-            return Task.CompletedTask;
         }
 
         internal void InsertPageBefore(Page page, Page before)
@@ -241,8 +222,6 @@ namespace Xamarin.Forms
         Page _flyout, _detail;
         public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay);
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(FlyoutPage), true);
-        public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
 
         public Page Flyout { get => _flyout; set => Replace(ref _flyout, value, true); }
         public Page Detail { get => _detail; set => Replace(ref _detail, value, false); }

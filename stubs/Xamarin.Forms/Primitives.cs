@@ -20,8 +20,6 @@ namespace Xamarin.Forms
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
         public override string ToString() => $"{Left},{Top},{Right},{Bottom}";
         internal static Thickness Parse(string s)
         {
@@ -38,8 +36,7 @@ namespace Xamarin.Forms
 
     public struct CornerRadius : IEquatable<CornerRadius>
     {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
-        public CornerRadius(double topLeft, double topRight, double bottomLeft, double bottomRight) { TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight; }
+        public CornerRadius(double uniformRadius) { TopLeft = TopRight = BottomLeft = BottomRight = uniformRadius; }
         public double TopLeft { get; }
         public double TopRight { get; }
         public double BottomLeft { get; }
@@ -48,8 +45,6 @@ namespace Xamarin.Forms
         public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
         public override bool Equals(object obj) => obj is CornerRadius c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
-        public static bool operator ==(CornerRadius a, CornerRadius b) => a.Equals(b);
-        public static bool operator !=(CornerRadius a, CornerRadius b) => !a.Equals(b);
     }
 
     public enum LayoutAlignment { Start, Center, End, Fill }
@@ -74,14 +69,11 @@ namespace Xamarin.Forms
 
     public struct Point : IEquatable<Point>
     {
-        public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
-        public static bool operator ==(Point a, Point b) => a.Equals(b);
-        public static bool operator !=(Point a, Point b) => !a.Equals(b);
     }
 
     public struct Size : IEquatable<Size>
@@ -92,8 +84,6 @@ namespace Xamarin.Forms
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
-        public static bool operator ==(Size a, Size b) => a.Equals(b);
-        public static bool operator !=(Size a, Size b) => !a.Equals(b);
         public override string ToString() => $"{{Width={Width} Height={Height}}}";
     }
 
@@ -107,8 +97,6 @@ namespace Xamarin.Forms
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
-        public static bool operator ==(Rectangle a, Rectangle b) => a.Equals(b);
-        public static bool operator !=(Rectangle a, Rectangle b) => !a.Equals(b);
         public override string ToString() => $"{{X={X} Y={Y} Width={Width} Height={Height}}}";
     }
 
@@ -151,17 +139,17 @@ namespace Xamarin.Forms
     }
 
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
+    public enum NamedSize { Default, Micro, Small, Medium, Large }
     public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, TailTruncation }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
+    public enum ScrollOrientation { Vertical, Horizontal }
     public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-    public enum GestureStatus { Started = 0, Running = 1, Completed = 2, Canceled = 3 }
+    public enum TargetIdiom { Unsupported, Phone, Tablet }
+    public enum GestureStatus { Started = 0, Running = 1, Completed = 2 }
     public enum EditorAutoSizeOption { Disabled = 0, TextChanges = 1 }
-    public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-    [Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, SizeProportional = 12, All = ~0 }
-    public enum WebNavigationEvent { Back = 1, Forward = 2, NewPage = 3, Refresh = 4 }
-    public enum WebNavigationResult { Success = 1, Cancel = 2, Timeout = 3, Failure = 4 }
+    public enum ListViewCachingStrategy { RecycleElement = 1 }
+    [Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, All = ~0 }
+    public enum WebNavigationEvent { NewPage = 3 }
+    public enum WebNavigationResult { Success = 1 }
 }

@@ -38,10 +38,7 @@ namespace Xamarin.Forms
         public virtual Func<CancellationToken, Task<Stream>> Stream { get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty); set => SetValue(StreamProperty, value); }
     }
 
-    public abstract class WebViewSource : BindableObject
-    {
-        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
-    }
+    public abstract class WebViewSource : BindableObject { }
 
     public class UrlWebViewSource : WebViewSource
     {
@@ -59,21 +56,20 @@ namespace Xamarin.Forms
 
     public class WebNavigationEventArgs : EventArgs
     {
-        protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) { NavigationEvent = navigationEvent; Source = source; Url = url; }
-        public WebNavigationEvent NavigationEvent { get; }
+        protected WebNavigationEventArgs(WebViewSource source, string url) { Source = source; Url = url; }
         public WebViewSource Source { get; }
         public string Url { get; }
     }
 
     public class WebNavigatingEventArgs : WebNavigationEventArgs
     {
-        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
+        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(source, url) { }
         public bool Cancel { get; set; }
     }
 
     public class WebNavigatedEventArgs : WebNavigationEventArgs
     {
-        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url) { Result = result; }
+        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(source, url) { Result = result; }
         public WebNavigationResult Result { get; }
     }
 
@@ -86,9 +82,8 @@ namespace Xamarin.Forms
     public class WebView : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView), null);
-        public static readonly BindableProperty CanGoBackProperty = BindableProperty.Create(nameof(CanGoBack), typeof(bool), typeof(WebView), false);
+        public static readonly BindableProperty CanGoBackProperty = BindableProperty.Create("CanGoBack", typeof(bool), typeof(WebView), false);
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public bool CanGoBack { get => (bool)GetValue(CanGoBackProperty); set => SetValue(CanGoBackProperty, value); }
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;

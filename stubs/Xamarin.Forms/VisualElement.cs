@@ -6,15 +6,14 @@ using System.Collections.Specialized;
 
 namespace Xamarin.Forms
 {
-    public interface IAnimatable { void BatchBegin(); void BatchCommit(); }
+    public interface IAnimatable { }
 
     [Flags] public enum MeasureFlags { None = 0, IncludeMargins = 1 }
 
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
+        public FocusEventArgs(bool isFocused) { IsFocused = isFocused; }
         public bool IsFocused { get; }
-        public VisualElement VisualElement { get; }
     }
 
     public class VisualElement : NavigableElement, IAnimatable
@@ -68,9 +67,6 @@ namespace Xamarin.Forms
         public event EventHandler<FocusEventArgs> Unfocused;
         public event EventHandler SizeChanged;
 
-        public void BatchBegin() { }
-        public void BatchCommit() { }
-
         public bool Focus()
         {
             if (!IsEnabled || !IsVisible) return false;
@@ -84,8 +80,8 @@ namespace Xamarin.Forms
 
         void OnIsFocusedChanged(bool focused)
         {
-            if (focused) { s_focused = this; Focused?.Invoke(this, new FocusEventArgs(this, true)); }
-            else { if (s_focused == this) s_focused = null; Unfocused?.Invoke(this, new FocusEventArgs(this, false)); }
+            if (focused) { s_focused = this; Focused?.Invoke(this, new FocusEventArgs(true)); }
+            else { if (s_focused == this) s_focused = null; Unfocused?.Invoke(this, new FocusEventArgs(false)); }
         }
 
         public void Layout(Rectangle bounds)
