@@ -1,10 +1,10 @@
 // Stand-in for Mono.Android: Android.App (Activity with its lifecycle, Application.Context, dialogs, the manifest attributes)
 // and the device side the runner and the tests drive:
-//   Android.App.DeviceHost: DataDirectory (app data: FilesDir, CacheDir, databases, external files), AssetsDirectory,
+//   Android.App.DeviceHost: DataDirectory (app data: FilesDir, databases, external files), AssetsDirectory,
 //   PackageName, PackageManager, Resources (DisplayMetrics), Launch<T>(Intent),
-//   DeliverNewIntent, DeliverActivityResult, Toasts, OpenDialogs, StartedActivities (intent, request code; -1 = no result),
+//   DeliverNewIntent, Toasts, OpenDialogs, StartedActivities (intent, request code; -1 = no result),
 //   GrantedPermissions / PermissionAnswers (runtime permissions), AndroidId.
-//   AlertDialog (and the date/time picker dialogs) have the stand-in members Title, Message, ContentView, ButtonTexts, Press(text).
+//   AlertDialog (and the date/time picker dialogs) have the stand-in members Title, Message, ButtonTexts, Press(text).
 // Touch the UI state only on the UI thread (Xamarin.Forms.Internals.MainLoop.Invoke).
 using System;
 using System.Collections.Generic;
@@ -20,13 +20,11 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
-        public string Label { get; set; }
-        public bool MainLauncher { get; set; }
         public string Theme { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public LaunchMode LaunchMode { get; set; }
@@ -36,8 +34,7 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
-        public IntentFilterAttribute(string[] actions) { Actions = actions; }
-        public string[] Actions { get; }
+        public IntentFilterAttribute(string[] actions) { }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string[] DataSchemes { get; set; }
@@ -50,18 +47,13 @@ namespace Android.App
         public static Context Context { get; } = new Application();
     }
 
-    /// <summary>An activity: its intent, window, content view and lifecycle callbacks (called by DeviceHost).</summary>
+    /// <summary>An activity: its intent, window and lifecycle callbacks (called by DeviceHost).</summary>
     public class Activity : Context
     {
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
-        /// <summary>Stand-in: the view given to SetContentView.</summary>
-        public View ContentView { get; private set; }
-        public bool IsFinishing { get; private set; }
-        public bool IsDestroyed { get; private set; }
 
-        public void SetContentView(View view) => ContentView = view;
-        public void Finish() => IsFinishing = true;
+        public void Finish() { }
         public void FinishAffinity() => Finish();
         public View CurrentFocus => View.Focused;
 
@@ -76,16 +68,11 @@ namespace Android.App
             for (int i = 0; i < permissions.Length; i++) if (results[i] == Permission.Granted) DeviceHost.GrantedPermissions.Add(permissions[i]);
             Xamarin.Forms.Internals.MainLoop.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
-        /// <summary>The back key (device side); by default the activity finishes.</summary>
-        public virtual void OnBackPressed() => Finish();
         public void StartActivityForResult(Intent intent, int requestCode) => DeviceHost.StartedActivities.Add((intent, requestCode));
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
-        protected internal virtual void OnResume() { }
-        protected internal virtual void OnPause() { }
-        protected internal virtual void OnStop() { }
-        protected internal virtual void OnDestroy() => IsDestroyed = true;
+        protected internal virtual void OnDestroy() { }
         protected internal virtual void OnNewIntent(Intent intent) { }
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
@@ -94,8 +81,7 @@ namespace Android.App
     /// <summary>A dialog window; shown alert dialogs are listed in DeviceHost.OpenDialogs until dismissed or hidden.</summary>
     public class Dialog : Java.Lang.Object
     {
-        public Dialog(Context context) { Context = context; }
-        public Context Context { get; }
+        public Dialog(Context context) { }
         public Window Window { get; } = new Window();
         public bool IsShowing { get; private set; }
         public event EventHandler DismissEvent;
@@ -130,14 +116,9 @@ namespace Android.App
 
         public string Title { get; private set; }
         public string Message { get; private set; }
-        public bool Cancelable { get; private set; } = true;
-        /// <summary>Stand-in: the view given to the builder's SetView (fields the user types into).</summary>
-        public View ContentView { get; private set; }
         /// <summary>Stand-in: the texts of the buttons (positive, negative, neutral).</summary>
         public IReadOnlyList<string> ButtonTexts => buttons.Values.Select(b => b.Key).ToList();
 
-        public void SetTitle(string title) => Title = title;
-        public void SetMessage(string message) => Message = message;
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Positive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Negative, text, handler);
         public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(Neutral, text, handler);
@@ -149,7 +130,7 @@ namespace Android.App
         {
             var button = buttons.FirstOrDefault(b => b.Value.Key == text);
             if (button.Value.Key == null) throw new ArgumentException("No button \"" + text + "\" in the dialog");
-            button.Value.Value?.Invoke(this, new DialogClickEventArgs(button.Key));
+            button.Value.Value?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
         }
 
@@ -158,53 +139,41 @@ namespace Android.App
             readonly AlertDialog dialog;
             public Builder(Context context) { dialog = new AlertDialog(context); }
             public Builder SetTitle(string title) { dialog.Title = title; return this; }
-            public Builder SetMessage(string message) { dialog.Message = message; return this; }
-            public Builder SetView(View view) { dialog.ContentView = view; return this; }
-            public Builder SetCancelable(bool cancelable) { dialog.Cancelable = cancelable; return this; }
+            public Builder SetView(View view) => this;
+            public Builder SetCancelable(bool cancelable) => this;
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton2(text, handler); return this; }
             public AlertDialog Create() => dialog;
-            public AlertDialog Show() { dialog.Show(); return dialog; }
         }
     }
 
-    /// <summary>Picks a date: "OK" hands the picker's date to the callback. Device side: DatePicker.UpdateDate, then Press.</summary>
+    /// <summary>Picks a date: "OK" calls the callback. Device side: DatePicker.UpdateDate, then Press.</summary>
     public class DatePickerDialog : AlertDialog
     {
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
         {
             DatePicker = new DatePicker(context);
             DatePicker.UpdateDate(year, monthOfYear, dayOfMonth);
-            SetButton("OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth)));
+            SetButton("OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs()));
             SetButton2("Cancel", null);
         }
         public DatePicker DatePicker { get; }
-        public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
 
-        public class DateSetEventArgs : EventArgs
-        {
-            public DateSetEventArgs(int year, int monthOfYear, int dayOfMonth) { Year = year; MonthOfYear = monthOfYear; DayOfMonth = dayOfMonth; }
-            public int Year { get; }
-            public int MonthOfYear { get; }
-            public int DayOfMonth { get; }
-            public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
-        }
+        public class DateSetEventArgs : EventArgs { }
     }
 
-    /// <summary>Picks a time: "OK" hands the chosen time to the callback. Device side: UpdateTime, then Press.</summary>
+    /// <summary>Picks a time: "OK" hands the chosen time to the callback. Device side: Press.</summary>
     public class TimePickerDialog : AlertDialog
     {
         public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base(context)
         {
-            UpdateTime(hourOfDay, minute);
-            Is24HourView = is24HourView;
+            HourOfDay = hourOfDay;
+            Minute = minute;
             SetButton("OK", (s, e) => callBack?.Invoke(this, new TimeSetEventArgs(HourOfDay, Minute)));
             SetButton2("Cancel", null);
         }
         public int HourOfDay { get; private set; }
         public int Minute { get; private set; }
-        public bool Is24HourView { get; }
-        public void UpdateTime(int hourOfDay, int minuteOfHour) { HourOfDay = hourOfDay; Minute = minuteOfHour; }
 
         public class TimeSetEventArgs : EventArgs
         {
@@ -241,7 +210,7 @@ namespace Android.App
         public static List<AlertDialog> OpenDialogs { get; } = new List<AlertDialog>();
         public static List<(Intent Intent, int RequestCode)> StartedActivities { get; } = new List<(Intent, int)>();
 
-        /// <summary>Starts an activity on the UI thread: Intent set, then OnCreate(null), OnStart(), OnResume().</summary>
+        /// <summary>Starts an activity on the UI thread: Intent set, then OnCreate(null), OnStart().</summary>
         public static T Launch<T>(Intent intent) where T : Activity, new()
         {
             Xamarin.Forms.Internals.MainLoop.Start();
@@ -250,7 +219,6 @@ namespace Android.App
                 var activity = new T { Intent = intent };
                 activity.OnCreate(null);
                 activity.OnStart();
-                activity.OnResume();
                 return activity;
             });
         }
@@ -258,9 +226,5 @@ namespace Android.App
         /// <summary>Hands a running (single-instance) activity a new intent: OnNewIntent on the UI thread.</summary>
         public static void DeliverNewIntent(Activity activity, Intent intent) =>
             Xamarin.Forms.Internals.MainLoop.Invoke(() => activity.OnNewIntent(intent));
-
-        /// <summary>Answers a StartActivityForResult: OnActivityResult on the UI thread.</summary>
-        public static void DeliverActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) =>
-            Xamarin.Forms.Internals.MainLoop.Invoke(() => activity.OnActivityResult(requestCode, resultCode, data));
     }
 }

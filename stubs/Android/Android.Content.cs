@@ -29,7 +29,6 @@ namespace Android.Content
             return new Java.IO.File(path);
         }
         public Java.IO.File FilesDir => Dir("files");
-        public Java.IO.File CacheDir => Dir("cache");
         public Java.IO.File GetExternalFilesDir(string type) => type == null ? Dir("external", "files") : Dir("external", "files", type);
         public Java.IO.File GetDatabasePath(string name) => new Java.IO.File(Path.Combine(Dir("databases").AbsolutePath, name));
 
@@ -46,15 +45,13 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, ClearTop = 67108864, NewTask = 268435456 }
+    public enum ActivityFlags { GrantReadUriPermission = 1 }
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
     }
 
-    /// <summary>An intent: action, data, type, categories and extras.</summary>
+    /// <summary>An intent: action, data, type and extras.</summary>
     public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionView = "android.intent.action.VIEW";
@@ -67,10 +64,8 @@ namespace Android.Content
         public const string CategoryOpenable = "android.intent.category.OPENABLE";
         public const string ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
         public const string ExtraIntent = "android.intent.extra.INTENT";
-        public const string ExtraTitle = "android.intent.extra.TITLE";
 
         Bundle extras;
-        readonly List<string> categories = new List<string>();
 
         public Intent() { }
         public Intent(string action) { Action = action; }
@@ -81,26 +76,21 @@ namespace Android.Content
         public string DataString => Data?.ToString();
         public string Scheme => Data?.Scheme;
         public string Type { get; private set; }
-        public ICollection<string> Categories => categories;
         /// <summary>The extras, or null when there are none (as on Android).</summary>
         public Bundle Extras => extras == null || extras.IsEmpty ? null : extras;
         Bundle Bag => extras ??= new Bundle();
 
-        public Intent AddCategory(string category) { if (!categories.Contains(category)) categories.Add(category); return this; }
+        public Intent AddCategory(string category) => this;
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
-        public ActivityFlags Flags { get; private set; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
         public Intent PutExtra(string name, string value) { Bag.PutString(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Bag.PutParcelable(name, value); return this; }
         public Intent PutExtra(string name, IParcelable[] value) { Bag.PutParcelableArray(name, value); return this; }
         public string GetStringExtra(string name) => extras?.GetString(name);
-        public IParcelable GetParcelableExtra(string name) => extras?.GetValue(name) as IParcelable;
-        public IParcelable[] GetParcelableArrayExtra(string name) => extras?.GetValue(name) as IParcelable[];
 
         public static Intent CreateChooser(Intent target, string title) =>
-            new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+            new Intent(ActionChooser).PutExtra(ExtraIntent, target);
     }
 
     /// <summary>Opens the data behind a uri: file:///path, and content://authority/path as the file at /path (the sharing app's file provider).</summary>
@@ -119,10 +109,10 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    [Flags] public enum ApplicationInfoFlags { System = 1, Debuggable = 2 }
-    [Flags] public enum ConfigChanges { Orientation = 128, ScreenLayout = 256, ScreenSize = 1024 }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    [Flags] public enum ApplicationInfoFlags { Debuggable = 2 }
+    [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
+    public enum LaunchMode { SingleInstance = 3 }
+    public enum ScreenOrientation { Portrait = 1 }
     public enum Permission { Denied = -1, Granted = 0 }
     [Flags] public enum PackageInfoFlags { Signatures = 64, SigningCertificates = 134217728 }
 
@@ -147,7 +137,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
         public IList<Signature> Signatures { get; internal set; }
         public SigningInfo SigningInfo { get; internal set; }
     }
@@ -169,7 +158,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             Check(packageName);
-            var info = new PackageInfo { PackageName = packageName };
+            var info = new PackageInfo();
             if (flags.HasFlag(PackageInfoFlags.Signatures)) info.Signatures = Signatures.ToArray();
             if (flags.HasFlag(PackageInfoFlags.SigningCertificates)) info.SigningInfo = new SigningInfo(Signatures.ToArray());
             return info;
@@ -187,12 +176,6 @@ namespace Android.Content.Res
     {
         internal string PathOf(string fileName) =>
             DeviceHost.AssetsDirectory == null ? null : Path.Combine(DeviceHost.AssetsDirectory, fileName);
-        public Stream Open(string fileName)
-        {
-            var path = PathOf(fileName);
-            if (path == null || !File.Exists(path)) throw new FileNotFoundException(fileName);
-            return File.OpenRead(path);
-        }
     }
 
     /// <summary>Resources: identifiers of the framework dimensions and their values, scaled by the display density.</summary>

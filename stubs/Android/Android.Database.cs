@@ -48,7 +48,6 @@ namespace Android.Database.Sqlite
 
         public string DatabaseName { get; }
         public SQLiteDatabase WritableDatabase => Open();
-        public SQLiteDatabase ReadableDatabase => Open();
 
         SQLiteDatabase Open()
         {
@@ -67,13 +66,11 @@ namespace Android.Database.Sqlite
                 }
                 finally { db.EndTransaction(); }
             }
-            OnOpen(db);
             return database = db;
         }
 
         public abstract void OnCreate(SQLiteDatabase db);
         public abstract void OnUpgrade(SQLiteDatabase db, int oldVersion, int newVersion);
-        public virtual void OnOpen(SQLiteDatabase db) { }
         public void Close() { database?.Close(); database = null; }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Mono.Android: Android.Graphics (Color, Typeface, Bitmap), Android.Graphics.Drawables (the drawables keep their
-// colour, stroke and corner radius), Android.Text (SpannableString with real spans, input types), Android.Text.Method and
+// Stand-in for Mono.Android: Android.Graphics (Color, Typeface, Bitmap), Android.Graphics.Drawables, Android.Text (SpannableString with real spans, input types), Android.Text.Method and
 // Android.Util (DisplayMetrics of the device: density 2.625 by default, settable; TypedValue unit conversion).
 using System;
 using System.Collections;
@@ -14,20 +13,12 @@ namespace Android.Graphics
     public struct Color
     {
         readonly int argb;
-        public Color(int argb) { this.argb = argb; }
         public Color(byte r, byte g, byte b, byte a = 255) { argb = (a << 24) | (r << 16) | (g << 8) | b; }
-
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
-        public int ToArgb() => argb;
 
         public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
         public static Color Red => new Color(255, 0, 0);
         public static Color LightGray => new Color(211, 211, 211);
-        public static Color Transparent => new Color(0);
 
         public static implicit operator int(Color color) => color.argb;
         public override string ToString() => "#" + ((uint)argb).ToString("X8");
@@ -35,28 +26,23 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        public Typeface Typeface { get; private set; }
         public float TextSize { get; set; }
-        public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
+        public Typeface SetTypeface(Typeface typeface) => typeface;
     }
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
-    /// <summary>A font: the asset it was loaded from and its style.</summary>
+    /// <summary>A font loaded from an asset.</summary>
     public class Typeface : Java.Lang.Object
     {
-        public string AssetPath { get; private set; }
-        public TypefaceStyle Style { get; private set; }
-
         public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path)
         {
             var file = mgr.PathOf(path);
             if (file == null || !System.IO.File.Exists(file)) throw new Java.Lang.RuntimeException("Font asset not found " + path);
-            return new Typeface { AssetPath = path };
+            return new Typeface();
         }
 
-        public static Typeface Create(Typeface family, TypefaceStyle style) =>
-            new Typeface { AssetPath = family?.AssetPath, Style = style };
+        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface();
     }
 }
 
@@ -69,46 +55,28 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable(Color color) { Color = color; }
-        public Color Color { get; }
+        public ColorDrawable(Color color) { }
     }
 
-    /// <summary>A shape drawable: fill colour, stroke (width, colour, dashes) and corner radius.</summary>
+    /// <summary>A shape drawable; nothing reads its fill, stroke or corner radius back, so they are not kept.</summary>
     public class GradientDrawable : Drawable
     {
-        public int Color { get; private set; }
-        public int StrokeWidth { get; private set; }
-        public Color StrokeColor { get; private set; }
-        public float DashWidth { get; private set; }
-        public float DashGap { get; private set; }
-        public float CornerRadius { get; private set; }
-
-        public void SetColor(int argb) => Color = argb;
-        public void SetStroke(int width, Color color) => SetStroke(width, color, 0, 0);
-        public void SetStroke(int width, Color color, float dashWidth, float dashGap)
-        {
-            StrokeWidth = width; StrokeColor = color; DashWidth = dashWidth; DashGap = dashGap;
-        }
-        public void SetCornerRadius(float radius) => CornerRadius = radius;
+        public void SetColor(int argb) { }
+        public void SetStroke(int width, Color color) { }
+        public void SetStroke(int width, Color color, float dashWidth, float dashGap) { }
+        public void SetCornerRadius(float radius) { }
     }
 }
 
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, TextVariationEmailAddress = 32, TextVariationPassword = 128, TextFlagMultiLine = 131072 }
+    public enum InputTypes { Null = 0, ClassText = 1, TextVariationPassword = 128, TextFlagMultiLine = 131072 }
 
     [Flags]
-    public enum SpanTypes { InclusiveExclusive = 17, InclusiveInclusive = 18, ExclusiveExclusive = 33, ExclusiveInclusive = 34 }
+    public enum SpanTypes { InclusiveExclusive = 17 }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after) { Text = text; Start = start; BeforeCount = before; AfterCount = after; }
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
-    }
+    public class TextChangedEventArgs : EventArgs { }
 
     /// <summary>Text with markup objects (spans) over ranges of it.</summary>
     public class SpannableString : Java.Lang.Object, Java.Lang.ICharSequence
@@ -140,8 +108,6 @@ namespace Android.Text
         public Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class kind) =>
             spans.Where(s => s.Start <= end && s.End >= start && (kind == null || kind.Type.IsInstanceOfType(s.What))).Select(s => s.What).ToArray();
 
-        public int Length() => text.Length;
-        public char CharAt(int index) => text[index];
         public IEnumerator<char> GetEnumerator() => text.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => text;
@@ -176,9 +142,9 @@ namespace Android.Text.Method
 
 namespace Android.Util
 {
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
+    public enum ComplexUnitType { Dip = 1, Sp = 2, Pt = 3 }
 
-    public enum DisplayMetricsDensity { Low = 120, Medium = 160, High = 240, Xhigh = 320, D420 = 420, Xxhigh = 480 }
+    public enum DisplayMetricsDensity { D420 = 420 }
 
     /// <summary>The display of the device (device side: all settable). Defaults: 1080x1920 px at 420 dpi (density 2.625).</summary>
     public class DisplayMetrics : Java.Lang.Object
@@ -200,8 +166,6 @@ namespace Android.Util
                 case ComplexUnitType.Dip: return value * metrics.Density;
                 case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
                 case ComplexUnitType.Pt: return value * metrics.Xdpi / 72f;
-                case ComplexUnitType.In: return value * metrics.Xdpi;
-                case ComplexUnitType.Mm: return value * metrics.Xdpi / 25.4f;
                 default: return value;
             }
         }

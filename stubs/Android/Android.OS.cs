@@ -8,7 +8,7 @@ namespace Android.OS
 {
     public interface IParcelable { }
 
-    public enum BuildVersionCodes { P = 28, Q = 29, R = 30, S = 31, SV2 = 32, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { Tiramisu = 33 }
 
     public static class Build
     {
@@ -39,21 +39,16 @@ namespace Android.OS
         internal object GetValue(string key) => values.TryGetValue(key, out var v) ? v : null;
     }
 
-    /// <summary>android.os.Message: SendToTarget hands it to the handler that obtained it.</summary>
+    /// <summary>android.os.Message (no handler here obtains one, so SendToTarget has no one to hand it to).</summary>
     public class Message : Java.Lang.Object
     {
-        internal Action<Message> Target { get; set; }
-        public int What { get; set; }
         public Java.Lang.Object Obj { get; set; }
-        public static Message Obtain() => new Message();
-        public void SendToTarget() => Target?.Invoke(this);
+        public void SendToTarget() { }
     }
 
     public static class StrictMode
     {
-        static VmPolicy current = new VmPolicy();
-        public static void SetVmPolicy(VmPolicy policy) => current = policy;
-        public static VmPolicy GetVmPolicy() => current;
+        public static void SetVmPolicy(VmPolicy policy) { }
 
         public sealed class VmPolicy : Java.Lang.Object
         {
@@ -124,17 +119,6 @@ namespace Android.Net
         public string Scheme => SchemeEnd < 0 ? null : text.Substring(0, SchemeEnd);
         public string SchemeSpecificPart => Decode(EncodedSsp);
         public string Fragment => FragmentStart < 0 ? null : Decode(text.Substring(FragmentStart + 1));
-        public string Host
-        {
-            get
-            {
-                var a = EncodedAuthority;
-                if (a == null) return null;
-                a = a.Substring(a.LastIndexOf('@') + 1);
-                int colon = a.LastIndexOf(':');
-                return Decode(colon < 0 ? a : a.Substring(0, colon));
-            }
-        }
         public string Path
         {
             get
@@ -156,9 +140,7 @@ namespace Android.Net.Http
     public class SslError : Java.Lang.Object
     {
         public const int SslUntrusted = 3;
-        public SslError(int error, string url) { PrimaryError = error; Url = url; }
-        public int PrimaryError { get; }
-        public string Url { get; }
+        public SslError(int error, string url) { }
     }
 }
 

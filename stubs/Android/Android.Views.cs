@@ -1,6 +1,5 @@
 // Stand-in for Mono.Android: Android.Views (View and ViewGroup holding their state and children, touch dispatch with
-// interception, focus, clicks, layout bounds; MotionEvent; Window). Device side: View.PerformClick(), View.RequestFocus(),
-// ViewGroup.DispatchTouchEvent(MotionEvent.Obtain(...)).
+// interception, focus, clicks, layout bounds; MotionEvent; Window). Device side: View.PerformClick(), View.RequestFocus().
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -13,16 +12,16 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80,
+        CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80,
         Start = 8388611, End = 8388613
     }
 
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum SoftInput { StateUnspecified = 0, StateHidden = 2, StateVisible = 4, AdjustResize = 16 }
+    public enum SoftInput { StateHidden = 2, StateVisible = 4 }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Mask = 255 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Mask = 255 }
 
     public interface IViewParent
     {
@@ -39,24 +38,19 @@ namespace Android.Views
         public float GetX() => x;
         public float GetY() => y;
         public void OffsetLocation(float deltaX, float deltaY) { x += deltaX; y += deltaY; }
-
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action, x = x, y = y, RawX = x, RawY = y };
         internal MotionEvent Copy() => new MotionEvent { Action = Action, x = x, y = y, RawX = RawX, RawY = RawY };
     }
 
     [Flags]
-    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, Secure = 8192 }
+    public enum WindowManagerFlags { Fullscreen = 1024 }
 
+    /// <summary>A window; nothing reads back its soft-input mode, flags or status bar colour, so they are not kept.</summary>
     public class Window : Java.Lang.Object
     {
-        public SoftInput SoftInputMode { get; private set; }
-        public WindowManagerFlags Flags { get; private set; }
-        public Color StatusBarColor { get; private set; }
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetStatusBarColor(Color color) => StatusBarColor = color;
+        public void SetSoftInputMode(SoftInput mode) { }
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetStatusBarColor(Color color) { }
     }
 
     /// <summary>A view: its properties, bounds, focus, clicks and touches.</summary>
@@ -78,23 +72,15 @@ namespace Android.Views
         public string ContentDescription { get; set; }
         public Drawable Background { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public int ScrollX { get; set; }
         public int ScrollY { get; set; }
-        public int MinimumHeight { get; private set; }
-        public GravityFlags ForegroundGravity { get; private set; }
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
         public bool Clickable { get; set; }
-        public bool IsFocused => focused == this;
 
         public void SetBackground(Drawable background) => Background = background;
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
-        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-        public void SetForegroundGravity(GravityFlags gravity) => ForegroundGravity = gravity;
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void ScrollBy(int x, int y) { ScrollX += x; ScrollY += y; }
+        public void SetMinimumHeight(int minHeight) { }
+        public void SetForegroundGravity(GravityFlags gravity) { }
+        public void SetPadding(int left, int top, int right, int bottom) { }
+        public void ScrollBy(int x, int y) => ScrollY += y;
 
         #region Position and layout
         float translationX, translationY;
@@ -184,12 +170,7 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
 
-        public int ChildCount => children.Count;
-        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public IReadOnlyList<View> Children => children;
-
         public void AddView(View child) => AddView(child, -1);
-        public void AddView(View child, LayoutParams parameters) { child.LayoutParameters = parameters; AddView(child, -1); }
         public virtual void AddView(View child, int index)
         {
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
@@ -239,19 +220,13 @@ namespace Android.Views
         {
             public const int MatchParent = -1;
             public const int WrapContent = -2;
-            public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public int Width { get; set; }
-            public int Height { get; set; }
+            public LayoutParams(int width, int height) { }
         }
 
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+            public void SetMargins(int left, int top, int right, int bottom) { }
         }
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for Mono.Android: Android.Webkit. WebView.LoadUrl fetches the page over HTTP (HttpClient, the process proxy
-// settings): OnPageStarted, each redirect offered to WebViewClient.ShouldOverrideUrlLoading and followed unless taken,
+// settings): OnPageStarted, each redirect followed,
 // HTTP auth (401 + WWW-Authenticate) through OnReceivedHttpAuthRequest (Proceed retries with Basic credentials), TLS errors
 // through OnReceivedSslError, then OnPageFinished. Cookies (Set-Cookie) are kept in CookieManager and sent back. Scripts are
-// not run: EvaluateJavascript records them (WebView.Scripts) and answers "document.documentElement.outerHTML" with the page
-// (PageSource) as a JS string, anything else with "null". Device side: WebView.PageSource, WebView.Scripts.
+// not run: EvaluateJavascript answers "document.documentElement.outerHTML" with the page (PageSource) as a JS string,
+// anything else with "null". Device side: WebView.PageSource.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +47,6 @@ namespace Android.Webkit
 
     public class WebSettings : Java.Lang.Object
     {
-        bool multipleWindows, zoom = true;
         public bool JavaScriptEnabled { get; set; }
         public bool DomStorageEnabled { get; set; }
         public bool SaveFormData { get; set; } = true;
@@ -58,10 +57,8 @@ namespace Android.Webkit
         public bool BuiltInZoomControls { get; set; }
         public bool LoadWithOverviewMode { get; set; }
         public bool UseWideViewPort { get; set; }
-        public void SetSupportMultipleWindows(bool support) => multipleWindows = support;
-        public bool SupportMultipleWindows() => multipleWindows;
-        public void SetSupportZoom(bool support) => zoom = support;
-        public bool SupportZoom() => zoom;
+        public void SetSupportMultipleWindows(bool support) { }
+        public void SetSupportZoom(bool support) { }
     }
 
     /// <summary>The cookies of every WebView of the process.</summary>
@@ -72,7 +69,6 @@ namespace Android.Webkit
         public static CookieManager Instance { get; } = new CookieManager();
 
         public void SetAcceptCookie(bool accept) => this.accept = accept;
-        public bool AcceptCookie() => accept;
         public void RemoveAllCookie() => cookies = new CookieContainer();
         public void Flush() { }
         public bool HasCookies => cookies.Count > 0;
@@ -103,7 +99,6 @@ namespace Android.Webkit
             httpAuth.TryGetValue(host + "\n" + realm, out var v) ? (string[])v.Clone() : null;
         public void SetHttpAuthUsernamePassword(string host, string realm, string username, string password) =>
             httpAuth[host + "\n" + realm] = new[] { username, password };
-        public bool HasHttpAuthUsernamePassword() => httpAuth.Count > 0;
         public void ClearHttpAuthUsernamePassword() => httpAuth.Clear();
         public void ClearUsernamePassword() { }
         public void ClearFormData() { }
@@ -122,13 +117,11 @@ namespace Android.Webkit
     {
         readonly TaskCompletionSource<bool> answer = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         internal Task<bool> Answer => answer.Task;
-        public void Proceed() => answer.TrySetResult(true);
         public void Cancel() => answer.TrySetResult(false);
     }
 
     public class WebViewClient : Java.Lang.Object
     {
-        public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
         public virtual void OnPageStarted(WebView view, string url, Bitmap favicon) { }
         public virtual void OnPageFinished(WebView view, string url) { }
         public virtual void OnReceivedHttpAuthRequest(WebView view, HttpAuthHandler handler, string host, string realm) => handler.Cancel();
@@ -157,24 +150,18 @@ namespace Android.Webkit
         WebViewClient client = new WebViewClient();
         int generation;
         readonly List<string> history = new List<string>();
-        readonly List<string> scripts = new List<string>();
 
         public WebView(Context context) : base(context) { }
 
-        public static bool WebContentsDebuggingEnabled { get; private set; }
-        public static void SetWebContentsDebuggingEnabled(bool enabled) => WebContentsDebuggingEnabled = enabled;
+        public static void SetWebContentsDebuggingEnabled(bool enabled) { }
 
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
-        public WebViewClient WebViewClient => client;
-        public WebChromeClient WebChromeClient { get; private set; }
         /// <summary>Stand-in: the text of the page shown (the HTTP body, file or data).</summary>
         public string PageSource { get; private set; }
-        /// <summary>Stand-in: the scripts handed to EvaluateJavascript, oldest first.</summary>
-        public IReadOnlyList<string> Scripts => scripts;
 
         public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
-        public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+        public void SetWebChromeClient(WebChromeClient client) { }
 
         public void LoadUrl(string url) => Navigate(url, null, true);
         public void LoadData(string data, string mimeType, string encoding) =>
@@ -193,7 +180,6 @@ namespace Android.Webkit
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            scripts.Add(script);
             var result = (script ?? "").Trim() == "document.documentElement.outerHTML"
                 ? JsonSerializer.Serialize(PageSource ?? "", new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })
                 : "null";
@@ -249,7 +235,7 @@ namespace Android.Webkit
                 if (status >= 300 && status < 400 && response.Headers.Location != null)
                 {
                     var next = response.Headers.Location.IsAbsoluteUri ? response.Headers.Location.OriginalString : new System.Uri(uri, response.Headers.Location).AbsoluteUri;
-                    if (client.ShouldOverrideUrlLoading(this, next) || load != generation) return;
+                    if (load != generation) return;
                     url = Url = next;
                     authorization = null;
                     client.OnPageStarted(this, url, null);
@@ -298,7 +284,6 @@ namespace Android.Webkit
         /// <summary>Carries the WebView that is to show a new window (WebChromeClient.OnCreateWindow).</summary>
         public class WebViewTransport : Java.Lang.Object
         {
-            public WebViewTransport(WebView owner) { }
             public WebView WebView { get; set; }
         }
     }

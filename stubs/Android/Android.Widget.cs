@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android: Android.Widget (TextView/EditText/Button keeping text, hint, colours, size, typeface and gravity;
+// Stand-in for Mono.Android: Android.Widget (TextView/EditText/Button keeping text, hint, size, typeface and gravity;
 // LinearLayout and FrameLayout; ProgressBar; DatePicker; Toast → Android.App.DeviceHost.Toasts).
 using System;
 using Android.Content;
@@ -10,11 +10,11 @@ using Android.Views;
 
 namespace Android.Widget
 {
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
+    public enum Orientation { Vertical = 1 }
 
     public enum ToastLength { Short = 0, Long = 1 }
 
-    /// <summary>Shows text: its content (plain or with spans), hint, colours, size, typeface, gravity and input type.</summary>
+    /// <summary>Shows text: its content (plain or with spans), hint, size, typeface, gravity and input type.</summary>
     public class TextView : View
     {
         string text = "";
@@ -35,7 +35,7 @@ namespace Android.Widget
             var old = text;
             text = value;
             formatted = spanned;
-            if (old != value) TextChanged?.Invoke(this, new TextChangedEventArgs(value, 0, old.Length, value.Length));
+            if (old != value) TextChanged?.Invoke(this, new TextChangedEventArgs());
         }
 
         public string Hint { get; set; }
@@ -43,9 +43,6 @@ namespace Android.Widget
         public InputTypes InputType { get; set; } = InputTypes.Null;
         public IKeyListener KeyListener { get; set; }
         public Typeface Typeface { get; set; }
-        public Color CurrentTextColor { get; private set; } = Color.Black;
-        public Color CurrentHintTextColor { get; private set; } = new Color(128, 128, 128);
-        public int MinHeight { get; private set; }
 
         /// <summary>The text size in px; setting it takes sp, as on Android.</summary>
         public float TextSize
@@ -55,9 +52,9 @@ namespace Android.Widget
         }
         public void SetTextSize(ComplexUnitType unit, float size) => textSizePx = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = Typeface.Create(tf, style);
-        public void SetTextColor(Color color) => CurrentTextColor = color;
-        public void SetHintTextColor(Color color) => CurrentHintTextColor = color;
-        public void SetMinHeight(int minHeight) => MinHeight = minHeight;
+        public void SetTextColor(Color color) { }
+        public void SetHintTextColor(Color color) { }
+        public void SetMinHeight(int minHeight) { }
     }
 
     /// <summary>An editable text field: typing needs a key listener; a touch focuses it.</summary>
@@ -94,10 +91,8 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
 
         public Orientation Orientation { get; set; }
-        public GravityFlags Gravity { get; private set; } = GravityFlags.Start | GravityFlags.Top;
-        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
-        public void SetVerticalGravity(GravityFlags verticalGravity) =>
-            Gravity = (Gravity & ~(GravityFlags.Top | GravityFlags.Bottom | GravityFlags.CenterVertical)) | (verticalGravity & (GravityFlags.Top | GravityFlags.Bottom | GravityFlags.CenterVertical));
+        public void SetGravity(GravityFlags gravity) { }
+        public void SetVerticalGravity(GravityFlags verticalGravity) { }
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -117,9 +112,6 @@ namespace Android.Widget
         DateTime date = DateTime.Today;
         public DatePicker(Context context) : base(context) { }
 
-        public int Year => date.Year;
-        public int Month => date.Month - 1;
-        public int DayOfMonth => date.Day;
         public DateTime DateTime => date;
         public long MinDate { get; set; } = new DateTimeOffset(new DateTime(1900, 1, 1)).ToUnixTimeMilliseconds();
         public long MaxDate { get; set; } = new DateTimeOffset(new DateTime(2100, 12, 31)).ToUnixTimeMilliseconds();

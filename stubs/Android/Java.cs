@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 
 namespace Java.Lang
 {
-    public interface ICharSequence : IEnumerable<char> { int Length(); char CharAt(int index); }
+    public interface ICharSequence : IEnumerable<char> { }
 
     /// <summary>Base of every Java-side object; an array of them converts to one (Android.Runtime.JavaArray) as in Xamarin.</summary>
     public class Object : IDisposable
@@ -24,8 +24,6 @@ namespace Java.Lang
     {
         readonly string value;
         public String(string value) { this.value = value ?? ""; }
-        public int Length() => value.Length;
-        public char CharAt(int index) => value[index];
         public IEnumerator<char> GetEnumerator() => value.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => value;
@@ -49,7 +47,6 @@ namespace Java.IO
         public string AbsolutePath { get; }
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
         public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child)) { }
-        public string Path => AbsolutePath;
         public override string ToString() => AbsolutePath;
     }
 }
@@ -111,8 +108,6 @@ namespace Java.Text
 
 namespace Java.Interop
 {
-    public static class JavaObjectExtensions
-    {
-        public static TResult JavaCast<TResult>(this Java.Lang.Object instance) where TResult : class => (TResult)(object)instance;
-    }
+    /// <summary>Keeps the namespace the app imports (none of its members is called).</summary>
+    public static class JavaObjectExtensions { }
 }

@@ -5,8 +5,7 @@
 // one get none), runs SetElement → OnElementChanged, forwards the element's PropertyChanged to OnElementPropertyChanged and
 // places the renderer's view in its parent renderer's view (or the activity's content view). Base renderers create their
 // native control as Forms does (Label → TextView, Button → Button, Entry/Editor → FormsEditText, Date/TimePicker → EditText,
-// WebView → WebView) and keep it in step with the element. Device/test side: Platform.GetRenderer(element),
-// Activity.OnBackPressed().
+// WebView → WebView) and keep it in step with the element. Device/test side: Platform.GetRenderer(element).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -24,15 +23,10 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-        public static Context Context { get; private set; }
-
         /// <summary>Starts Forms in the activity: registers the renderers exported by the loaded assemblies.</summary>
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Platform.Android.Platform.Register();
-            IsInitialized = true;
         }
     }
 }
@@ -140,7 +134,6 @@ namespace Xamarin.Forms.Platform.Android
             if (application == null) throw new ArgumentNullException(nameof(application));
             this.application = application;
             var root = new FrameLayout(this);
-            SetContentView(root);
             application.DescendantAdded += (s, e) => Platform.Render(e.Element, this, root, false);
             application.DescendantRemoved += (s, e) => Platform.Unrender(e.Element);
             application.PageAppearing += (s, page) => Platform.Render(page, this, root);
@@ -154,24 +147,11 @@ namespace Xamarin.Forms.Platform.Android
             Platform.Unrender(element);
         }
 
-        bool started, paused;
+        bool started;
         protected internal override void OnStart()
         {
             base.OnStart();
             if (!started && application != null) { started = true; application.SendStart(); }
-        }
-        protected internal override void OnPause() { base.OnPause(); paused = true; application?.SendSleep(); }
-        protected internal override void OnResume()
-        {
-            base.OnResume();
-            if (paused) { paused = false; application?.SendResume(); }
-        }
-
-        /// <summary>The back key: the page on top handles it (NavigationPage pops); otherwise the activity finishes.</summary>
-        public override void OnBackPressed()
-        {
-            var top = application?.ModalStack.LastOrDefault() ?? application?.MainPage;
-            if (top == null || !top.SendBackButtonPressed()) base.OnBackPressed();
         }
     }
 
@@ -183,7 +163,6 @@ namespace Xamarin.Forms.Platform.Android
         public TElement Element { get; private set; }
         VisualElement IVisualElementRenderer.Element => Element;
         AView IVisualElementRenderer.View => this;
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
 
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
@@ -235,7 +214,7 @@ namespace Xamarin.Forms.Platform.Android
             finally { laying = false; }
         }
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) => ElementChanged?.Invoke(this, e);
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
 
         protected override void Dispose(bool disposing)
@@ -531,7 +510,6 @@ namespace Xamarin.Forms.Platform.Android
     public static class ContextExtensions
     {
         public static float ToPixels(this Context self, double dp) => (float)(dp * (self?.Resources ?? global::Android.App.DeviceHost.Resources).DisplayMetrics.Density);
-        public static double FromPixels(this Context self, double pixels) => pixels / (self?.Resources ?? global::Android.App.DeviceHost.Resources).DisplayMetrics.Density;
     }
 
     public static class ViewExtensions
@@ -544,9 +522,8 @@ namespace Xamarin.Forms.Platform.Android
     {
         class FontSpan : Java.Lang.Object
         {
-            public FontSpan(Font font, TextView view) { Font = font; TextView = view; }
+            public FontSpan(Font font, TextView view) { Font = font; }
             public Font Font { get; }
-            public TextView TextView { get; }
         }
 
         internal static SpannableString ToAttributed(this FormattedString formatted, Label label, TextView view)
