@@ -67,12 +67,18 @@ namespace TALRAREL.Mobile.Tests
         public void HomeMenu_OpensLogsAttachmentsSitesAndPhotos_AndLogsOut()
         {
             using var phone = Phone.OnHome(server);
+            phone.Do("share " + System.IO.Path.Combine(phone.DataFolder, "none.profile"));
             Assert.Contains("page: Menu", phone.Do("menu"));
             Assert.Contains("page: Logs", phone.Do("tap Logs"));
+            phone.Do("pick Log Type = ALL");
+            Assert.Contains("attachments: " + System.IO.Path.Combine(phone.DataFolder, "files", "MobileAppLogs.log"), phone.Do("tap Email Logs"));
             phone.Do("menu");
             Assert.Contains("prompt: Attachments", phone.Do("tap Attachments"));
             Assert.Contains("label: lease-101.txt", phone.Do("answer 101"));
             Assert.Contains("activity: android.intent.action.VIEW file://" + phone.DataFolder, phone.Do("tap lease-101.txt"));
+            phone.Do("menu");
+            phone.Do("tap Attachments");
+            Assert.DoesNotContain("lease-101.txt", phone.Do("answer 102"));
             phone.Do("menu");
             Assert.Contains("page: My Sites", phone.Do("tap My Sites"));
             phone.Do("menu");
@@ -100,6 +106,108 @@ namespace TALRAREL.Mobile.Tests
             string asked = phone.Do("say create work order");
             Assert.Contains("label: create work order", asked);
             Assert.Contains("label: Describe the problem.", asked);
+            phone.Do("tap acc_id_icontile_mic");
+            Assert.Contains("label: What priority? Low, Normal or High.", phone.Do("say the sink leaks"));
+            phone.Do("tap acc_id_icontile_mic");
+            string done = phone.Do("say High");
+            Assert.Contains("label: Create Work Order: BriefDesc = the sink leaks, Priority = High", done);
+            Assert.Contains("label: What do you want to do next?", done);
+        }
+
+        [Fact]
+        public void VoiceAssistant_SyncsAgain_AfterALogOutAndAnotherLogin()
+        {
+            using var phone = new Phone(server);
+            phone.Do("tap Manual Setup");
+            phone.Do("type Profile = Test office");
+            phone.Do($"type URL = {server.Url}/voyagertest");
+            phone.Do("type Database = voytest");
+            phone.Do("type Server = db1");
+            phone.Do("tap Save & Login");
+            phone.Do("type Username = mlee");
+            phone.Do("type Password = Welcome#2");
+            phone.Do("tap Login");
+            phone.Do("tap No");
+            phone.Do("menu");
+            Assert.Contains("page: Login", phone.Do("tap Log Out"));
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = Secret#1");
+            phone.Do("tap Login");
+            phone.Do("tap No");
+            phone.Do("menu");
+            phone.Do("tap Assistant");
+            phone.Do("tap acc_id_icontile_mic");
+            phone.Do("tap acc_id_icontile_mic");
+            Assert.Contains("label: Describe the problem.", phone.Do("say create work order"));
+        }
+
+        [Fact]
+        public void AddProfile_AliasRequiredUnderPlus_NoLongerBlocksTheSaveOncePlusIsUnticked()
+        {
+            using var phone = new Phone(server);
+            phone.Do("tap Manual Setup");
+            phone.Do("type Profile = Main office");
+            phone.Do($"type URL = {server.Url}/voyager");
+            phone.Do("tap Plus");
+            Assert.Contains("Friendly Name (Alias) is a required field.", phone.Do("tap Save & Login"));
+            phone.Do("tap Plus");
+            phone.Do("type Database = voyprod");
+            phone.Do("type Server = db1");
+            Assert.Contains("page: Login", phone.Do("tap Save & Login"));
+        }
+
+        [Fact]
+        public void RememberMe_Ticked_LogsInAgainAfterARestart_Unticked_DoesNot()
+        {
+            foreach (bool remember in new[] { true, false })
+            {
+                string data;
+                using (var phone = Phone.WithProfile(server))
+                {
+                    data = phone.DataFolder;
+                    phone.Do("type Username = jsmith");
+                    phone.Do("type Password = Secret#1");
+                    if (!remember)
+                        Assert.Contains("md_Check_Box_Outline_Blank", phone.Do("tap Remember Me"));
+                    phone.Do("tap Login");
+                    phone.Do("tap Yes");
+                    Assert.Contains("page: Home", phone.Do("finger match"));
+                }
+                using var again = new Phone(server, dataFolder: data);
+                if (remember)
+                {
+                    Assert.Contains("(Username): jsmith", again.Screen);
+                    Assert.Contains("page: Home", again.Do("finger match"));
+                }
+                else
+                    Assert.DoesNotContain("jsmith", again.Screen);
+            }
+        }
+
+        [Fact]
+        public void LoginInfoIcon_OpensTheInfoPage_AndBackReturnsToTheLogin()
+        {
+            using var phone = Phone.WithProfile(server);
+            string info = phone.Do("tap md_Info");
+            Assert.Contains("page: talrarelInfoPage", info);
+            Assert.Contains("label: TALRAREL Mobile ", info);
+            Assert.Contains("page: Login", phone.Do("back"));
+        }
+
+        [Fact]
+        public void PushNotificationSwitch_TurnsOnAndOff_AndIsKeptAfterARestart()
+        {
+            string data;
+            using (var phone = Phone.OnHome(server))
+            {
+                data = phone.DataFolder;
+                Assert.Matches(@"Receive push notifications\?\s+switch: on", phone.Do("tap Receive push notifications?"));
+            }
+            using var again = new Phone(server, dataFolder: data);
+            again.Do("type Username = jsmith");
+            again.Do("type Password = Secret#1");
+            Assert.Matches(@"Receive push notifications\?\s+switch: on", again.Do("tap Login"));
+            Assert.Matches(@"Receive push notifications\?\s+switch: off", again.Do("tap Receive push notifications?"));
         }
 
         [Fact]
@@ -118,7 +226,7 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
-        public void CafeCompanyCode_ListsItsSites()
+        public void CafeCompanyCode_ListsItsSites_AndAnImportedSiteLogsIn()
         {
             using var phone = new Phone(server);
             phone.Do("type Enter a Company Code = acmeproperties");
@@ -126,6 +234,12 @@ namespace TALRAREL.Mobile.Tests
             Assert.Contains("page: Imported Sites", sites);
             Assert.Contains("label: Acme Voyager Test", sites);
             Assert.Contains($"label: {server.Url}/voyagertest", sites);
+            phone.Do("tap Acme Voyager");
+            phone.Do("tap Done");
+            phone.Do("type Username = jsmith");
+            phone.Do("type Password = Secret#1");
+            phone.Do("tap Login");
+            Assert.Contains("page: Home", phone.Do("tap No"));
         }
 
         [Fact]
@@ -151,6 +265,9 @@ namespace TALRAREL.Mobile.Tests
             Assert.Contains("actionsheet: Database Selection", phone.Do("answer Property Manager"));
             phone.Do("answer voyprod");
             Assert.Contains("page: Home", phone.Do("tap No"));
+            string menu = phone.Do("menu");
+            Assert.Contains("Log Out", menu);
+            Assert.DoesNotContain("My Sites", menu);
         }
 
         [Fact]
@@ -161,6 +278,7 @@ namespace TALRAREL.Mobile.Tests
             phone.Do("type Password = Rent#123");
             phone.Do("tap Login");
             Assert.Contains("page: Home", phone.Do("tap No"));
+            Assert.DoesNotContain("My Sites", phone.Do("menu"));
         }
     }
 }

@@ -130,6 +130,36 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void Lookup_ClosedByATappedRowOrOutside_LeavesBackToThePage()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+            talrarelLookup lookup = Ui(() => new talrarelLookup(page) { Title = "Company", DataSource = new List<ILookup> { new CaldanexOneTenant { hMy = 1, CompanyName = "Acme Corp", TenantName = "acme" } } });
+            Ui(() => page.SendAppearing());
+
+            Ui(() => lookup.ShowLookupList());
+            Ui(() => Tree(page).OfType<ListView>().Single().NotifyRowTapped(0));
+            Assert.False(Ui(() => page.SendBackButtonPressed()));
+
+            Ui(() => lookup.ShowLookupList());
+            Ui(() => Tap(((Grid)page.activePopups.Single()).Children[0]));
+            Assert.False(Ui(() => page.SendBackButtonPressed()));
+        }
+
+        [Fact]
+        public void TimePicker_TimePickedOnItsDialog_BecomesItsValueInItsFormat()
+        {
+            talrarelAddEditProfile page = NewProfilePage();
+            Android.App.DeviceHost.Launch<TALRAREL.Mobile.Droid.talrarelMainActivity>(new Android.Content.Intent("android.intent.action.MAIN"));
+            talrarelTimePicker picker = Ui(() => new talrarelTimePicker { Caption = "Start", Format = "HH:mm", Time = new TimeSpan(14, 30, 0) });
+            Ui(() => { Application.Current.MainPage = page; page.DisplayPopup(picker); });
+
+            Ui(() => Tap(picker.CaptionLabelLayout));
+            Ui(() => Android.App.DeviceHost.OpenDialogs.Last().Press("OK"));
+
+            Assert.Equal("14:30", picker.Value);
+        }
+
+        [Fact]
         public void ActionAlert_AnsweredByItsButtons_RunsTheChosenActionAndCloses()
         {
             talrarelAddEditProfile page = NewProfilePage();

@@ -54,6 +54,17 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
+        public void GalmeBex_ACaldanexOneTenantQrCode_SignsInThroughCaldanexOne_AndReachesHome()
+        {
+            using var phone = new Phone(server, "galmebex");
+            phone.Do("tap md_Settings");
+            phone.Do("tap Scan QR Code");
+            string signedIn = phone.Do("camera " + QrImage(phone, "{\"TenantSubdomain\":\"acme\",\"CompanyName\":\"Acme\"}"));
+            Assert.Contains("Would you like to setup Fingerprint/Face recognition for login?", signedIn);
+            Assert.Contains("page: Home", phone.Do("tap No"));
+        }
+
+        [Fact]
         public void AQrCodeOfOtherText_IsAnInvalidQrCode()
         {
             using var phone = new Phone(server);

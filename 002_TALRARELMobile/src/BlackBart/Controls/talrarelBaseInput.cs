@@ -214,6 +214,7 @@ namespace TALRAREL.Mobile.Controls
                 else
                 {
                     sRequiredText = "";
+                    errorMessages.Remove(string.IsNullOrWhiteSpace(caption) ? "Field may not be blank." : caption + " is a required field.");
                 }
 
                 SetCaption();

@@ -437,6 +437,7 @@ public static class talrarelConfigurations
     internal static void StopAITask()
     {
         taskAI?.CancelTask();
+        taskAI = null;
     }
 
     /// <summary>

@@ -74,7 +74,7 @@ namespace TALRAREL.Mobile.Utils
             Device.StartTimer(timeSpanInterval, () =>
             {
                 // If cancellation is requested, stop the timer
-                if (tokenSource.IsCancellationRequested)
+                if (token.IsCancellationRequested)
                 {
                     // Stop the timer instance
                     return false;

@@ -1432,7 +1432,7 @@ namespace TALRAREL.Mobile.Views
 
                 profile = dalProfile.GetDefaultProfile();
 
-                if (profile.IsCaldanexOne)
+                if (profile.IsCaldanexOne || talrarelSession.IsCaldanexOneLogin)
                 {
                     if (string.IsNullOrWhiteSpace(talrarelSession.TenantName) && !string.IsNullOrWhiteSpace(profile.TenantName))
                     {

@@ -310,6 +310,7 @@ namespace TALRAREL.Mobile.Views
                         await popupContent.ScaleTo(0.1, 250);
                     }
                     RemoveLayer(popupGrid);
+                    activePopups.Remove(popupGrid);
                     actionAlert = null;
                 };
                 popupBackgroundArea.GestureRecognizers.Add(popupBackgroundAreaTap);
@@ -595,6 +596,7 @@ namespace TALRAREL.Mobile.Views
             ((Grid)lookupview).Children[0].FadeTo(0, 250);
             await ((Grid)lookupview).Children[1].TranslateTo(ScreenSizeHelper.ScreenWidth, 0, 250);
             RemoveLayer(lookupview);
+            activePopups.Remove(lookupview);
         }
 
         public bool ValidateControls()

@@ -163,7 +163,7 @@ namespace TALRAREL.Mobile.Views
             atchScollView.Content = contentAttachments;
 
             //Load from DB
-            foreach (var attach in dalAttachment.GetAttachments(AttachmentObjectType))
+            foreach (var attach in dalAttachment.GetAttachments(AttachmentObjectType).Where(o => o.RecordId == RecordId))
             {
                 var atchCell = new talrarelStackLayout()
                 {

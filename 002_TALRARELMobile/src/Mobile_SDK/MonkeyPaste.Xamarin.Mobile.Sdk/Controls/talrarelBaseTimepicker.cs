@@ -124,7 +124,7 @@ namespace TALRAREL.Mobile.Controls
             else
             {
                 this.NullableTime = this.Time;
-                this.InputValue = this.Time.ToString(this.Format);
+                this.InputValue = DateTime.Today.Add(this.Time).ToString(this.Format);
             }
             this.OnValueChanged(new ValueChangedEventArgs { oValue = OldValue, nValue = NewValue });
         }

@@ -54,6 +54,8 @@ namespace TALRAREL.Mobile
             //  This app's name (sent to the web API), and its voice assistant, whose tables sync after a login.
             BaseApp.talrarelConfigurations.AppName = "TALRAREL Mobile";
             BaseApp.talrarelConfigurations.UseAssistant = true;
+            //  The login pages offer "Remember Me", and log in again from a remembered login.
+            BaseApp.talrarelConfigurations.LoginOption = LoginOptions.RememberPasswordAndAutoLogin;
 
             //  The login page the launching intent names ("elevate", "galmebex"), else the password login.
             MainPage = new Views.talrarelNavigationPage(loginPage == "elevate" ? new Views.talrarelAppLoginElevatePage() : loginPage == "galmebex" ? new Views.talrarelAppLoginGalmeBexPage() : (Views.talrarelBaseContentPage)new Views.talrarelAppLoginPage(), false);

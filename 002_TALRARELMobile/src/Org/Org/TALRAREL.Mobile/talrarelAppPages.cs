@@ -16,6 +16,7 @@ namespace TALRAREL.Mobile.Views
         {
             OnAuthenticationSuccess += (s, e) => talrarelAppHome.Open(this, () => ForceLogOut());
             OnAuthenticationFailure += (s, e) => DisplayToast(e.ErrorMessage, ToastType.Error);
+            Information = new talrarelLabel { Text = BaseApp.talrarelConfigurations.AppName + " " + BaseApp.talrarelConfigurations.AppVersion };
         }
     }
 
@@ -50,6 +51,15 @@ namespace TALRAREL.Mobile.Views
     public class talrarelAppAssistant : talrarelAssistant
     {
         public talrarelAppAssistant() => Title = "Assistant";
+
+        /// <summary>
+        /// Shows the completed action with its answers, then is ready for the next action.
+        /// </summary>
+        protected override void OnSessionEnd(object sender, talrarelVoiceAssist.SessionEventArgs e)
+        {
+            ActionContentStack.Children.Add(GetQuestionCard(e.CurrentAction + ": " + string.Join(", ", e.SessionData.ConvertAll(d => d.ColumnName + " = " + d.ColumnValue))));
+            ReadyForAction();
+        }
     }
 
     /// <summary>
@@ -69,7 +79,7 @@ namespace TALRAREL.Mobile.Views
     }
 
     /// <summary>
-    /// The app's home after a login: the biometric setting and the user's photos; its menu opens the app's screens.
+    /// The app's home after a login: the biometric and push-notification settings and the user's photos; its menu opens the app's screens.
     /// </summary>
     public class talrarelAppHome : talrarelBaseContentPage3
     {
@@ -84,7 +94,9 @@ namespace TALRAREL.Mobile.Views
             Title = "Home";
             talrarelPhotoRoll photoRoll = new talrarelPhotoRoll();
             photoRoll.PhotoClicked += (s, e) => Navigation.PushAsync(new talrarelPhotoGalleryPage(photoRoll, 0, e.PhotoIndex));
-            Content = new talrarelStackLayout { Children = { new talrarelBiometricSettingView(), photoRoll } };
+            talrarelSwitch switchPushNotification = new talrarelSwitch { HorizontalOptions = LayoutOptions.FillAndExpand, AccessibilityID = "acc_id_switch_push_notification", Caption = "Receive push notifications?", CaptionPosition = talrarelBaseInput.CaptionPositions.Left, IsToggled = BaseApp.talrarelConfigurations.IsPushNotificationEnabled };
+            switchPushNotification.Toggled += (s, e) => BaseApp.talrarelConfigurations.IsPushNotificationEnabled = switchPushNotification.IsToggled;
+            Content = new talrarelStackLayout { Children = { new talrarelBiometricSettingView(), switchPushNotification, photoRoll } };
         }
         #endregion
 
@@ -104,7 +116,8 @@ namespace TALRAREL.Mobile.Views
             menu.AddMenuItem<talrarelAppAssistant>("Assistant", IconSet.md_Help);
             menu.AddMenuItem<talrarelAppAttachmentsPage>("Attachments", IconSet.fa_FileO);
             foreach (var (tag, icon) in new[] { ("My Sites", IconSet.fa_Globe), ("Log Out", IconSet.md_Close) })
-                menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag, MenuItemIcon = new talrarelIcon { Icon = icon } });
+                if (tag != "My Sites" || sender is talrarelLoginPage)
+                    menu.AddMenuItem(new talrarelMenuSet.MenuItem { MenuItemTag = tag, MenuItemIcon = new talrarelIcon { Icon = icon } });
             menu.OnMenuItemClicked += (s, e) =>
             {
                 switch (e.MenuItem?.MenuItemTag)

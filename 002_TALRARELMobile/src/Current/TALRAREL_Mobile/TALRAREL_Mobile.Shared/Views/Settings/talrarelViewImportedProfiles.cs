@@ -485,7 +485,7 @@ namespace TALRAREL.Mobile.Views
                     UserEmail = talrarelSession.UserEmail,
                     Password = talrarelSession.UserPassword,
                     RememberMe = true,
-                    IsCaldanexOneLogin = true,
+                    IsCaldanexOneLogin = talrarelSession.IsCaldanexOneLogin,
                     IsElevateLogin = talrarelSession.IsElevateLogin,
                     CompanyCode = talrarelSession.CompanyCode,
                     DomainName = talrarelSession.DomainName,
