@@ -126,20 +126,28 @@ namespace Xamarin.Forms.Internals
             Start();
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             var quietSince = DateTime.MinValue;
+            var cpuSince = TimeSpan.Zero;
             while (DateTime.UtcNow < end)
             {
                 if (Busy(TimeSpan.FromSeconds(1))) quietSince = DateTime.MinValue;
                 else
                 {
                     DateTime last; lock (s_lock) last = s_lastBusy;
-                    if (quietSince == DateTime.MinValue) quietSince = DateTime.UtcNow;
+                    if (quietSince == DateTime.MinValue) { quietSince = DateTime.UtcNow; cpuSince = Cpu(); }
                     var quiet = TimeSpan.FromMilliseconds(Volatile.Read(ref s_asyncVoid) > 0 ? 1000 : 250);
-                    if (DateTime.UtcNow - quietSince >= quiet && DateTime.UtcNow - last >= quiet) return true;
+                    if (DateTime.UtcNow - quietSince >= quiet && DateTime.UtcNow - last >= quiet)
+                    {
+                        // Work of the app off the UI thread (a Task.Run) still uses the processor (on a slow or busy machine): not quiet yet.
+                        if ((Cpu() - cpuSince).TotalMilliseconds < (DateTime.UtcNow - quietSince).TotalMilliseconds / 4) return true;
+                        quietSince = DateTime.MinValue;
+                    }
                 }
                 Thread.Sleep(10);
             }
             return false;
         }
+
+        static TimeSpan Cpu() { using var self = Process.GetCurrentProcess(); return self.TotalProcessorTime; }
 
         // Counts HttpClient requests in flight through the "HttpHandlerDiagnosticListener" events.
         sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
