@@ -120,7 +120,7 @@ namespace Xamarin.Forms.Internals
         }
 
         // True once the UI queue is empty, no timer is due within a second, and no HttpClient request is in flight, for a quiet ~250 ms
-        // (1 s while an async void handler of the UI thread is still unfinished, e.g. awaiting a Task.Delay).
+        // (1 s while an async void handler of the UI thread is still unfinished, e.g. awaiting a Task.Delay) in which the process barely used the processor.
         public static bool WaitIdle(int timeoutMs = 20000)
         {
             Start();
