@@ -14,6 +14,39 @@ namespace TALRAREL.Device
     public class Screen
     {
         int toastsShown, emailsShown, activitiesShown;
+        Xamarin.Forms.Application watched;
+        readonly HashSet<Element> layers = new HashSet<Element>(), printedLayers = new HashSet<Element>();
+        readonly List<string> shown = new List<string>();
+
+        /// <summary>Follows the layers that the app lays over its pages (a toast, a popup). One that the app takes away again before any
+        /// screen showed it (a toast, on a slow or busy machine) is printed with the next screen, as "shown: ...". Runs on the UI thread.</summary>
+        public void Watch()
+        {
+            if (Xamarin.Forms.Application.Current == null || Xamarin.Forms.Application.Current == watched)
+                return;
+            watched = Xamarin.Forms.Application.Current;
+            layers.UnionWith(Tree(watched).Where(IsLayer));
+            watched.DescendantAdded += (s, e) => { if (IsLayer(e.Element)) layers.Add(e.Element); };
+            watched.DescendantRemoved += (s, e) =>
+            {
+                // The layer itself is taken away (not the page that holds it).
+                if (e.Element.Parent == null && layers.Remove(e.Element) && !printedLayers.Remove(e.Element))
+                    shown.AddRange(Walk(e.Element, 0).Select(item => Describe(item.Item1)).Where(line => line != null));
+            };
+        }
+
+        static IEnumerable<Element> Tree(Element element) => element.LogicalChildren.SelectMany(Tree).Prepend(element);
+
+        /// <summary>A view in the layout that is a page's content.</summary>
+        static bool IsLayer(Element element)
+        {
+            if (!(element.Parent is Layout layout))
+                return false;
+            for (Element parent = layout.Parent; parent != null; parent = parent.Parent)
+                if (parent is ContentPage page)
+                    return page.Content == layout;
+            return false;
+        }
 
         /// <summary>The page on top: the modal page, else the current page of the navigation (or master-detail) stack.</summary>
         public static Page TopPage
@@ -106,10 +139,15 @@ namespace TALRAREL.Device
             text.AppendLine("page: " + (string.IsNullOrWhiteSpace(page.Title) ? page.GetType().Name : page.Title));
             foreach (var (element, depth) in Visible())
             {
+                if (layers.Contains(element))
+                    printedLayers.Add(element);
                 string line = Describe(element);
                 if (line != null)
                     text.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
             }
+            foreach (string line in shown)
+                text.AppendLine("shown: " + line);
+            shown.Clear();
             foreach (PendingDialog dialog in Dialogs.Open)
                 text.AppendLine($"{dialog.Kind}: {dialog.Title} | {dialog.Message} [{string.Join("] [", dialog.Buttons)}]");
             foreach (AlertDialog dialog in DeviceHost.OpenDialogs)

@@ -216,7 +216,9 @@ namespace TALRAREL.Mobile.Tests
             using var phone = Phone.WithProfile(server);
             phone.Do("type Username = forced");
             phone.Do("type Password = Expired#3");
-            Assert.Contains("label: Change Password", phone.Do("tap Login"));
+            string popup = phone.Do("tap Login");
+            Assert.Contains("label: Change Password", popup);
+            Assert.Contains("Admin has forced a Password change. Please Reset your Password and Login again. Thank You.", popup);
             phone.Do("type Old Password = Expired#3");
             phone.Do("type New Password = Renewed#33");
             phone.Do("type Confirm New Password = Renewed#33");
