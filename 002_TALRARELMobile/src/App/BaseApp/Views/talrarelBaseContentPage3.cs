@@ -15,6 +15,7 @@ namespace TALRAREL.Mobile.Views
         public enum LayerType { ContentLayer, TitleLayer };
 
         bool ContentHasScrollableView = false;
+        Thickness? callerPadding;
         
         public double TouchX { get; set; } = 0;
         public double TouchY { get; set; } = 0;
@@ -183,6 +184,7 @@ namespace TALRAREL.Mobile.Views
                 if (ApplyBasePadding)
                 {
                     var _padding = value;
+                    callerPadding = value;
                     if (ContentHasScrollableView)
                         mainContent.Padding = new Thickness(_padding.Left, _padding.Top + (titleBar.IsVisible && titleBar.BackgroundColor != Color.Transparent ? titleBar.Height : 0), _padding.Right, _padding.Bottom);
                     else
@@ -195,7 +197,7 @@ namespace TALRAREL.Mobile.Views
         {
             if (ApplyBasePadding)
             {
-                var _padding = Util.GetThickness(Theme.talrarelStyle.ContentPage.DefaultValues.Padding);
+                var _padding = callerPadding ?? Util.GetThickness(Theme.talrarelStyle.ContentPage.DefaultValues.Padding);
                 if (ContentHasScrollableView)
                     mainContent.Padding = new Thickness(_padding.Left, _padding.Top + (titleBar.IsVisible && titleBar.BackgroundColor != Color.Transparent ? titleBar.Height : 0), _padding.Right, _padding.Bottom);
                 else
