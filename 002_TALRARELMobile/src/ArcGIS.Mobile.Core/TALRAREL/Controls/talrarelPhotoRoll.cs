@@ -557,10 +557,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         ActionStack.BackgroundColor = Utils.Util.GetColor(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaDisabledBackgroundColor);
                     }
-                    if (this.AutoHideActionArea == true)
-                    {
-                        ActionStack.IsVisible = false;
-                    }
+                    ActionStack.IsVisible = !this.AutoHideActionArea;
                 }
                 else
                 {
@@ -568,10 +565,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         ActionStack.BackgroundColor = Utils.Util.GetColor(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaBackgroundColor);
                     }
-                    if (AutoHideActionArea == true)
-                    {
-                        ActionStack.IsVisible = true;
-                    }
+                    ActionStack.IsVisible = true;
                 }
             }
             else
@@ -598,7 +592,13 @@ namespace TALRAREL.Mobile.Controls
             {
                 return;
             }
-            await this.Photos[PhotoIndex].Photo.ScaleTo(0.1, 250, Easing.Linear);
+            PhotoRollItem item = this.Photos[PhotoIndex];
+            await item.Photo.ScaleTo(0.1, 250, Easing.Linear);
+            PhotoIndex = this.Photos.IndexOf(item);
+            if (PhotoIndex < 0)
+            {
+                return;
+            }
             this.RemovePhotoWOAnimation(PhotoIndex);
             if (this.MaxPhotos > 0)
             {
@@ -662,8 +662,13 @@ namespace TALRAREL.Mobile.Controls
 
                     if (!hasPermission)
                     {
-                        talrarelConfigurations.CurrentPage.DisplayToast("The App requires media storage permission. Please grant the permission and try again", ToastType.Information, "", false);
-                        hasPermission = false;
+                        await Permissions.RequestAsync<Permissions.Media>();
+                        hasPermission = await Permissions.CheckStatusAsync<Permissions.Media>() == PermissionStatus.Granted;
+
+                        if (!hasPermission && talrarelConfigurations.CurrentPage != null)
+                        {
+                            talrarelConfigurations.CurrentPage.DisplayToast("The App requires media storage permission. Please grant the permission and try again", ToastType.Information, "", false);
+                        }
                     }
                 }
                 else
