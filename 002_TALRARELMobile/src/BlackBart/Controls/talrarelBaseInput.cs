@@ -338,6 +338,9 @@ namespace TALRAREL.Mobile.Controls
             isRendered = true;
 
             Children.Clear();
+            layoutMaster?.Children.Clear();
+            layoutInput?.Children.Clear();
+            layoutLabel.Children.Clear();
 
 
             layoutMaster = new talrarelStackLayout()
