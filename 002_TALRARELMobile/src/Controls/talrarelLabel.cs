@@ -352,7 +352,7 @@ namespace TALRAREL.Mobile.Controls
 				if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.DefaultValues.TextColor))
 					TextColor = Theme.GetColor(Theme.talrarelStyle.Text.DefaultValues.TextColor);
 				if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.DefaultValues.FontSize))
-					FontSize = Double.Parse(Theme.talrarelStyle.Text.DefaultValues.FontSize);
+					FontSize = Double.Parse(Theme.talrarelStyle.Text.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 				if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.DefaultValues.Margin))
 					Margin = Util.GetThickness(Theme.talrarelStyle.Text.DefaultValues.Margin);
 
