@@ -112,6 +112,9 @@ namespace TALRAREL.Mobile.Controls
 			}
 			else
 			{
+				MinimumHeightRequest = -1;
+				HeightRequest = -1;
+				HorizontalOptions = LayoutOptions.Fill;
 				MinimumWidthRequest = thickness;
 				WidthRequest = thickness;
 				VerticalOptions = LayoutOptions.FillAndExpand;
