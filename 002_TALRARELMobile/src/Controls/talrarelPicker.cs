@@ -309,7 +309,7 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 borderType = value;
-                IsBorderLess = IsBorderLess;
+                IsBorderLess = basePicker.IsBorderLess && !boxViewInputBorder.IsVisible;
             }
         }
 
