@@ -70,6 +70,7 @@ namespace TALRAREL.Mobile.Utils
                 {
                     List<string> actions = dalAI.GetAIActionList("");
                     MultipleActionsFound(actions, "Here is the list:");
+                    return;
                 }
                 
                 SessionState = SessionStates.InProgress;
@@ -231,16 +232,16 @@ namespace TALRAREL.Mobile.Utils
                     ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && a.Answer.ToLower() != rHand.ToLower());
                     break;
                 case ">":
-                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && long.Parse(a.Answer) > long.Parse(rHand.ToLower()));
+                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && !string.IsNullOrWhiteSpace(a.Answer) && long.Parse(a.Answer) > long.Parse(rHand.ToLower()));
                     break;
                 case ">=":
-                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && long.Parse(a.Answer) >= long.Parse(rHand.ToLower()));
+                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && !string.IsNullOrWhiteSpace(a.Answer) && long.Parse(a.Answer) >= long.Parse(rHand.ToLower()));
                     break;
                 case "<":
-                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && long.Parse(a.Answer) < long.Parse(rHand.ToLower()));
+                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && !string.IsNullOrWhiteSpace(a.Answer) && long.Parse(a.Answer) < long.Parse(rHand.ToLower()));
                     break;
                 case "<=":
-                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && long.Parse(a.Answer) <= long.Parse(rHand.ToLower()));
+                    ad = AllActionDataCollection.Find(a => a.ColumnName.ToLower() == lHand.ToLower() && !string.IsNullOrWhiteSpace(a.Answer) && long.Parse(a.Answer) <= long.Parse(rHand.ToLower()));
                     break;
                 default:
                     break;
@@ -284,10 +285,11 @@ namespace TALRAREL.Mobile.Utils
 
         private void TokenizeText()
         {
+            OriginalTEXTTokenized = OriginalTEXTTranslated.ToLower();
             foreach (AIIndex ai in AllObjectsCollection)
             {
                 // replace all occurances of Object's Description with its type. the type is replaced with description during Execution
-                OriginalTEXTTokenized = OriginalTEXTTranslated.ToLower().Replace(ai.Description.ToLower(), "~" + ai.ObjectType + "~");
+                OriginalTEXTTokenized = OriginalTEXTTokenized.Replace(ai.Description.ToLower(), "~" + ai.ObjectType + "~");
             }
         }
 
