@@ -511,7 +511,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (data.ContainsKey("CountryId"))
                 {
-                    countryId = int.Parse(data["CountryId"]);
+                    CountryId = int.Parse(data["CountryId"]);
                 }
                 if (data.ContainsKey("State"))
                 {
