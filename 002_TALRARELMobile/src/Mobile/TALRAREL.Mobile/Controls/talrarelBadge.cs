@@ -403,7 +403,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Badge.DefaultValues.FontSize))
                 {
-                    FontSize = double.Parse(talrarelStyle.Badge.DefaultValues.FontSize);
+                    FontSize = double.Parse(talrarelStyle.Badge.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Badge.DefaultValues.TextColor))
