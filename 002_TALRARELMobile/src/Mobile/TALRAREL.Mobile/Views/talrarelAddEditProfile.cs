@@ -441,7 +441,7 @@ namespace TALRAREL.Mobile.Views
             this.editorDatabaseName.IsRequired = !this.IsAdvancedSecurity;
             this.editorDatabaseName.IsVisible = !this.IsAdvancedSecurity;
 
-            this.editorDatabaseServer.IsRequired = !this.IsAdvancedSecurity;
+            this.editorDatabaseServer.IsRequired = !this.IsAdvancedSecurity && (this.connectionProfile == null || !this.connectionProfile.IsCaldanexOne);
             this.editorDatabaseServer.IsVisible = !this.IsAdvancedSecurity;
 
             this.editorFriendlyAliasName.IsRequired = this.IsAdvancedSecurity;
