@@ -43,14 +43,15 @@ namespace TALRAREL.Mobile.Utils
                 if (!string.IsNullOrWhiteSpace(Url))
                 {
                     sRawURL = Url;
+                    string sRequestUrl = Url;
                     // Add the query string to the url 
                     if (Params.Count > 0)
                     {
-                        Url = Url.Trim() + "?";
+                        sRequestUrl = Url.Trim() + "?";
                     }
                     foreach (KeyValuePair<string, string> item in Params)
                     {
-                        Url = Url + "&" + item.Key + "=" + item.Value;
+                        sRequestUrl = sRequestUrl + "&" + item.Key + "=" + Uri.EscapeDataString(item.Value ?? string.Empty);
                     }
 
                     if (dalWebServiceCalls == null)
@@ -149,11 +150,11 @@ namespace TALRAREL.Mobile.Utils
                     }
                     if (DoGet)
                     {
-                        responseMessage = await clientHttp.GetAsync(Url);
+                        responseMessage = await clientHttp.GetAsync(sRequestUrl);
                     }
                     else
                     {
-                        responseMessage = await clientHttp.PostAsync(Url, new StringContent(""));
+                        responseMessage = await clientHttp.PostAsync(sRequestUrl, new StringContent(""));
                     }
                     
                     xmlResponse.StatusCode = responseMessage.StatusCode;
