@@ -1192,7 +1192,7 @@ namespace TALRAREL.Mobile.Views
 
                                     if (userSetting.SettingValue == "true")
                                     {
-                                        if (!bIsBiometricAuthenticated)
+                                        if (!bIsBiometricAuthenticated && bIsBiometricAvailable)
                                         {
                                             bIsBiometricEnabled = talrarelConfigurations.IsBiometricEnabled;
                                             CheckAndInitBiometric(true);
@@ -1314,7 +1314,10 @@ namespace TALRAREL.Mobile.Views
                         DisplayToast(oneCaldanex.ErrorMessage, ToastType.Error);
                     }
 
-                    oneViewer.IsEnabled = false;
+                    if (oneViewer != null)
+                    {
+                        oneViewer.IsEnabled = false;
+                    }
                     iconConfig.IsEnabled = true;
 
                     await Task.Delay(TimeSpan.FromSeconds(talrarelConfigurations.ToastDuration));
@@ -1343,6 +1346,7 @@ namespace TALRAREL.Mobile.Views
                 else if (sSuccess.ToLower() == "false")
                 {
                     HideMenu();
+                    ClosePopup(popupView);
 
                     OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = "Login Failure. " + response.ErrorMessage });
 
@@ -1507,7 +1511,7 @@ namespace TALRAREL.Mobile.Views
 
                             if (userSetting.SettingValue == "true")
                             {
-                                if (!bIsBiometricAuthenticated)
+                                if (!bIsBiometricAuthenticated && bIsBiometricAvailable)
                                 {
                                     bIsBiometricEnabled = talrarelConfigurations.IsBiometricEnabled;
                                     CheckAndInitBiometric(true);
@@ -1530,6 +1534,7 @@ namespace TALRAREL.Mobile.Views
             else
             {
                 HideMenu();
+                ClosePopup(popupView);
 
                 OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = "Login Failure. " + response.ErrorMessage });
 
@@ -1805,6 +1810,11 @@ namespace TALRAREL.Mobile.Views
                             if (!string.IsNullOrWhiteSpace(avoyardiOneURLAndSubdomain))
                             {
                                 bool isValid = ValidateCaldanexOneURLOrSubdomain(avoyardiOneURLAndSubdomain);
+
+                                if (uriCaldanexOne != null && !uriCaldanexOne.IsAbsoluteUri)
+                                {
+                                    Uri.TryCreate("https://" + uriCaldanexOne.OriginalString.Trim(), UriKind.Absolute, out uriCaldanexOne);
+                                }
 
                                 if (uriCaldanexOne != null && isValid)
                                 {
@@ -2222,7 +2232,7 @@ namespace TALRAREL.Mobile.Views
                     if (isUrl)
                     {
                         string[] strARUrlName = caldanexOneURLOrSubdomain.Split(".");
-                        if (caldanexOneURLOrSubdomain.Contains("identityhub") && strARUrlName.Count() >= 2)
+                        if (caldanexOneURLOrSubdomain.ToLower().Contains("identityhub") && strARUrlName.Count() >= 2)
                         {
                             isUrl = true;
                         }
