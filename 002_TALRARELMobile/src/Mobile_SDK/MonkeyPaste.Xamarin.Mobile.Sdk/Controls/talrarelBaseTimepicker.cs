@@ -32,7 +32,8 @@ namespace TALRAREL.Mobile.Controls
                     typeof(TimeSpan?),
                     typeof(talrarelBaseTimePicker),
                     null,
-                    BindingMode.TwoWay);
+                    BindingMode.TwoWay,
+                    propertyChanged: (bindable, oldValue, newValue) => ((talrarelBaseTimePicker)bindable).UpdateTime());
 
         public TimeSpan? NullableTime
         {
