@@ -148,6 +148,10 @@ namespace TALRAREL.Mobile.Controls
                 ctrl.Time = ((TimeSpan?)newValue).Value;
                 ctrl.NullableTime = ((TimeSpan?)newValue).Value;
             }
+            else if (ctrl != null)
+            {
+                ctrl.NullableTime = null;
+            }
         }
 
         /// <summary>
@@ -178,8 +182,8 @@ namespace TALRAREL.Mobile.Controls
                 if (value.HasValue)
                 {
                     this.baseTimepicker.Time = value.Value;
-                    this.baseTimepicker.NullableTime = value;
                 }
+                this.baseTimepicker.NullableTime = value;
                 errorMessages.Clear();
                 inputValue = baseTimepicker.NullableTime.ToString();
                 SetValue(TimeProperty, value);
@@ -318,7 +322,7 @@ namespace TALRAREL.Mobile.Controls
             {
                 this.borderType = value;
 
-                this.IsBorderLess = this.IsBorderLess;
+                this.IsBorderLess = this.IsBorderLess && !this.boxViewInputBorder.IsVisible;
             }
         }
 
