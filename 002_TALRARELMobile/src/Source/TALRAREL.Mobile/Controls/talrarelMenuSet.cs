@@ -344,7 +344,7 @@ namespace TALRAREL.Mobile.Controls
                         menuTag.MenuToggleIcon.GetType().GetRuntimeProperty("Icon").SetValue(menuTag.MenuToggleIcon, IconSet.talrarel_Arrow_Down, null);
                     }
                 }
-                else if (menuTag.MenuItemTag != menuItem.MenuItemTag && !string.IsNullOrEmpty(menuTag.MenuToggleIcon.Tag))
+                else if (menuTag.MenuItemTag != menuItem.MenuItemTag && !string.IsNullOrEmpty(menuTag.MenuToggleIcon.Tag) && MenuItems.Contains(menuItem))
                 {
                     menuTag.MenuToggleIcon.GetType().GetRuntimeProperty("Icon").SetValue(menuTag.MenuToggleIcon, IconSet.talrarel_Arrow_Down, null);
                 }
