@@ -56,10 +56,12 @@ namespace TALRAREL.Mobile.Controls
         }
 
         public static new readonly BindableProperty MinValueProperty =
-            BindableProperty.Create("MinValue", typeof(int), typeof(talrarelNumberRange), defaultBindingMode: BindingMode.TwoWay, defaultValue: 0);
+            BindableProperty.Create("MinValue", typeof(double), typeof(talrarelNumberRange), defaultBindingMode: BindingMode.TwoWay, defaultValue: 0.0,
+                propertyChanged: (bindable, oldValue, newValue) => ((talrarelNumberRange)bindable).MinValue = (double)newValue);
 
         public static new readonly BindableProperty MaxValueProperty =
-            BindableProperty.Create("MaxValue", typeof(int), typeof(talrarelNumberRange), defaultBindingMode: BindingMode.TwoWay, defaultValue: 0);
+            BindableProperty.Create("MaxValue", typeof(double), typeof(talrarelNumberRange), defaultBindingMode: BindingMode.TwoWay, defaultValue: 0.0,
+                propertyChanged: (bindable, oldValue, newValue) => ((talrarelNumberRange)bindable).MaxValue = (double)newValue);
 
         public string TextFrom
         {
