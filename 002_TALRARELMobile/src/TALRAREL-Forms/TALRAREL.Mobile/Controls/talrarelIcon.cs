@@ -75,7 +75,7 @@ namespace TALRAREL.Mobile.Controls
 		{
 			if (newValue != null)
 			{
-				(bindable as talrarelIcon).badgeControl.Text = (string)newValue;
+				(bindable as talrarelIcon).BadgeText = (string)newValue;
 			}
 		}
 
