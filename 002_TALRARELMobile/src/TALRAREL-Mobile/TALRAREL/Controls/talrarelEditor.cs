@@ -270,6 +270,7 @@ namespace TALRAREL.Mobile.Controls
             }
             set
             {
+                isBorderLess = value;
                 if (value)
                 {
                     baseEditor.IsBorderLess = true;
@@ -291,6 +292,7 @@ namespace TALRAREL.Mobile.Controls
             }
         }
 
+        bool isBorderLess;
         BorderTypes borderType;
         public BorderTypes BorderType
         {
@@ -301,7 +303,7 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 borderType = value;
-                IsBorderLess = this.IsBorderLess;
+                IsBorderLess = isBorderLess;
             }
         }
 
@@ -399,6 +401,8 @@ namespace TALRAREL.Mobile.Controls
 
         void RenderByCaptionPosition()
         {
+            if (this.layoutMaster.Children.Count > 0 && this.layoutMaster.Children[0] is Grid oldMaster)
+                oldMaster.Children.Clear();
             this.layoutMaster.Children.Clear();
 
             Grid master = new Grid()
