@@ -538,6 +538,11 @@ namespace TALRAREL.Mobile.Views
                         this.CheckAndInitBiometric();
                         break;
                     case LoginOptions.RememberPasswordAndAutoLogin:
+                        if (this.infoLogin == null)
+                        {
+                            break;
+                        }
+
                         if ((((DateTime.Now - this.infoLogin.ModifiedOn).TotalDays >= talrarelConfigurations.LoginExpireInDays) && talrarelConfigurations.LoginExpireInDays != 0 && this.infoLogin.RememberMe))
                         {
                             this.dalLoginInfo.DeleteAll();
@@ -1130,9 +1135,13 @@ namespace TALRAREL.Mobile.Views
                                         string[] rolesProfiles = includedDatabases.OrderBy(UR => UR.Name).Select(UR => UR.Name).ToArray();
                                         if (this.AlwaysAllowDatabaseSelection || (!this.AlwaysAllowDatabaseSelection && (connectionProfile == null || (connectionProfile != null && includedDatabases.Where(VD => VD.Name == connectionProfile.DatabaseName).Count() == 0))))
                                         {
-                                            this.dalConnectionProfile.DeleteAllProfiles();
-
                                             string role = await this.DisplayActionSheet("Database Selection:", cancel: null, destruction: null, buttons: rolesProfiles);
+                                            if (string.IsNullOrWhiteSpace(role))
+                                            {
+                                                return;
+                                            }
+
+                                            this.dalConnectionProfile.DeleteAllProfiles();
                                             // "IsDefault" applies to the CURRENT profile - multiple profiles are ok if one is set as the active default for the next login.                                                                                
                                             connectionProfile = new ConnectionProfile()
                                             {
@@ -1269,7 +1278,7 @@ namespace TALRAREL.Mobile.Views
 
                                 this.userSetting = this.dalUserSettings.GetGlobalSetting(UserSettingType.Biometric);
 
-                                if ((this.userSetting.SettingValue == "true") && !this.bIsBiometricAuthenticated)
+                                if ((this.userSetting.SettingValue == "true") && !this.bIsBiometricAuthenticated && this.bIsBiometricAvailable)
                                 {
                                     this.bIsBiometricEnabled = talrarelConfigurations.IsBiometricEnabled;
                                     this.CheckAndInitBiometric(true);
