@@ -18,6 +18,8 @@ namespace TALRAREL.Mobile.BaseData
 
         public async void SyncAttachmentsAsync(AttachmentObjectType attachmentObjectType, long recordId)
         {
+            try
+            {
             var attachmentWS = new talrarelWebAPIService<IList<Dictionary<string, string>>>("GetAttachments");
             var parms = new Dictionary<string, string>();
             parms.Add("ObjectType", ((int)attachmentObjectType).ToString());
@@ -44,6 +46,11 @@ namespace TALRAREL.Mobile.BaseData
 
                     Save(attachmentRec);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                talrarelDatabaseLogging.LogMessage($"{ex.Message}. Source: GetAttachments.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
