@@ -30,7 +30,7 @@ namespace TALRAREL.Mobile.BaseData
         public string GetCompanyCode()
         {
             var companyCode = Table<CompanyProfile>().FirstOrDefault();
-            return companyCode.CompanyCode;
+            return companyCode?.CompanyCode;
         }
 
         public List<CompanyProfile> GetCompanyProfiles()
