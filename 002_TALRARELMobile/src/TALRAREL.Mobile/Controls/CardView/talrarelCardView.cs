@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Utils;
@@ -204,7 +205,7 @@ namespace TALRAREL.Mobile.Controls
             {
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.Spacing))
                 {
-                    stkContent.Spacing = double.Parse(talrarelStyle.CardView.DefaultValues.Spacing);
+                    stkContent.Spacing = double.Parse(talrarelStyle.CardView.DefaultValues.Spacing, CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.BackgroundColor))
@@ -244,7 +245,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ExpandToggle.Size))
                 {
-                    expandToggle.IconSize = double.Parse(talrarelStyle.CardView.ExpandToggle.Size);
+                    expandToggle.IconSize = double.Parse(talrarelStyle.CardView.ExpandToggle.Size, CultureInfo.InvariantCulture);
                     expandToggle.TextSize = expandToggle.IconSize;
                 }
 
@@ -265,7 +266,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ExpandToggle.Dimensions))
                 {
-                    expandToggle.SetDimensions(double.Parse(talrarelStyle.CardView.ExpandToggle.Dimensions));
+                    expandToggle.SetDimensions(double.Parse(talrarelStyle.CardView.ExpandToggle.Dimensions, CultureInfo.InvariantCulture));
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.PrimaryAreaBackgroundColor))
@@ -285,7 +286,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.CornerRadius))
                 {
-                    CornerRadius = float.Parse(talrarelStyle.CardView.DefaultValues.CornerRadius);
+                    CornerRadius = float.Parse(talrarelStyle.CardView.DefaultValues.CornerRadius, CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.Padding))
@@ -295,7 +296,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.BorderThickness))
                 {
-                    BorderThickness = float.Parse(talrarelStyle.CardView.DefaultValues.BorderThickness);
+                    BorderThickness = float.Parse(talrarelStyle.CardView.DefaultValues.BorderThickness, CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.DefaultValues.BorderColor))
@@ -449,7 +450,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.Button.TextSize))
                 {
-                    actionAreaItem.FontSize = double.Parse(talrarelStyle.CardView.ActionArea.Button.TextSize);
+                    actionAreaItem.FontSize = double.Parse(talrarelStyle.CardView.ActionArea.Button.TextSize, CultureInfo.InvariantCulture);
                 }
             }
             CornerRadius = CornerRadius;
@@ -471,8 +472,8 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.Icon.Size))
                 {
-                    actionAreaItem.IconSize = double.Parse(talrarelStyle.CardView.ActionArea.Icon.Size);
-                    actionAreaItem.TextSize = double.Parse(talrarelStyle.CardView.ActionArea.Icon.Size);
+                    actionAreaItem.IconSize = double.Parse(talrarelStyle.CardView.ActionArea.Icon.Size, CultureInfo.InvariantCulture);
+                    actionAreaItem.TextSize = double.Parse(talrarelStyle.CardView.ActionArea.Icon.Size, CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.Icon.Shape))
@@ -487,7 +488,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.Icon.Dimensions))
                 {
-                    actionAreaItem.SetDimensions(double.Parse(talrarelStyle.CardView.ActionArea.Icon.Dimensions));
+                    actionAreaItem.SetDimensions(double.Parse(talrarelStyle.CardView.ActionArea.Icon.Dimensions, CultureInfo.InvariantCulture));
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.CardView.ActionArea.Icon.Color))
