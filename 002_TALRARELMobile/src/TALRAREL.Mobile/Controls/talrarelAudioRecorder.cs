@@ -36,7 +36,15 @@ namespace TALRAREL.Mobile.Controls
                     iMode = string.IsNullOrWhiteSpace(audioRecorder.AudioFile) ? 0 : 3;
                     if (IconTileAudio != null && IconTileAudio.IsEnabled)
                     {
-                        IconTileAudio_TileClicked(this, null);
+                        if (iMode == 0)
+                        {
+                            IconTileAudio_TileClicked(this, null);
+                        }
+                        else
+                        {
+                            IconTileAudio.TileIcon = Utils.IconSet.md_Play_Arrow;
+                            IconTileAudio.Text = DateTime.MinValue.ToString("mm:ss") + "/" + DateTime.MinValue.AddSeconds(audioRecorder.Duration).ToString("mm:ss");
+                        }
                     }
                 }
             }
@@ -64,7 +72,15 @@ namespace TALRAREL.Mobile.Controls
                     iMode = string.IsNullOrWhiteSpace(audioRecorder.AudioString) ? 0 : 3;
                     if (IconTileAudio != null && IconTileAudio.IsEnabled)
                     {
-                        IconTileAudio_TileClicked(this, null);
+                        if (iMode == 0)
+                        {
+                            IconTileAudio_TileClicked(this, null);
+                        }
+                        else
+                        {
+                            IconTileAudio.TileIcon = Utils.IconSet.md_Play_Arrow;
+                            IconTileAudio.Text = DateTime.MinValue.ToString("mm:ss") + "/" + DateTime.MinValue.AddSeconds(audioRecorder.Duration).ToString("mm:ss");
+                        }
                     }
                 }
             }
