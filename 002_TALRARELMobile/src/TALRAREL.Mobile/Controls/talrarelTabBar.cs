@@ -324,7 +324,7 @@ namespace TALRAREL.Mobile.Controls
                     Highlighter.Color = Color.Transparent;
 
                 }
-                BackgroundColor = ShowBackgroundColorAsHighlighter ? HighlightColor : Color.Transparent;
+                BackgroundColor = (IsSelected && ShowBackgroundColorAsHighlighter) ? HighlightColor : Color.Transparent;
 
                 TabIcon.TileIcon = Icon;
 
@@ -418,7 +418,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize))
                 {
-                    this.TextSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize);
+                    this.TextSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextColor))
                 {
