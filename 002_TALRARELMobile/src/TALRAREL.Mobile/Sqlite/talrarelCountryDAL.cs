@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALRAREL.Mobile.Models;
@@ -14,6 +15,8 @@ namespace TALRAREL.Mobile.BaseData
 
         public async void SyncCountryAsnc()
         {
+            try
+            {
             talrarelWebAPIService<IList<Dictionary<string, string>>> webAPI = new talrarelWebAPIService<IList<Dictionary<string, string>>>(talrarelEnums.talrarelWebMethods.GetCountryLookup);
             Dictionary<string, string> dataDictionary = new Dictionary<string, string>();
 
@@ -40,6 +43,11 @@ namespace TALRAREL.Mobile.BaseData
 
                     Save(existingCountry);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                talrarelDatabaseLogging.LogMessage($"{ex.Message}. Source: GetCountryLookup.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
