@@ -1,6 +1,9 @@
 // The theme file that Theme.SetTheme loads, and the slide panel of talrarelBaseContentPage, run in the test process.
+using System;
+using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
 using Xunit;
@@ -13,6 +16,16 @@ namespace TALRAREL.Mobile.Tests
         {
         }
 
+        /// <summary>The app on the phone's own file system (the Droid IFileSystem) and a fresh app-data folder.</summary>
+        static void NewApp()
+        {
+            Android.App.DeviceHost.DataDirectory = Path.Combine(Path.GetTempPath(), "talrarel-theme-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Android.App.DeviceHost.DataDirectory);
+            DependencyService.Register<TALRAREL.Mobile.Droid.Services.talrarelFileSystem>();
+            talrarelSystemDAL.ResetConnection();
+            new talrarelApp();
+        }
+
         [Fact]
         public void TheAppsThemeFileGivesTheStyleTheControlsRead()
         {
@@ -20,7 +33,7 @@ namespace TALRAREL.Mobile.Tests
             MainLoop.Invoke(() =>
             {
                 // the app's pages call Theme.SetTheme as they are made; it reads talrarelTheme.mss from the app's assembly
-                new talrarelApp();
+                NewApp();
                 Theme.SetTheme();
             });
 
@@ -39,7 +52,7 @@ namespace TALRAREL.Mobile.Tests
             MainLoop.Start();
             MainLoop.Invoke(() =>
             {
-                new talrarelApp();
+                NewApp();
                 var page = new SliderTestPage();
                 page.DisplayPopup(new Label { Text = "first" });
                 var first = page.SlideMenu;

@@ -46,11 +46,11 @@ namespace TALRAREL.Mobile.BaseData
         //This will be declared in the child class where we will create the tables...
         protected abstract void CreateTables();
 
-        private static async void GetConnection()
+        private static void GetConnection()
         {
 
             talrarelConfigurations.AppFileDir = DependencyService.Get<IFileSystem>().GetApplicationFileDirectory();
-            var dbPassword = await GetDBPassword();
+            var dbPassword = Task.Run(() => GetDBPassword()).GetAwaiter().GetResult();
 
             Database = new SQLiteConnection(new SQLiteConnectionString(System.IO.Path.Combine(talrarelConfigurations.AppFileDir, DatabaseName),
                 SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.Create,
