@@ -40,6 +40,7 @@ namespace TALRAREL.Mobile.Controls
 			set
 			{
 				_items = value;
+				LoadListViewContent();
 			}
 			get
 			{
@@ -154,8 +155,8 @@ namespace TALRAREL.Mobile.Controls
 		{
 			set
 			{
-				stkpBody.IsVisible = true;
-				stkpHeader.IsVisible = false;
+				stkpBody.IsVisible = !value;
+				stkpHeader.IsVisible = value;
 			}
 		}
 		public double CustomHeight
@@ -175,13 +176,11 @@ namespace TALRAREL.Mobile.Controls
 
 		public talrarelListControl(List<talrarelListItem> listOfItems)
 		{
-			var random = new System.Random();
-
-			ItemIdentity = random.NextDouble().ToString();
+			ItemIdentity = Guid.NewGuid().ToString();
 
 			if (listOfItems != null)
 			{
-				Items = listOfItems;
+				_items = listOfItems;
 			}
 
 			var imgToggle = new Image
@@ -454,9 +453,9 @@ namespace TALRAREL.Mobile.Controls
 		}
 		private void OnItem_Unchecked(object sender, talrarelListControlEventArgs args)
 		{
-			if (!AllowNoSelection && args.SelectedItem != null)
+			if (!AllowNoSelection && args.SelectedItem != null && (!IsMultipleSelection || SelectedItems.Count == 1))
 			{
-				MessagingCenter.Send<talrarelListControlItem>(lastCheckedItem, ItemIdentity + "Check");
+				MessagingCenter.Send<talrarelListControlItem>((talrarelListControlItem)sender, ItemIdentity + "Check");
 			}
 			else
 			{
