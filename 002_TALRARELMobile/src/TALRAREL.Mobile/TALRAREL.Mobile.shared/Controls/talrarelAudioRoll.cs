@@ -351,13 +351,14 @@ namespace TALRAREL.Mobile.Controls
             audioRollItem.IconTileAudio.TileClicked += (o, e) =>
             {
                 audioRecorder.AudioFile = audioRollItem.AudioFile;
+                bool bWasThisPlaying = bIsPlaying && audioRollItem.IconTileAudio.TileIcon == IconSet.md_Stop;
                 if (bIsPlaying)
                 {
                     bIsPlaying = false;
                     audioRecorder.StopPlaying();
-                    audioRollItem.IconTileAudio.TileIcon = IconSet.md_Play_Arrow;
+                    AudioRecorder_OnPlayingComplete(this, System.EventArgs.Empty);
                 }
-                else
+                if (!bWasThisPlaying)
                 {
                     bIsPlaying = true;
                     audioRecorder.StartPlaying();
@@ -407,10 +408,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         layoutActionStack.BackgroundColor = Util.GetColor(talrarelStyle.Roll.DefaultValues.ActionAreaDisabledBackgroundColor);
                     }
-                    if (AutoHideActionArea)
-                    {
-                        layoutActionStack.IsVisible = false;
-                    }
+                    layoutActionStack.IsVisible = !AutoHideActionArea;
                 }
                 else
                 {
@@ -418,10 +416,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         layoutActionStack.BackgroundColor = Util.GetColor(talrarelStyle.Roll.DefaultValues.ActionAreaBackgroundColor);
                     }
-                    if (AutoHideActionArea)
-                    {
-                        layoutActionStack.IsVisible = true;
-                    }
+                    layoutActionStack.IsVisible = true;
                 }
             }
             else
