@@ -16,9 +16,9 @@ namespace TALRAREL.Mobile.Controls
         internal event EventHandler ClearCacheEvent;
 
         #region Bindable properties
-        public static readonly BindableProperty HasShortRefreshTokenLifespanProperty = BindableProperty.Create(propertyName: nameof(HasShortRefreshTokenLifespan), returnType: typeof(bool), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: false);
-		public static readonly BindableProperty DomainNameProperty = BindableProperty.Create(propertyName: nameof(DomainName), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "oneid.example");
-		public static readonly BindableProperty ClientIDProperty = BindableProperty.Create(propertyName: nameof(ClientID), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "democlient");
+        public static readonly BindableProperty HasShortRefreshTokenLifespanProperty = BindableProperty.Create(propertyName: nameof(HasShortRefreshTokenLifespan), returnType: typeof(bool), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: false, propertyChanged: (b, o, n) => ((talrarelCaldanexOneViewer)b).UpdateProperties());
+		public static readonly BindableProperty DomainNameProperty = BindableProperty.Create(propertyName: nameof(DomainName), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "oneid.example", propertyChanged: (b, o, n) => ((talrarelCaldanexOneViewer)b).UpdateProperties());
+		public static readonly BindableProperty ClientIDProperty = BindableProperty.Create(propertyName: nameof(ClientID), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "democlient", propertyChanged: (b, o, n) => ((talrarelCaldanexOneViewer)b).UpdateProperties());
 		public static readonly BindableProperty ClientAppIDProperty = BindableProperty.Create(propertyName: nameof(ClientAppID), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "");
 		public static readonly BindableProperty AuthorityProperty = BindableProperty.Create(propertyName: nameof(Authority), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "");
 		public static readonly BindableProperty RedirectUrlProperty = BindableProperty.Create(propertyName: nameof(RedirectUrl), returnType: typeof(string), declaringType: typeof(talrarelCaldanexOneViewer), defaultValue: "");
@@ -106,7 +106,7 @@ namespace TALRAREL.Mobile.Controls
 
 		public talrarelCaldanexOneViewer()
 		{
-
+			UpdateProperties();
 		}
 
         #region Methods
