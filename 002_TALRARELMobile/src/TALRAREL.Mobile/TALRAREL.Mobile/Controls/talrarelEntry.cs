@@ -39,7 +39,11 @@ namespace TALRAREL.Mobile.Controls
                     else
                     {
                         value = baseEntry.Text.Replace(talrarelConfigurations.CultureInfo.NumberFormat.CurrencySymbol, "");
-                        baseEntry.Text = string.Format(talrarelConfigurations.CultureInfo, "{0:C}", decimal.Parse(value, NumberStyles.Currency & ~NumberStyles.AllowParentheses));
+                        decimal amount;
+                        if (decimal.TryParse(value, NumberStyles.Currency & ~NumberStyles.AllowParentheses, talrarelConfigurations.CultureInfo, out amount))
+                        {
+                            baseEntry.Text = string.Format(talrarelConfigurations.CultureInfo, "{0:C}", amount);
+                        }
                     }
                 }
             }
@@ -274,7 +278,7 @@ namespace TALRAREL.Mobile.Controls
                         baseEntry.Keyboard = Keyboard.Telephone;
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Variables.Format.PhoneNumber))
                         {
-                            sTextFormat = "{0:" + Theme.talrarelStyle.Variables.Format.PhoneNumber;
+                            sTextFormat = "{0:" + Theme.talrarelStyle.Variables.Format.PhoneNumber + "}";
                         }
                         else
                         {
@@ -335,7 +339,7 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 borderType = value;
-                this.IsBorderLess = IsBorderLess;
+                this.IsBorderLess = baseEntry.IsBorderLess && !boxViewInputBorder.IsVisible;
             }
         }
 
@@ -403,6 +407,10 @@ namespace TALRAREL.Mobile.Controls
             switch (this.InputType)
             {
                 case talrarelInputType.Currency:
+                    if (talrarelConfigurations.CultureInfo == null)
+                    {
+                        break;
+                    }
                     if (String.IsNullOrEmpty(baseEntry.Text) || baseEntry.Text == "0")
                     {
                         baseEntry.Text = string.Format(talrarelConfigurations.CultureInfo, "{0:C}", decimal.Parse("0"));
@@ -444,7 +452,11 @@ namespace TALRAREL.Mobile.Controls
                         }
                         else
                         {
-                            baseEntry.Text = string.Format(talrarelConfigurations.CultureInfo, "{0:C}", decimal.Parse(baseEntry.Text, NumberStyles.Currency & ~NumberStyles.AllowParentheses));
+                            decimal amount;
+                            if (decimal.TryParse(baseEntry.Text, NumberStyles.Currency & ~NumberStyles.AllowParentheses, talrarelConfigurations.CultureInfo, out amount))
+                            {
+                                baseEntry.Text = string.Format(talrarelConfigurations.CultureInfo, "{0:C}", amount);
+                            }
                         }
                     break;
                 case talrarelInputType.Telephone:
