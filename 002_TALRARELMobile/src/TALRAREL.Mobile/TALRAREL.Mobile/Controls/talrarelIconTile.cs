@@ -145,6 +145,7 @@ namespace TALRAREL.Mobile.Controls
                         {
                             GestureRecognizers.Add(tapGestureRecognizer);
                         }
+                        tileIcon.IconClicked -= ClickEvent;
                         tileIcon.IconClicked += ClickEvent;
                     }
                     else
