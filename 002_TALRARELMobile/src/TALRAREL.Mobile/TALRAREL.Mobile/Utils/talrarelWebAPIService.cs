@@ -160,7 +160,7 @@ namespace TALRAREL.Mobile.Utils
 
             if (talrarelConfigurations.IsCertificatePinningEnabled)
             {
-                if (!await talrarelCertificatePinning.IsCertificateValid((defaultProfile != null && Url.ToString().Contains(defaultProfile.WebShare)) ? defaultProfile.WebShare : Url.ToString(), ServerCertificatePublicKey, false, AlwaysTrust))
+                if (!await talrarelCertificatePinning.IsCertificateValid((defaultProfile != null && defaultProfile.WebShare != null && Url.ToString().Contains(defaultProfile.WebShare)) ? defaultProfile.WebShare : Url.ToString(), ServerCertificatePublicKey, false, AlwaysTrust))
                 {
                     webResponse.IsSuccess = false;
                     webResponse.RawResponse = talrarelCertificatePinning.ErrorMessage;
@@ -401,7 +401,11 @@ namespace TALRAREL.Mobile.Utils
                             }
                             else
                             {
-                                return await SendWebRequestAsync(data, appName, appVersion);
+                                if (IsPaginationEnabled && Url.AbsoluteUri.Contains("MobileService"))
+                                {
+                                    PageNumber--;
+                                }
+                                return await SendWebRequestAsync(data, appName, appVersion, additionalFilters);
                             }
                         }
                         else
