@@ -118,12 +118,19 @@ namespace TALRAREL.Mobile.Utils
             isPauseRequested = false;
         }
 
-        private async void RunAI()
+        private void RunAI()
         {
-            var dalAIIndex = new talrarelAssistantDAL();
-            await dalAIIndex.GetAIData();
+            try
+            {
+                var dalAIIndex = new talrarelAssistantDAL();
+                dalAIIndex.GetAIData().GetAwaiter().GetResult();
 
-            dalAIIndex.Crawl();
+                dalAIIndex.Crawl();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
     }
 }
