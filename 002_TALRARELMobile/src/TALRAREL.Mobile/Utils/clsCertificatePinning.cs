@@ -89,7 +89,7 @@ namespace TALRAREL.Mobile.Utils
                 }
 
                 Uri webURL = new Uri(requestUri);
-                sHost = requestUri.Substring(0, (requestUri.IndexOf(webURL.Host) + webURL.Host.Length));
+                sHost = webURL.GetLeftPart(UriPartial.Authority);
                 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
@@ -267,7 +267,7 @@ namespace TALRAREL.Mobile.Utils
             catch
             {
                 webURL = new Uri(url);
-                webURL = new Uri((url.Substring(0, url.IndexOf(webURL.Host) + webURL.Host.Length)));
+                webURL = new Uri(webURL.GetLeftPart(UriPartial.Authority));
 
                 ServicePoint objServicePoint = ServicePointManager.FindServicePoint(webURL);
                 string connectionGroup = Guid.NewGuid().ToString();
