@@ -87,15 +87,16 @@ namespace TALRAREL.Mobile.Utils
                 if (!string.IsNullOrWhiteSpace(Url))
                 {
                     sRawURL = Url;
+                    string sRequestURL = Url;
 
                     if (Params.Count > 0)
                     {
-                        Url = Url.Trim() + "?";
-                        sURLWithoutPassword = Url;
+                        sRequestURL = Url.Trim() + "?";
+                        sURLWithoutPassword = sRequestURL;
                     }
                     foreach (var item in Params)
                     {
-                        Url += "&" + item.Key + "=" + item.Value;
+                        sRequestURL += "&" + item.Key + "=" + item.Value;
                         if (item.Key.ToLower() != "password")
                         {
                             sURLWithoutPassword += "&" + item.Key + "=" + item.Value;
@@ -210,11 +211,11 @@ namespace TALRAREL.Mobile.Utils
 
                             if (DoGet)
                             {
-                                responseMessage = await clientHttp.GetAsync(Url);
+                                responseMessage = await clientHttp.GetAsync(sRequestURL);
                             }
                             else
                             {
-                                responseMessage = await clientHttp.PostAsync(Url, new StringContent(""));
+                                responseMessage = await clientHttp.PostAsync(sRequestURL, new StringContent(""));
                             }
 
                             webResponse.StatusCode = responseMessage.StatusCode;
