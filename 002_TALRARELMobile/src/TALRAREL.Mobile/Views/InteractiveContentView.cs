@@ -123,6 +123,8 @@ namespace TALRAREL.Mobile.Views
                 Content.ScaleTo(1, 250, Easing.Linear);
 
                 translatedX = translatedY = 0;
+                xOffset = yOffset = 0;
+                Content.TranslationX = Content.TranslationY = 0;
                 currentScale = 1;
                 if (StartAnchorX != 0)
                     Content.AnchorX = StartAnchorX;
