@@ -26,6 +26,7 @@ namespace TALRAREL.Mobile.Views
         private string sBiometricAuthType = string.Empty;
         private AuthenticationType authenticationType;
         private bool bIsBiometricEnabled, bIsBiometricAvailable, bInvokeSettingChanged;
+        private string caption, infoOrWarning;
 
         #region properites
 
@@ -33,11 +34,12 @@ namespace TALRAREL.Mobile.Views
         {
             get
             {
-                return labelBiometricWarning.Text;
+                return labelBiometricWarning?.Text ?? infoOrWarning;
             }
             set
             {
-                labelBiometricWarning.Text = value;
+                infoOrWarning = value;
+                if (labelBiometricWarning != null) labelBiometricWarning.Text = value;
             }
         }
 
@@ -45,11 +47,12 @@ namespace TALRAREL.Mobile.Views
         {
             get
             {
-                return switchBiometric.Caption;
+                return switchBiometric?.Caption ?? caption;
             }
             set
             {
-                switchBiometric.Caption = value;
+                caption = value;
+                if (switchBiometric != null) switchBiometric.Caption = value;
             }
         }
 
@@ -127,7 +130,7 @@ namespace TALRAREL.Mobile.Views
                         {
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             AccessibilityID = "acc_id_switch_biometric",
-                            Caption = "Use " + sBiometricAuthType + " for authentication?",
+                            Caption = caption ?? "Use " + sBiometricAuthType + " for authentication?",
                             CaptionPosition = talrarelBaseInput.CaptionPositions.Left
                         };
                         switchBiometric.Toggled += SwitchFingerprint_Toggled;
@@ -136,7 +139,7 @@ namespace TALRAREL.Mobile.Views
                         labelBiometricWarning = new talrarelLabel
                         {
                             LabelType = LabelTypes.SmallText,
-                            Text = "Sharing this device with anyone who has saved a biometric gives them access to your account. We don't recommend using Biometric Sign-In if you share this device."
+                            Text = infoOrWarning ?? "Sharing this device with anyone who has saved a biometric gives them access to your account. We don't recommend using Biometric Sign-In if you share this device."
                         };
                         this.Children.Add(labelBiometricWarning);
 
