@@ -256,6 +256,10 @@ namespace TALRAREL.Mobile.Tests
             string login = phone.Do("tap Done");
             Assert.Contains("label: Voyager Prod", login);
             Assert.Contains("page: Home", phone.Do("tap No"));
+
+            using var typedInFull = new Phone(server);
+            typedInFull.Do("type Enter Subdomain = acme.yardione.example");
+            Assert.Contains("page: Imported Sites", typedInFull.Do("tap md_Keyboard_Arrow_Right near CaldanexOne"));
         }
 
         [Fact]

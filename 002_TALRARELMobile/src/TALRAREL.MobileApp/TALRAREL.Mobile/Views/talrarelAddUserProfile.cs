@@ -348,8 +348,8 @@ namespace TALRAREL.Mobile.Views
 
             try
             {
-                entryCaldanexOneURLOrSubdomain.Text = entryCaldanexOneURLOrSubdomain.Text.ToLower().Trim();
-                entryCompanyCode.Text = entryCompanyCode.Text.ToLower().Trim();
+                entryCaldanexOneURLOrSubdomain.Text = entryCaldanexOneURLOrSubdomain.Text?.ToLower().Trim();
+                entryCompanyCode.Text = entryCompanyCode.Text?.ToLower().Trim();
 
                 if (Validate())
                 {
@@ -487,7 +487,7 @@ namespace TALRAREL.Mobile.Views
                 {
                     string sTenant;
                     string sdomain;
-                    string URLOnly = uriCaldanexOne.Host;
+                    string URLOnly = uriCaldanexOne.IsAbsoluteUri ? uriCaldanexOne.Host : uriCaldanexOne.OriginalString;
                     if (URLOnly.Contains("."))
                     {
                         sTenant = URLOnly.Substring(0, URLOnly.IndexOf("."));
