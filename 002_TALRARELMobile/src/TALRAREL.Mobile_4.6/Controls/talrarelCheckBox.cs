@@ -83,6 +83,7 @@ namespace TALRAREL.Mobile.Controls
                         break;
                 }
                 IsChecked = isChecked;
+                ApplyTheme();
             }
         }
 
