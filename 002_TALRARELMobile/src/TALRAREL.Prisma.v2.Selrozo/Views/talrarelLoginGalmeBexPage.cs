@@ -1185,7 +1185,7 @@ namespace TALRAREL.Mobile.Views
 
                             userSetting = dalUserSettings.GetGlobalSetting(UserSettingType.Biometric);
 
-                            bool bAuthCheck = userSetting.SettingValue == "true" && !bIsBiometricAuthenticated;
+                            bool bAuthCheck = userSetting.SettingValue == "true" && !bIsBiometricAuthenticated && bIsBiometricAvailable;
 
                             if (bAuthCheck)
                             {
@@ -1213,6 +1213,7 @@ namespace TALRAREL.Mobile.Views
                     Util.PreventDoubleClick(buttonLogin);
                     iconConfig.IsEnabled = true;
                     HideMenu();
+                    ClosePopup(popupView);
 
                     OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = jst.ErrorMessage });
 
@@ -1237,6 +1238,8 @@ namespace TALRAREL.Mobile.Views
             }
             catch(Exception exc)
             {
+                ShowLoading = false;
+                oneViewer?.HideProgress();
                 HideMenu();
                 talrarelDatabaseLogging.SaveLog(exc.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
