@@ -43,16 +43,17 @@ namespace TALRAREL.Mobile.Utils
                 if (!string.IsNullOrWhiteSpace(Url))
                 {
                     sRawURL = Url;
+                    string sRequestUrl = Url;
 
                     if (Params.Count > 0)
                     {
-                        Url = Url.Trim() + "?";
-                        sURLWithoutPassword = Url;
+                        sRequestUrl = Url.Trim() + "?";
+                        sURLWithoutPassword = sRequestUrl;
                     }
 
                     foreach (var item in Params)
                     {
-                        Url = Url + "&" + item.Key + "=" + item.Value;
+                        sRequestUrl = sRequestUrl + "&" + item.Key + "=" + item.Value;
 
                         if (item.Key.ToLower() != "password")
                         {
@@ -189,12 +190,12 @@ namespace TALRAREL.Mobile.Utils
 
                             if (this.DoGet)
                             {
-                                response = await clientHttp.GetAsync(Url);
+                                response = await clientHttp.GetAsync(sRequestUrl);
                             }
                             else
                             {
                                 var _HttpContent = new StringContent("");
-                                response = await clientHttp.PostAsync(Url, _HttpContent);
+                                response = await clientHttp.PostAsync(sRequestUrl, _HttpContent);
                             }
 
                             webResponse.StatusCode = response.StatusCode;
