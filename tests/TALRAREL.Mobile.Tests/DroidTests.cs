@@ -108,7 +108,7 @@ namespace TALRAREL.Mobile.Tests
         }
 
         [Fact]
-        public void DatabaseLog_WrittenThroughIDBLogging_IsReadByLogsPageQuery()
+        public void DatabaseLog_WrittenThroughIDBLogging_IsReadByLogsPageQuery_AndDeletedByTypeWhenEmailed()
         {
             Launch();
 
@@ -116,7 +116,24 @@ namespace TALRAREL.Mobile.Tests
 
             Assert.Contains(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.WARNING), log => log.LogDescription == "disk full");
             Assert.DoesNotContain(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.ERROR), log => log.LogDescription == "disk full");
+
+            // Emailed with "Delete Logs on Send" ticked, the logs of the type shown go, the others stay.
+            talrarelDatabaseLogging.LogMessage("no route", talrarelDatabaseLogging.talrarelLogType.ERROR);
+            MainLoop.Invoke(() =>
+            {
+                var logs = new talrarelLogsPage();
+                Xamarin.Forms.Application.Current.MainPage = logs;
+                var picker = Tree(logs).OfType<talrarelPicker>().Single();
+                picker.SelectedIndex = picker.Items.IndexOf("WARNING");
+                Tree(logs).OfType<talrarelCheckBox>().Single().IsChecked = true;
+                Tree(logs).OfType<talrarelButton>().Single(b => b.Text == "Email Logs").SendClicked();
+            });
+            Assert.True(MainLoop.WaitIdle());
+            Assert.Empty(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.WARNING));
+            Assert.Contains(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.ERROR), log => log.LogDescription == "no route");
         }
+
+        static System.Collections.Generic.IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Tree));
         [Fact]
         public void NewIntent_SharedProfileFile_ImportsItsProfiles()
         {

@@ -140,7 +140,7 @@ namespace TALRAREL.Mobile.Views
                     if (bEmailSent && checkBoxDeleteLogs.IsChecked)
                     {
                         talrarelDatabaseLogDAL dal = new talrarelDatabaseLogDAL();
-                        dal.DeleteLogs(Utils.talrarelDatabaseLogging.talrarelLogType.ERROR);
+                        dal.DeleteLogs((Utils.talrarelDatabaseLogging.talrarelLogType)Enum.Parse(typeof(Utils.talrarelDatabaseLogging.talrarelLogType), pickerLogType.Items[pickerLogType.SelectedIndex]));
                         Navigation.PopAsync();
                     }
                     else if (!bEmailSent)
