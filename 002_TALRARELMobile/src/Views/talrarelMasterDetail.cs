@@ -20,6 +20,7 @@ namespace TALRAREL.Mobile.Views
         talrarelStackLayout mainContent = null;
         talrarelMenuSet menuStack = null;
         Dictionary<string, talrarelMenuSet> dicMenuSets = new Dictionary<string, talrarelMenuSet>();
+        HashSet<talrarelMenuSet> wiredMenuSets = new HashSet<talrarelMenuSet>();
 
         public talrarelMenuSet Menu
         {
@@ -370,6 +371,7 @@ namespace TALRAREL.Mobile.Views
 
 
             //set menu item event
+            if (wiredMenuSets.Add(menu))
             Menu.OnMenuItemClicked += (o, e) =>
             {
                 if (e.Page != null)
