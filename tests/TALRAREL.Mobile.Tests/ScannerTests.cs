@@ -62,6 +62,11 @@ namespace TALRAREL.Mobile.Tests
             string signedIn = phone.Do("camera " + QrImage(phone, "{\"TenantSubdomain\":\"acme\",\"CompanyName\":\"Acme\"}"));
             Assert.Contains("Would you like to setup Fingerprint/Face recognition for login?", signedIn);
             Assert.Contains("page: Home", phone.Do("tap No"));
+
+            using var typedInFull = new Phone(server, "galmebex");
+            typedInFull.Do("tap md_Settings");
+            typedInFull.Do("type Enter Subdomain = Acme.YardiOne.example");
+            Assert.Contains("Would you like to setup Fingerprint/Face recognition for login?", typedInFull.Do("tap md_Keyboard_Arrow_Right near OR"));
         }
 
         [Fact]

@@ -285,9 +285,9 @@ namespace TALRAREL.Mobile.Views
                     {
                         string[] sUrlStrArr = entryCaldanexOneURLOrSubdomain.Text.Split(".");
 
-                        if (entryCaldanexOneURLOrSubdomain.Text.Contains("yardione") && sUrlStrArr.Count() >= 2)
+                        if (entryCaldanexOneURLOrSubdomain.Text.ToLower().Contains("yardione") && sUrlStrArr.Count() >= 2)
                         {
-                            bIsValidCaldanexOneURL = true;
+                            bIsValidCaldanexOneURL = uriCaldanexOne.IsAbsoluteUri || Uri.TryCreate(("https://" + entryCaldanexOneURLOrSubdomain.Text.Trim()).ToLower(), UriKind.Absolute, out uriCaldanexOne);
                         }
                         else
                         {
