@@ -305,7 +305,13 @@ namespace TALRAREL.Mobile.Views
                 nextPhoto = PhotoIndex - 1;
             }
 
-            await ThumbnailImages[PhotoIndex].Photo.ScaleTo(.1, 250, Easing.Linear);
+            var item = ThumbnailImages[PhotoIndex];
+            await item.Photo.ScaleTo(.1, 250, Easing.Linear);
+            PhotoIndex = ThumbnailImages.IndexOf(item);
+            if (PhotoIndex < 0)
+            {
+                return;
+            }
 
             ThumbnailImages.RemoveAt(PhotoIndex);
             if (referencePhotoRoll != null)
@@ -375,6 +381,10 @@ namespace TALRAREL.Mobile.Views
                 referencePhotoRoll.AddPhoto(photoRollItem);
             }
             thumbStack.Children.Add(newPhoto.Photo);
+            if (ThumbnailImages.Count > 1)
+            {
+                thumbnails.IsVisible = true;
+            }
             SetCurrentPhoto((ThumbnailImages.Count - 1));
         }
 
@@ -402,6 +412,7 @@ namespace TALRAREL.Mobile.Views
                 {
                     ThumbnailImages[PhotoIndex].Photo.BorderThickness = Int32.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailSelectedBorderThickness);
                 }
+            }
                 if (!string.IsNullOrWhiteSpace(ThumbnailImages[PhotoIndex].PhotoDescription))
                 {
                     photoInfoStack.IsVisible = true;
@@ -412,7 +423,6 @@ namespace TALRAREL.Mobile.Views
                     photoInfoLabel.Text = "";
                     photoInfoStack.IsVisible = false;
                 }
-            }
         }
     }
 }
