@@ -127,6 +127,12 @@ namespace TALRAREL.Mobile.Tests
             Ui(() => list.NotifyRowTapped(0));
             Assert.Equal("Globex", lookup.Text);
             Assert.Empty(Tree(page).OfType<talrarelSearchBar>());
+
+            // A row without a company name is searched by its tenant name.
+            Ui(() => lookup.DataSource = new List<ILookup> { Tenant(4, null, "umbrella") });
+            Ui(() => lookup.ShowLookupList());
+            Ui(() => Tree(page).OfType<talrarelSearchBar>().Single().Text = "umb");
+            Assert.Single(Tree(page).OfType<ListView>().Single().TemplatedItems);
         }
 
         [Fact]

@@ -407,11 +407,12 @@ namespace TALRAREL.Mobile.Controls
                     foreach (var item in value)
                     {
                         var lvItem = new ListViewItem(item);
-                        lvItem.PropertyChanged += (s, e) => { OnPropertyChanged(this, e); };
+                        lvItem.PropertyChanged += ItemPropertyChanged;
                         listSource.Add(lvItem);
                     }
 
                     itemSource.AddRange(listSource);
+                    CurrentSortMode = CurrentSortModes.Default;
 
                     switch (SortBy)
                     {
@@ -429,6 +430,11 @@ namespace TALRAREL.Mobile.Controls
                     ReOrderViewCell();
                 }
             }
+        }
+
+        private void ItemPropertyChanged(object s, PropertyChangedEventArgs e)
+        {
+            OnPropertyChanged(this, e);
         }
 
         private void ReOrderViewCell()
@@ -458,7 +464,7 @@ namespace TALRAREL.Mobile.Controls
 
         private void SortListView(string sortBy)
         {
-            if (searchBar.Text.Length > 0)
+            if (!string.IsNullOrEmpty(searchBar.Text))
             {
                 searchBar.Text = "";
             }
@@ -570,7 +576,7 @@ namespace TALRAREL.Mobile.Controls
             else
             {
                 filter = filter.ToLower();
-                listView.ItemsSource = itemSource.Where(x => x.LookupHeader.ToLower().Contains(filter) || x.LookupDetail.ToLower().Contains(filter));
+                listView.ItemsSource = itemSource.Where(x => (x.LookupHeader ?? "").ToLower().Contains(filter) || (x.LookupDetail ?? "").ToLower().Contains(filter));
             }
 
             listView.EndRefresh();
@@ -649,11 +655,15 @@ namespace TALRAREL.Mobile.Controls
 
                     foreach (var item in itemSource)
                     {
-                        item.IsChecked = false;
                         copyItemSource.Add(item);
                     }
 
                     itemSource.Clear();
+
+                    foreach (var item in copyItemSource)
+                    {
+                        item.IsChecked = false;
+                    }
 
                     // Only refresh the checkedvalue and create a new itemSource collection.
                     foreach (var selectedItem in selectedItems)
@@ -669,7 +679,8 @@ namespace TALRAREL.Mobile.Controls
 
                     foreach (var item in copyItemSource)
                     {
-                        item.PropertyChanged += (s, e) => { OnPropertyChanged(this, e); };
+                        item.PropertyChanged -= ItemPropertyChanged;
+                        item.PropertyChanged += ItemPropertyChanged;
                         itemSource.Add(item);
                     }
 
