@@ -1270,11 +1270,13 @@ namespace TALRAREL.Mobile.Utils
 
                 public class contentpagedefaults : Theme.IMSSStyle
                 {
+                    [JsonProperty("TitleBarPadding")]
                     private string titlebarpad = "";
 
                     public Type TargetElementType => typeof(Xamarin.Forms.ContentPage);
                     public string StatusBarBackgroundColor { get; set; }
                     public string TitleBarBackgroundColor { get; set; }
+                    [JsonIgnore]
                     public string TitleBarPadding
                     {
                         get
