@@ -270,12 +270,16 @@ namespace TALRAREL.Mobile.Controls
             var control = (talrarelDatePicker)bindable;
             var baseDatePickerPicker = control.baseDatePicker;
 
-            if (newValue != null && baseDatePickerPicker != null)
+            if (baseDatePickerPicker != null)
             {
-                if (((DateTime?)newValue).HasValue)
+                if (newValue != null && ((DateTime?)newValue).HasValue)
                 {
                     baseDatePickerPicker.Date = ((DateTime?)newValue).Value;
                     baseDatePickerPicker.NullableDate = ((DateTime?)newValue).Value;
+                }
+                else
+                {
+                    baseDatePickerPicker.NullableDate = null;
                 }
             }
         }
@@ -386,9 +390,11 @@ namespace TALRAREL.Mobile.Controls
             set { baseDatePicker.HorizontalTextAlignment = value; }
         }
 
+        private bool isBorderLess;
         public bool IsBorderLess {
-            get { return baseDatePicker.IsBorderLess; }
+            get { return isBorderLess; }
             set {
+                isBorderLess = value;
                 if (value)
                 {
                     this.baseDatePicker.IsBorderLess = true;
