@@ -42,6 +42,9 @@ namespace Android.Content
         }
 
         public virtual void StartActivity(Intent intent) => DeviceHost.StartedActivities.Add((intent, -1));
+
+        public const string InputMethodService = "input_method";
+        public Java.Lang.Object GetSystemService(string name) => name == InputMethodService ? new Android.Views.InputMethods.InputMethodManager() : null;
     }
 
     [Flags]

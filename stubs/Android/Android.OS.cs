@@ -8,6 +8,8 @@ namespace Android.OS
 {
     public interface IParcelable { }
 
+    public interface IBinder { }
+
     public enum BuildVersionCodes { Tiramisu = 33 }
 
     public static class Build

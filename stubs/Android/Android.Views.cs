@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android: Android.Views (View and ViewGroup holding their state and children, touch dispatch with
-// interception, focus, clicks, layout bounds; MotionEvent; Window). Device side: View.PerformClick(), View.RequestFocus().
+// interception, focus, clicks, layout bounds; MotionEvent; Window; InputMethodManager). Device side: View.PerformClick(), View.RequestFocus().
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -51,6 +51,7 @@ namespace Android.Views
         public void AddFlags(WindowManagerFlags flags) { }
         public void ClearFlags(WindowManagerFlags flags) { }
         public void SetStatusBarColor(Color color) { }
+        public View DecorView { get; } = new View(null);
     }
 
     /// <summary>A view: its properties, bounds, focus, clicks and touches.</summary>
@@ -74,6 +75,8 @@ namespace Android.Views
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public int ScrollY { get; set; }
         public bool Clickable { get; set; }
+        /// <summary>No window manager here, so no view has a window token.</summary>
+        public Android.OS.IBinder WindowToken => null;
 
         public void SetBackground(Drawable background) => Background = background;
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
@@ -228,5 +231,16 @@ namespace Android.Views
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public void SetMargins(int left, int top, int right, int bottom) { }
         }
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum HideSoftInputFlags { None = 0 }
+
+    /// <summary>The soft keyboard service; the phone has no soft keyboard, so there is nothing to hide.</summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => false;
     }
 }

@@ -1,4 +1,6 @@
+using Android.Content;
 using Android.Views;
+using Android.Views.InputMethods;
 using TALRAREL.Mobile.Droid.Utils;
 using TALRAREL.Mobile.Interfaces;
 using Xamarin.Forms;
@@ -17,6 +19,8 @@ namespace TALRAREL.Mobile.Droid.Services
             if (activity == null)
                 return;
             activity.Window.SetSoftInputMode(SoftInput.StateHidden);
+            var inputMethodManager = activity.GetSystemService(Context.InputMethodService) as InputMethodManager;
+            inputMethodManager?.HideSoftInputFromWindow(activity.CurrentFocus?.WindowToken ?? activity.Window.DecorView.WindowToken, HideSoftInputFlags.None);
             activity.CurrentFocus?.ClearFocus();
         }
 
