@@ -333,7 +333,7 @@ namespace TALRAREL.Mobile.Droid.Utils
                 {
                     bIsCompleted = true;
                     bIsEventRaised = true;
-                    viewCaldanexOne.OnCompleted(query);
+                    viewCaldanexOne.OnCompleted(parameters);
                     return;
                 }
             }
@@ -421,10 +421,12 @@ namespace TALRAREL.Mobile.Droid.Utils
                         string sCookie = Android.Webkit.CookieManager.Instance.GetCookie(url);
                         if (!string.IsNullOrWhiteSpace(sCookie))
                         {
-                            string[] arrParts = sCookie.Split('&');
+                            string[] arrParts = sCookie.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (var sPart in arrParts)
                             {
-                                var arrPair = sPart.Split('=');
+                                var arrPair = sPart.Trim().Split(new[] { '=' }, 2);
+                                if (arrPair.Length < 2)
+                                    arrPair = new[] { arrPair[0], "" };
                                 if (arrPair[0].Contains(":"))
                                     arrPair[0] = arrPair[0][..arrPair[0].IndexOf(":")];
                                 listCookies.Add(new System.Net.Cookie { Name = arrPair[0], Value = arrPair[1] });
