@@ -58,16 +58,23 @@ namespace TALRAREL.Mobile.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Page> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement is talrarelBaseContentPage oldPage)
+            {
+                oldPage.DisplaySlider -= DisplaySlider;
+                oldPage.PushNotificationEnabledPropertyChanged -= PushNotificationEnabledPropertyChanged;
+            }
             this.currentPage = (talrarelBaseContentPage)e.NewElement;
             if (null != currentPage)
             {
                 currentPage.DisplaySlider += DisplaySlider;
-                currentPage.PushNotificationEnabledPropertyChanged += (a, b) =>
-                {
-                    Util.TogglePushNotificationRequest(context);
-                };
+                currentPage.PushNotificationEnabledPropertyChanged += PushNotificationEnabledPropertyChanged;
             }
             OnElementChangedEvent?.Invoke(e);
+        }
+
+        private void PushNotificationEnabledPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            Util.TogglePushNotificationRequest(context);
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -86,6 +93,16 @@ namespace TALRAREL.Mobile.Droid
         {
             base.OnSizeChanged(w, h, oldw, oldh);
             this.OnSizeChangedEvent?.Invoke(w, h, oldw, oldh);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && currentPage != null)
+            {
+                currentPage.DisplaySlider -= DisplaySlider;
+                currentPage.PushNotificationEnabledPropertyChanged -= PushNotificationEnabledPropertyChanged;
+            }
+            base.Dispose(disposing);
         }
     }
 }
