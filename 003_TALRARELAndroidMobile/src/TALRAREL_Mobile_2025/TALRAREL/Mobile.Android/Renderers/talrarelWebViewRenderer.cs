@@ -40,7 +40,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                         Control.Settings.BuiltInZoomControls = true;
                         Control.Settings.LoadWithOverviewMode = true;
                         Control.Settings.UseWideViewPort = true;
-                        Control.LoadUrl(String.Format("file:///{0}", WebUtility.UrlEncode(webView1.Uri)));
+                        Control.LoadUrl(String.Format("file:///{0}", String.Join("/", Array.ConvertAll(webView1.Uri.Split('/'), s => System.Uri.EscapeDataString(s)))));
                     }
                 }
 
