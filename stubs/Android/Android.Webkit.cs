@@ -164,8 +164,11 @@ namespace Android.Webkit
         public void SetWebChromeClient(WebChromeClient client) { }
 
         public void LoadUrl(string url) => Navigate(url, null, true);
-        public void LoadData(string data, string mimeType, string encoding) =>
+        public void LoadData(string data, string mimeType, string encoding)
+        {
+            if (encoding == "base64") data = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data ?? ""));
             Navigate("data:" + mimeType + "," + System.Uri.EscapeDataString(data ?? ""), data ?? "", true);
+        }
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) =>
             Navigate(baseUrl ?? "about:blank", data ?? "", true);
         public void Reload() { if (Url != null) Navigate(Url, Url.StartsWith("data:") || Url == "about:blank" ? PageSource : null, false); }

@@ -10,6 +10,7 @@ using talrarelDatabaseLogging = TALRAREL.Mobile.Utils.talrarelDatabaseLogging;
 using System;
 using TALRAREL.Mobile.Droid;
 using System.Threading.Tasks;
+using System.Text;
 
 [assembly: ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelWebViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
@@ -234,7 +235,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 }
                 else if (!string.IsNullOrWhiteSpace(webViewer.HTMLSource) && webViewer.LoadDataWithBaseURL == false)
                 {
-                    webView.LoadData(webViewer.HTMLSource, "text/html; charset=UTF-8", null);
+                    webView.LoadData(Convert.ToBase64String(Encoding.UTF8.GetBytes(webViewer.HTMLSource)), "text/html; charset=UTF-8", "base64");
                 }
                 else if (!string.IsNullOrWhiteSpace(webViewer.HTMLSource) && webViewer.LoadDataWithBaseURL == true)
                 {
