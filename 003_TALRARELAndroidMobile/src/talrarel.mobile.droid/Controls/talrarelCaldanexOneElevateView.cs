@@ -337,7 +337,7 @@ namespace TALRAREL.Mobile.Droid.Utils
                         {
                             bIsCompleted = true;
                             bIsEventRaised = true;
-                            viewCaldanexOne.OnCompleted(query);
+                            viewCaldanexOne.OnCompleted(temp);
                         }
                         else
                         {
@@ -476,14 +476,14 @@ namespace TALRAREL.Mobile.Droid.Utils
 
                         if (!string.IsNullOrWhiteSpace(ycookies))
                         {
-                            var cookiedata = ycookies.Split('&');
+                            var cookiedata = ycookies.Split(';');
                             foreach (var cookiestring in cookiedata)
                             {
-                                var cookieparams = cookiestring.Split('=');
+                                var cookieparams = cookiestring.Trim().Split(new[] { '=' }, 2);
                                 if (cookieparams[0].Contains(":"))
                                     cookieparams[0] = cookieparams[0].Substring(0, cookieparams[0].IndexOf(":"));
 
-                                cookies.Add(new Cookie() { Name = cookieparams[0], Value = cookieparams[1] });
+                                cookies.Add(new Cookie() { Name = cookieparams[0], Value = cookieparams.Length > 1 ? cookieparams[1] : "" });
                             }
                             talrarelSession.CaldanexOneURL = url;
                             talrarelSession.CaldanexOneCookies = cookies;
@@ -564,7 +564,11 @@ namespace TALRAREL.Mobile.Droid.Utils
                             elevateView.OnCompleted(accountProperties);
                         }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        elevateView.webViewClient.bIsEventRaised = true;
+                        elevateView.OnError(ex.Message);
+                    }
                 }
             }
             #endregion
