@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALRAREL.Mobile.Models;
@@ -9,6 +10,8 @@ namespace TALRAREL.Mobile.BaseData
     {
         public async void SyncStatesAsync()
         {
+            try
+            {
             talrarelWebAPIService<IList<Dictionary<string, string>>> webAPI = new talrarelWebAPIService<IList<Dictionary<string, string>>>(talrarelEnums.talrarelWebMethods.GetStateLookup);
             Dictionary<string, string> dataDictionary = new Dictionary<string, string>();
 
@@ -35,6 +38,11 @@ namespace TALRAREL.Mobile.BaseData
 
                     Save(existingState);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                talrarelDatabaseLogging.LogMessage($"{ex.Message}. Source: GetStateLookup.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
