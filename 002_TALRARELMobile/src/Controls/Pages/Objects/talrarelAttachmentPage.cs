@@ -112,6 +112,8 @@ namespace TALRAREL.Mobile.Views
         internal async void LoadAttachments()
         {
             dalAttachment = new talrarelAttachmentDAL();
+            try
+            {
             //Attachements from the server
             var reqAtch = new talrarelWebAPIService<IList<Dictionary<string, string>>>("GetAttachments");
             var reqParam = new Dictionary<string, string>
@@ -139,6 +141,11 @@ namespace TALRAREL.Mobile.Views
                     objSaveAttach.AttachmentType = d["AttachmentType"];
                     dalAttachment.Save(objSaveAttach, true);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                talrarelDatabaseLogging.LogMessage($"{ex.Message}. Source: GetAttachments.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
 
             layoutAttachments.Children.Clear();
