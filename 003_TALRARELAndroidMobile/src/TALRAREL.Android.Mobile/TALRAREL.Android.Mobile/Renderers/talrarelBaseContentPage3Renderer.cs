@@ -27,14 +27,25 @@ namespace TALRAREL.Mobile.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Page> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement is talrarelBaseContentPage3 oldPage)
+                oldPage.PushNotificationEnabledPropertyChanged -= PushNotificationEnabledPropertyChanged;
             this.currentPage = (talrarelBaseContentPage3)e.NewElement;
             if (null != currentPage)
             {
-                currentPage.PushNotificationEnabledPropertyChanged += (a, b) =>
-                {
-                    Util.TogglePushNotificationRequest(context);
-                };
+                currentPage.PushNotificationEnabledPropertyChanged += PushNotificationEnabledPropertyChanged;
             }
+        }
+
+        private void PushNotificationEnabledPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            Util.TogglePushNotificationRequest(context);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && currentPage != null)
+                currentPage.PushNotificationEnabledPropertyChanged -= PushNotificationEnabledPropertyChanged;
+            base.Dispose(disposing);
         }
 
         public override bool OnInterceptTouchEvent(MotionEvent ev)
