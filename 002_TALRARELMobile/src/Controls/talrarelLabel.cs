@@ -99,7 +99,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Caption.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.Caption.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Caption.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.Caption.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.Caption.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Caption.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.Caption.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Caption.Margin))
@@ -115,7 +115,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.PageTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.PageTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.PageTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.PageTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageTitle.Margin))
@@ -131,7 +131,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageSubTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.PageSubTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageSubTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.PageSubTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.PageSubTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageSubTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.PageSubTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.PageSubTitle.Margin))
@@ -147,7 +147,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.SectionTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.SectionTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.SectionTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.SectionTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionTitle.Margin))
@@ -163,7 +163,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionSubTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.SectionSubTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionSubTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.SectionSubTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.SectionSubTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionSubTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.SectionSubTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SectionSubTitle.Margin))
@@ -179,7 +179,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.ItemTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.ItemTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.ItemTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.ItemTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemTitle.Margin))
@@ -195,7 +195,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemSubTitle.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.ItemSubTitle.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemSubTitle.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.ItemSubTitle.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.ItemSubTitle.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemSubTitle.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.ItemSubTitle.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.ItemSubTitle.Margin))
@@ -211,7 +211,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Heading.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.Heading.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Heading.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.Heading.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.Heading.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Heading.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.Heading.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.Heading.Margin))
@@ -227,7 +227,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SmallText.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.SmallText.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SmallText.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.SmallText.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.SmallText.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SmallText.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.SmallText.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.SmallText.Margin))
@@ -243,7 +243,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.TinyText.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.TinyText.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.TinyText.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.TinyText.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.TinyText.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.TinyText.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.TinyText.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.TinyText.Margin))
@@ -259,7 +259,7 @@ namespace TALRAREL.Mobile.Controls
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.LargeText.TextColor))
 								TextColor = Theme.GetColor(Theme.talrarelStyle.Text.LargeText.TextColor);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.LargeText.FontSize))
-								FontSize = Double.Parse(Theme.talrarelStyle.Text.LargeText.FontSize);
+								FontSize = Double.Parse(Theme.talrarelStyle.Text.LargeText.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.LargeText.FontFamily))
 								FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Text.LargeText.FontFamily);
 							if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.Text.LargeText.Margin))

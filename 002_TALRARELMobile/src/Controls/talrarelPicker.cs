@@ -346,7 +346,7 @@ namespace TALRAREL.Mobile.Controls
                     basePicker.TextColor = Theme.GetColor(Theme.talrarelStyle.Input.DefaultValues.TextColor);
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.FontSize))
-                    basePicker.FontSize = float.Parse(Theme.talrarelStyle.Input.DefaultValues.FontSize);
+                    basePicker.FontSize = float.Parse(Theme.talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.BorderType))
                     BorderType = Util.GetEnum<BorderTypes>(Theme.talrarelStyle.Input.DefaultValues.BorderType);
@@ -367,7 +367,7 @@ namespace TALRAREL.Mobile.Controls
                     labelCaption.TextColor = Util.GetColor(Theme.talrarelStyle.Input.Picker.CaptionColor);
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.Picker.CaptionFontSize))
-                    labelCaption.FontSize = double.Parse(Theme.talrarelStyle.Input.Picker.CaptionFontSize);
+                    labelCaption.FontSize = double.Parse(Theme.talrarelStyle.Input.Picker.CaptionFontSize, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.FontFamily))
                     FontFamily = Util.GetFontFamily(Theme.talrarelStyle.Input.DefaultValues.FontFamily);
@@ -403,7 +403,7 @@ namespace TALRAREL.Mobile.Controls
                 iconDropDown.IconBackgroundColor = Color.Transparent;
                 iconDropDown.IconPadding = 0;
                 iconDropDown.BackgroundColor = Color.Transparent;
-                iconDropDown.IconSize = double.Parse(Theme.talrarelStyle.LookupList.Control.SearchIconSize);
+                iconDropDown.IconSize = double.Parse(Theme.talrarelStyle.LookupList.Control.SearchIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 iconDropDown.IconClicked += (sender, args) =>
                 {
                     basePicker.Focus();

@@ -147,7 +147,7 @@ namespace TALRAREL.Mobile.Views
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.DoneButton.IconSize))
                 {
-                    iconDone.IconSize = double.Parse(Theme.talrarelStyle.LookupList.DoneButton.IconSize);
+                    iconDone.IconSize = double.Parse(Theme.talrarelStyle.LookupList.DoneButton.IconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.DoneButton.IconShape))
                 {

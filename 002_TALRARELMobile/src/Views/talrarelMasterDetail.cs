@@ -154,7 +154,7 @@ namespace TALRAREL.Mobile.Views
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.MasterDetailPage.BottomBar.Spacing))
                 {
-                    bottombuttonsbar.Spacing = double.Parse(Theme.talrarelStyle.MasterDetailPage.BottomBar.Spacing);
+                    bottombuttonsbar.Spacing = double.Parse(Theme.talrarelStyle.MasterDetailPage.BottomBar.Spacing, System.Globalization.CultureInfo.InvariantCulture);
 
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.MasterDetailPage.BottomBar.IconSize))

@@ -397,7 +397,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.SearchIconSize))
                 {
-                    SearchIcon.IconSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.SearchIconSize);
+                    SearchIcon.IconSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.SearchIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.SearchIconShape))
                 {
@@ -413,7 +413,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.ClearIconSize))
                 {
-                    ClearIcon.IconSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.ClearIconSize);
+                    ClearIcon.IconSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.ClearIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.ClearIconShape))
                 {
@@ -479,7 +479,7 @@ namespace TALRAREL.Mobile.Controls
 
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.PlaceholderFontSize))
                     {
-                        FontSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.PlaceholderFontSize);
+                        FontSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.PlaceholderFontSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (IsEnabled)
                     {
@@ -508,7 +508,7 @@ namespace TALRAREL.Mobile.Controls
                 {
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.LookupList.Control.FontSize))
                     {
-                        FontSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.FontSize);
+                        FontSize = Convert.ToDouble(Theme.talrarelStyle.LookupList.Control.FontSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (IsEnabled)
                     {

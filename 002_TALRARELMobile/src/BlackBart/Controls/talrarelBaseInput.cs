@@ -77,7 +77,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight))
                 {
-                    boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight);
+                    boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.CaptionPosition))
@@ -124,7 +124,7 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.ActiveBorderWeight))
                     {
-                        boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.ActiveBorderWeight);
+                        boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.ActiveBorderWeight, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     Focused?.Invoke(sender, (FocusEventArgs)eventArgs);
@@ -142,7 +142,7 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight))
                     {
-                        boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight);
+                        boxViewInputBorder.HeightRequest = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     Unfocused?.Invoke(sender, (FocusEventArgs)eventArgs);
@@ -256,8 +256,8 @@ namespace TALRAREL.Mobile.Controls
             }
             if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontSize))
             {
-                spCaptionText.FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontSize);
-                spCaptionIsRequired.FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontSize);
+                spCaptionText.FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontSize, System.Globalization.CultureInfo.InvariantCulture);
+                spCaptionIsRequired.FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontSize, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Text.Caption.FontFamily))
             {

@@ -63,7 +63,7 @@ namespace TALRAREL.Mobile.Controls
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CellStack.DefaultValues.Padding))
                     Padding = Util.GetThickness(Theme.talrarelStyle.CellStack.DefaultValues.Padding);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CellStack.DefaultValues.Spacing))
-                    Spacing = double.Parse(Theme.talrarelStyle.CellStack.DefaultValues.Spacing);
+                    Spacing = double.Parse(Theme.talrarelStyle.CellStack.DefaultValues.Spacing, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

@@ -207,7 +207,7 @@ namespace TALRAREL.Mobile.Controls
 					}
 					if(!string.IsNullOrWhiteSpace(talrarelStyle.Button.Primary.FontSize))
 					{
-						FontSize = double.Parse(Utils.Theme.talrarelStyle.Button.Primary.FontSize);
+						FontSize = double.Parse(Utils.Theme.talrarelStyle.Button.Primary.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					if(!string.IsNullOrWhiteSpace(talrarelStyle.Button.Primary.Margin))
 					{
@@ -248,7 +248,7 @@ namespace TALRAREL.Mobile.Controls
 					}
 					if(!string.IsNullOrWhiteSpace(Utils.Theme.talrarelStyle.Button.DefaultValues.FontSize))
 					{
-						FontSize = double.Parse(Utils.Theme.talrarelStyle.Button.DefaultValues.FontSize);
+						FontSize = double.Parse(Utils.Theme.talrarelStyle.Button.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					if(!string.IsNullOrWhiteSpace(Utils.Theme.talrarelStyle.Button.DefaultValues.Margin))
 					{

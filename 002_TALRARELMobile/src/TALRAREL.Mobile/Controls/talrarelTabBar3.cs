@@ -19,7 +19,7 @@ namespace TALRAREL.Mobile.Controls
         public class TabBundle
         {
             public TabCell TabCell = new TabCell();
-            public talrarelLabel TabName = new talrarelLabel() { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize) };
+            public talrarelLabel TabName = new talrarelLabel() { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, FontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize, System.Globalization.CultureInfo.InvariantCulture) };
             public talrarelBoxView Highlighter = new talrarelBoxView() { HeightRequest = 2, BorderThickness = 0, Margin = 0, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.End };
             public talrarelBadge Badge = new talrarelBadge(true) { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
         }
@@ -27,7 +27,7 @@ namespace TALRAREL.Mobile.Controls
         public talrarelTabBar3()
         {
 
-            this.TextSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize);
+            this.TextSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.TabBar.DefaultValues.TextSize, System.Globalization.CultureInfo.InvariantCulture);
             this.HorizontalOptions = LayoutOptions.Start;
             this.VerticalOptions = LayoutOptions.Start;
             this.Orientation = StackOrientation.Horizontal;

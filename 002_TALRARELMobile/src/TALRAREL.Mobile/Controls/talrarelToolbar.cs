@@ -72,7 +72,7 @@ namespace TALRAREL.Mobile.Controls
             if (talrarelConfigurations.ApplyTheme)
             {
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.Spacing))
-                    Spacing = double.Parse(Theme.talrarelStyle.Toolbar.DefaultValues.Spacing);
+                    Spacing = double.Parse(Theme.talrarelStyle.Toolbar.DefaultValues.Spacing, System.Globalization.CultureInfo.InvariantCulture);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.Padding))
                     Padding = Util.GetThickness(Theme.talrarelStyle.Toolbar.DefaultValues.Padding);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.BackgroundColor))
@@ -80,7 +80,7 @@ namespace TALRAREL.Mobile.Controls
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.IconColor))
                     iconColor = Theme.GetColor(Theme.talrarelStyle.Toolbar.DefaultValues.IconColor);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.IconSize))
-                    iconSize = double.Parse(Theme.talrarelStyle.Toolbar.DefaultValues.IconSize);
+                    iconSize = double.Parse(Theme.talrarelStyle.Toolbar.DefaultValues.IconSize, System.Globalization.CultureInfo.InvariantCulture);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.IconBackgroundColor))
                     iconBackgroundColor = Theme.GetColor(Theme.talrarelStyle.Toolbar.DefaultValues.IconBackgroundColor);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Toolbar.DefaultValues.IconShape))

@@ -213,18 +213,18 @@ namespace TALRAREL.Mobile.Controls
                     case CheckBoxTypes.CheckBox:
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconUnchecked)) { IconUnchecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconUnchecked); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconChecked)) { IconChecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconChecked); }
-                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size)) { Size = double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size); }
+                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size)) { Size = double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size, System.Globalization.CultureInfo.InvariantCulture); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorChecked)) { ColorChecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorChecked); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorUnchecked)) { ColorUnchecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorUnchecked); }
-                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.CaptionFontSize)) { labelCaption.FontSize = double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.CaptionFontSize); }
+                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.CaptionFontSize)) { labelCaption.FontSize = double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.CaptionFontSize, System.Globalization.CultureInfo.InvariantCulture); }
                         break;
                     case CheckBoxTypes.RadioButton:
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.IconUnchecked)) { IconUnchecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.RadioButtonValues.IconUnchecked); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.IconChecked)) { IconChecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.RadioButtonValues.IconChecked); }
-                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size)) { Size = double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size); }
+                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size)) { Size = double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size, System.Globalization.CultureInfo.InvariantCulture); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorChecked)) { ColorChecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorChecked); }
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorUnchecked)) { ColorUnchecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorUnchecked); }
-                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.CaptionFontSize)) { labelCaption.FontSize = double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.CaptionFontSize); }
+                        if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.CaptionFontSize)) { labelCaption.FontSize = double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.CaptionFontSize, System.Globalization.CultureInfo.InvariantCulture); }
                         break;
                 }
             }

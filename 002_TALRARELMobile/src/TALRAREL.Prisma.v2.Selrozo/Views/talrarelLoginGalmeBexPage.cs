@@ -557,7 +557,7 @@ namespace TALRAREL.Mobile.Views
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
 
-            labelLoading.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize);
+            labelLoading.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize, System.Globalization.CultureInfo.InvariantCulture);
             labelLoading.TextColor = Theme.GetColor(Theme.talrarelStyle.Button.Primary.TextColor);
             labelLoading.FontAttributes = FontAttributes.Bold;
 

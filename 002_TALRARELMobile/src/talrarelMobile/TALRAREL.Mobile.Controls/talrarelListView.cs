@@ -230,7 +230,7 @@ namespace TALRAREL.Mobile.Controls
                 {
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.DecorationSize))
                     {
-                        decorationRadius = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.DecorationSize);
+                        decorationRadius = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.DecorationSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontColor))
@@ -245,7 +245,7 @@ namespace TALRAREL.Mobile.Controls
 
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontSize))
                     {
-                        decorationBadgeFontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontSize);
+                        decorationBadgeFontSize = double.Parse(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.InitialBadge.FontSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     if (!string.IsNullOrWhiteSpace(TALRAREL.Mobile.Utils.Theme.talrarelStyle.LookupList.CheckBox.Color))

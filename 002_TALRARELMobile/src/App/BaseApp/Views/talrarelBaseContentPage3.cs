@@ -126,7 +126,7 @@ namespace TALRAREL.Mobile.Views
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor))
                     PageTitle.TextColor = PageIcon.IconColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor);
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.DefaultValues.PageBarIconSize))
-                    PageIcon.IconSize = double.Parse(Theme.talrarelStyle.ContentPage.DefaultValues.PageBarIconSize);
+                    PageIcon.IconSize = double.Parse(Theme.talrarelStyle.ContentPage.DefaultValues.PageBarIconSize, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -693,7 +693,7 @@ namespace TALRAREL.Mobile.Views
                         talrarelIcon menuItemIcon = new talrarelIcon("FontAwesome_Pro_Regular.otf") { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, Icon = item.Icon, Margin = 0, Padding = 0, IconBackgroundColor = Color.Transparent, BackgroundColor = Color.Transparent };
 
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.CaptionTextSize))
-                            menuItemCaption.FontSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.CaptionTextSize);
+                            menuItemCaption.FontSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.CaptionTextSize, System.Globalization.CultureInfo.InvariantCulture);
                         if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.CaptionTextColor))
                             menuItemCaption.TextColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.ContextMenu.CaptionTextColor);
 
@@ -709,7 +709,7 @@ namespace TALRAREL.Mobile.Views
                             menuItemIcon.DotColor = Color.Transparent;
 
                             if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.IconSize))
-                                menuItemIcon.IconSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.IconSize);
+                                menuItemIcon.IconSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.IconSize, System.Globalization.CultureInfo.InvariantCulture);
                             else
                                 menuItemIcon.IconSize = menuItemCaption.FontSize;
 
@@ -740,7 +740,7 @@ namespace TALRAREL.Mobile.Views
                             captionContainer.Children.Add(menuItemCaption);
                             talrarelLabel menuItemDescription = new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Margin = 0, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.StartAndExpand, Text = item.MenuDescription };
                             if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.DescriptionTextSize))
-                                menuItemDescription.FontSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.DescriptionTextSize);
+                                menuItemDescription.FontSize = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.DescriptionTextSize, System.Globalization.CultureInfo.InvariantCulture);
                             if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.DescriptionTextColor))
                                 menuItemDescription.TextColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.ContextMenu.DescriptionTextColor);
 
@@ -777,7 +777,7 @@ namespace TALRAREL.Mobile.Views
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.ContentPage.ContextMenu.MaxHeight) && Theme.talrarelStyle.ContentPage.ContextMenu.MaxHeight.ToLower() != "auto")
                 {
-                    menu.HeightRequest = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.MaxHeight);
+                    menu.HeightRequest = double.Parse(Theme.talrarelStyle.ContentPage.ContextMenu.MaxHeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 return menu;

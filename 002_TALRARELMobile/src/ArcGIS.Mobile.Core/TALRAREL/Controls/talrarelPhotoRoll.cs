@@ -54,12 +54,12 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight))
                     {
-                        Photo.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight);
+                        Photo.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight, System.Globalization.CultureInfo.InvariantCulture);
                         itemContainer.HeightRequest = Photo.HeightRequest;
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth))
                     {
-                        Photo.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth);
+                        Photo.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth, System.Globalization.CultureInfo.InvariantCulture);
                         itemContainer.WidthRequest = Photo.WidthRequest;
                     }
                     PhotoIcon.Padding = 1;
@@ -77,7 +77,7 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemIconSize))
                     {
-                        PhotoIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemIconSize);
+                        PhotoIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemIconSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemIconShape))
                     {
@@ -284,18 +284,18 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaHeight))
                 {
-                    ActionStack.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaHeight);
+                    ActionStack.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaHeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaWidth))
                 {
-                    ActionStack.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaWidth);
+                    ActionStack.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaWidth, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 this.AutoHideActionArea = Theme.talrarelStyle.Roll.DefaultValues.AutoHideActionArea;
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize))
                 {
-                    CameraIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize);
-                    GalleryIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize);
+                    CameraIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture);
+                    GalleryIcon.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconColor))
                 {
@@ -350,7 +350,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight))
                 {
-                    divider.HeightRequest = double.Parse(Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight);
+                    divider.HeightRequest = double.Parse(Theme.talrarelStyle.Input.DefaultValues.InactiveBorderWeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             this.Children.Add(divider);
@@ -450,11 +450,11 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight))
                     {
-                        placeholder.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight);
+                        placeholder.HeightRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemHeight, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth))
                     {
-                        placeholder.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth);
+                        placeholder.WidthRequest = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ItemWidth, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.PlaceHolderColor))
                     {
@@ -466,7 +466,7 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize))
                     {
-                        ic.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize) * 2;
+                        ic.IconSize = double.Parse(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture) * 2;
                     }
                 }
 

@@ -413,7 +413,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Badge.DefaultValues.Opacity))
                 {
-                    Box.Opacity = double.Parse(talrarelStyle.Badge.DefaultValues.Opacity);
+                    Box.Opacity = double.Parse(talrarelStyle.Badge.DefaultValues.Opacity, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Badge.DefaultValues.BorderColor))
@@ -423,7 +423,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Badge.DefaultValues.BorderThickness))
                 {
-                    Box.BorderThickness = float.Parse(talrarelStyle.Badge.DefaultValues.BorderThickness);
+                    Box.BorderThickness = float.Parse(talrarelStyle.Badge.DefaultValues.BorderThickness, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (Device.RuntimePlatform == Device.iOS)

@@ -513,7 +513,7 @@ namespace TALRAREL.Mobile.Views
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            labelLoading.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize);
+            labelLoading.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize, System.Globalization.CultureInfo.InvariantCulture);
             labelLoading.TextColor = Theme.GetColor(Theme.talrarelStyle.Button.Primary.TextColor);
             labelLoading.FontAttributes = FontAttributes.Bold;
             layoutLoading.Children.Add(labelLoading);
@@ -2012,7 +2012,7 @@ namespace TALRAREL.Mobile.Views
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            labelLoadingChangePassword.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize);
+            labelLoadingChangePassword.FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize, System.Globalization.CultureInfo.InvariantCulture);
             labelLoadingChangePassword.TextColor = Theme.GetColor(Theme.talrarelStyle.Button.Primary.TextColor);
             labelLoadingChangePassword.FontAttributes = FontAttributes.Bold;
             layoutLoadingChangePassword.Children.Add(labelLoadingChangePassword);

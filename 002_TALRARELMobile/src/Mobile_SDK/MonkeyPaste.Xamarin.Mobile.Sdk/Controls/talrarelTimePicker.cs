@@ -390,7 +390,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.FontSize))
                 {
-                    baseTimepicker.FontSize = float.Parse(Theme.talrarelStyle.Input.DefaultValues.FontSize);
+                    baseTimepicker.FontSize = float.Parse(Theme.talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Input.DefaultValues.BorderType))

@@ -121,7 +121,7 @@ namespace TALRAREL.Mobile.Controls
             if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconColor)) menuItem.MenuItemIcon.IconColor = talrarelStyle.MasterDetailPage.MenuSet.ItemIconColor.GetColor();
             if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconBackgroundColor)) menuItem.MenuItemIcon.IconBackgroundColor = talrarelStyle.MasterDetailPage.MenuSet.ItemIconBackgroundColor.GetColor();
             if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconShape)) menuItem.MenuItemIcon.IconShape = Util.GetShape(talrarelStyle.MasterDetailPage.MenuSet.ItemIconShape);
-            if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize)) menuItem.MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize);
+            if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize)) menuItem.MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize, System.Globalization.CultureInfo.InvariantCulture);
 
             MenuItems.Add(menuItem);
             MenuItems[MenuItems.Count - 1].layoutMenuIcon.Children.Clear();
@@ -182,9 +182,9 @@ namespace TALRAREL.Mobile.Controls
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconColor)) menuItemSubMenu.MenuItemIcon.IconColor = talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconColor.GetColor();
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconBackgroundColor)) menuItemSubMenu.MenuItemIcon.IconBackgroundColor = talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconBackgroundColor.GetColor();
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconShape)) menuItemSubMenu.MenuItemIcon.IconShape = Util.GetShape(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconShape);
-                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconSize)) menuItemSubMenu.MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconSize);
+                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconSize)) menuItemSubMenu.MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemIconSize, System.Globalization.CultureInfo.InvariantCulture);
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextColor)) menuItemSubMenu.MenuItemCaption.TextColor = talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextColor.GetColor();
-                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextSize)) menuItemSubMenu.MenuItemCaption.FontSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextSize);
+                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextSize)) menuItemSubMenu.MenuItemCaption.FontSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextSize, System.Globalization.CultureInfo.InvariantCulture);
 
                     menuItemSubMenu.MenuItemCaption.FontAttributes = (talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextBold ? FontAttributes.Bold : FontAttributes.None)
                         | (talrarelStyle.MasterDetailPage.MenuSet.SubMenuItemTextItalic ? FontAttributes.Italic : FontAttributes.None);
@@ -263,15 +263,15 @@ namespace TALRAREL.Mobile.Controls
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconColor)) MenuItemIcon.IconColor = talrarelStyle.MasterDetailPage.MenuSet.ItemIconColor.GetColor();
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconBackgroundColor)) MenuItemIcon.IconBackgroundColor = talrarelStyle.MasterDetailPage.MenuSet.ItemIconBackgroundColor.GetColor();
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconShape)) MenuItemIcon.IconShape = Util.GetShape(talrarelStyle.MasterDetailPage.MenuSet.ItemIconShape);
-                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize)) MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize);
+                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize)) MenuItemIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemIconSize, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemTextColor)) MenuItemCaption.TextColor = talrarelStyle.MasterDetailPage.MenuSet.ItemTextColor.GetColor();
-                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemTextSize)) MenuItemCaption.FontSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemTextSize);
+                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemTextSize)) MenuItemCaption.FontSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ItemTextSize, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ItemPadding)) menuLayout.Margin = Util.GetThickness(talrarelStyle.MasterDetailPage.MenuSet.ItemPadding);
 
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ToggleIconColor)) MenuToggleIcon.IconColor = talrarelStyle.MasterDetailPage.MenuSet.ToggleIconColor.GetColor();
-                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ToggleIconSize)) MenuToggleIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ToggleIconSize);
+                    if (!string.IsNullOrWhiteSpace(talrarelStyle.MasterDetailPage.MenuSet.ToggleIconSize)) MenuToggleIcon.IconSize = Convert.ToDouble(talrarelStyle.MasterDetailPage.MenuSet.ToggleIconSize, System.Globalization.CultureInfo.InvariantCulture);
 
                     MenuItemCaption.FontAttributes = (talrarelStyle.MasterDetailPage.MenuSet.ItemTextBold ? FontAttributes.Bold : FontAttributes.None)
                      | (talrarelStyle.MasterDetailPage.MenuSet.ItemTextItalic ? FontAttributes.Italic : FontAttributes.None);

@@ -660,7 +660,7 @@ namespace TALRAREL.Mobile.Controls
 
 				if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Icon.DefaultValues.IconSize))
 				{
-					IconSize = double.Parse(Theme.talrarelStyle.Icon.DefaultValues.IconSize);
+					IconSize = double.Parse(Theme.talrarelStyle.Icon.DefaultValues.IconSize, CultureInfo.InvariantCulture);
 				}
 
 				if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.Icon.DefaultValues.IconPadding))

@@ -296,7 +296,7 @@ namespace TALRAREL.Mobile.Views
                 Text = Device.RuntimePlatform == "Android" ? "AUTHENTICATING..." : "Authenticating...",
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize),
+                FontSize = double.Parse(Theme.talrarelStyle.Button.Primary.FontSize, System.Globalization.CultureInfo.InvariantCulture),
                 TextColor = Theme.GetColor(Theme.talrarelStyle.Button.Primary.TextColor),
                 FontAttributes = FontAttributes.Bold
             };

@@ -150,12 +150,12 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ItemHeight))
                     {
-                        IconTileAudio.HeightRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ItemHeight);
+                        IconTileAudio.HeightRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ItemHeight, System.Globalization.CultureInfo.InvariantCulture);
                         itemContainer.HeightRequest = IconTileAudio.HeightRequest;
                     }
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ItemWidth))
                     {
-                        IconTileAudio.WidthRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ItemWidth);
+                        IconTileAudio.WidthRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ItemWidth, System.Globalization.CultureInfo.InvariantCulture);
                         itemContainer.WidthRequest = IconTileAudio.WidthRequest;
                     }
 
@@ -171,7 +171,7 @@ namespace TALRAREL.Mobile.Controls
                     }
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ItemIconSize))
                     {
-                        iconDelete.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ItemIconSize);
+                        iconDelete.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ItemIconSize, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ItemIconShape))
                     {
@@ -204,17 +204,17 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaHeight))
                 {
-                    layoutActionStack.HeightRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaHeight);
+                    layoutActionStack.HeightRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaHeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaWidth))
                 {
-                    layoutActionStack.WidthRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaWidth);
+                    layoutActionStack.WidthRequest = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaWidth, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 AutoHideActionArea = talrarelStyle.Roll.DefaultValues.AutoHideActionArea;
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize))
                 {
-                    iconAddNew.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize);
-                    audioRecorder.IconTileAudio.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize);
+                    iconAddNew.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture);
+                    audioRecorder.IconTileAudio.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaIconColor))
@@ -248,7 +248,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.InactiveBorderWeight))
                 {
-                    div.HeightRequest = double.Parse(talrarelStyle.Input.DefaultValues.InactiveBorderWeight);
+                    div.HeightRequest = double.Parse(talrarelStyle.Input.DefaultValues.InactiveBorderWeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             Children.Add(div);
@@ -319,7 +319,7 @@ namespace TALRAREL.Mobile.Controls
             // Create RollItem
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize))
             {
-                audioRollItem.IconTileAudio.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize);
+                audioRollItem.IconTileAudio.IconSize = double.Parse(talrarelStyle.Roll.DefaultValues.ActionAreaIconSize, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Roll.DefaultValues.ActionAreaIconColor))
             {

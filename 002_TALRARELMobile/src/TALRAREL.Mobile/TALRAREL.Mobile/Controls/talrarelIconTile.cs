@@ -71,7 +71,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.Spacing))
                 {
-                    Spacing = double.Parse(talrarelStyle.IconTile.DefaultValues.Spacing);
+                    Spacing = double.Parse(talrarelStyle.IconTile.DefaultValues.Spacing, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.Padding))
@@ -81,7 +81,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.IconSize))
                 {
-                    IconSize = double.Parse(talrarelStyle.IconTile.DefaultValues.IconSize);
+                    IconSize = double.Parse(talrarelStyle.IconTile.DefaultValues.IconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.IconColor))
@@ -96,7 +96,7 @@ namespace TALRAREL.Mobile.Controls
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.TextSize))
                 {
-                    TextSize = double.Parse(talrarelStyle.IconTile.DefaultValues.TextSize);
+                    TextSize = double.Parse(talrarelStyle.IconTile.DefaultValues.TextSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.IconTile.DefaultValues.TileColor))

@@ -494,7 +494,7 @@ namespace TALRAREL.Mobile.Views
 			}
 			if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.MasterDetailPage.MenuSet.StatusIconSize))
 			{
-				statusIcon.IconSize = double.Parse(Theme.talrarelStyle.MasterDetailPage.MenuSet.StatusIconSize);
+				statusIcon.IconSize = double.Parse(Theme.talrarelStyle.MasterDetailPage.MenuSet.StatusIconSize, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			SetMenuStatusIcon(detailPage, statusIcon);
 		}

@@ -141,7 +141,7 @@ namespace TALRAREL.Mobile.Views
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ActionIconSize))
                 {
-                    ActionBar.IconSize = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ActionIconSize);
+                    ActionBar.IconSize = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ActionIconSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.BackgroundColor))
@@ -217,7 +217,7 @@ namespace TALRAREL.Mobile.Views
                 newPhoto.Photo.BorderThickness = 1;
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight))
                 {
-                    newPhoto.Photo.HeightRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight);
+                    newPhoto.Photo.HeightRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -225,7 +225,7 @@ namespace TALRAREL.Mobile.Views
                 }
                 if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth))
                 {
-                    newPhoto.Photo.WidthRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth);
+                    newPhoto.Photo.WidthRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -346,7 +346,7 @@ namespace TALRAREL.Mobile.Views
             newPhoto.PhotoDescription = photoRollItem.PhotoDescription;
             if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight))
             {
-                newPhoto.Photo.HeightRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight);
+                newPhoto.Photo.HeightRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailHeight, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -354,7 +354,7 @@ namespace TALRAREL.Mobile.Views
             }
             if (!string.IsNullOrWhiteSpace(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth))
             {
-                newPhoto.Photo.WidthRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth);
+                newPhoto.Photo.WidthRequest = Double.Parse(Theme.talrarelStyle.PhotoGalleryPage.DefaultValues.ThumbnailWidth, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

@@ -48,7 +48,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
                 {
-                    baseDatePicker.FontSize = float.Parse(talrarelStyle.Input.DefaultValues.FontSize);
+                    baseDatePicker.FontSize = float.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.BorderType))
                 {

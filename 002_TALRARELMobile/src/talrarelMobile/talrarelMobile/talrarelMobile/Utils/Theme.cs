@@ -451,7 +451,7 @@ namespace TALRAREL.Mobile.Utils
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Button.DefaultValues.FontSize))
             {
-                buttonclassStyleSheet.Setters.Add(new Setter { Property = Button.FontSizeProperty, Value = Double.Parse(talrarelStyle.Button.DefaultValues.FontSize) });
+                buttonclassStyleSheet.Setters.Add(new Setter { Property = Button.FontSizeProperty, Value = Double.Parse(talrarelStyle.Button.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Button.DefaultValues.Margin))
             {
@@ -473,7 +473,7 @@ namespace TALRAREL.Mobile.Utils
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                entryclassStyleSheet.Setters.Add(new Setter { Property = Entry.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize) });
+                entryclassStyleSheet.Setters.Add(new Setter { Property = Entry.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.BackgroundColor))
             {
@@ -501,7 +501,7 @@ namespace TALRAREL.Mobile.Utils
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                editorclassStyleSheet.Setters.Add(new Setter { Property = Editor.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize) });
+                editorclassStyleSheet.Setters.Add(new Setter { Property = Editor.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.BackgroundColor))
             {
@@ -526,7 +526,7 @@ namespace TALRAREL.Mobile.Utils
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Text.DefaultValues.FontSize))
             {
-                labelclassStyleSheet.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Double.Parse(talrarelStyle.Text.DefaultValues.FontSize) });
+                labelclassStyleSheet.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Double.Parse(talrarelStyle.Text.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
 
             // Icon Styling
@@ -537,14 +537,14 @@ namespace TALRAREL.Mobile.Utils
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Icon.DefaultValues.IconSize))
             {
-                iconclassStyleSheet.Setters.Add(new Setter { Property = talrarelIcon.IconSizeProperty, Value = Double.Parse(talrarelStyle.Icon.DefaultValues.IconSize) });
+                iconclassStyleSheet.Setters.Add(new Setter { Property = talrarelIcon.IconSizeProperty, Value = Double.Parse(talrarelStyle.Icon.DefaultValues.IconSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
 
             // Picker Styling
             Style talrarelPickerClassStyleSheet = new Style(typeof(talrarelPicker)) { ApplyToDerivedTypes = true };
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                talrarelPickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelPicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize) });
+                talrarelPickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelPicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.BackgroundColor))
             {
@@ -568,7 +568,7 @@ namespace TALRAREL.Mobile.Utils
             Style talrarelDatePickerClassStyleSheet = new Style(typeof(talrarelDatePicker)) { ApplyToDerivedTypes = false };
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                talrarelDatePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelDatePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize) });
+                talrarelDatePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelDatePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
 
             // Time Picker Styling
@@ -589,7 +589,7 @@ namespace TALRAREL.Mobile.Utils
             Style xysiTimePickerClassStyleSheet = new Style(typeof(talrarelTimePicker)) { ApplyToDerivedTypes = false };
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                xysiTimePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelTimePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize) });
+                xysiTimePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelTimePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
 
             Style boxviewclassStyleSheet = new Style(typeof(talrarelBoxView)) { ApplyToDerivedTypes = false };
