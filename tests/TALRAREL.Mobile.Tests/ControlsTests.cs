@@ -1,4 +1,4 @@
-// Tests of the base page and controls (issue 4) through the project's own pages: the layered page (talrarelBaseContentPage3)
+// Tests of the base page and controls through the project's own pages: the layered page (talrarelBaseContentPage3)
 // with its title bar, the required-field check, the switch, the lookup list and its search bar, the action alert.
 using System;
 using System.Collections.Generic;

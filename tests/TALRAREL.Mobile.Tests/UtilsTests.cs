@@ -1,4 +1,4 @@
-// Tests of the shared helpers (issue 3) through the project's own callers: theme strings, the profile URL check,
+// Tests of the shared helpers through the project's own callers: theme strings, the profile URL check,
 // the import of a profile file into the connection profiles, the saved login's cookies and the string resources.
 using System;
 using System.Collections.Generic;
