@@ -374,7 +374,7 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 countryId = value;
-                var countryObj = dalCountry.GetCountry((long)countryId);
+                var countryObj = dalCountry.GetCountry(countryId);
                 if (countryObj != null)
                 {
                     pickerCountry.SelectedItem = countryObj.Description;

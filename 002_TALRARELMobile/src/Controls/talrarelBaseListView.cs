@@ -20,7 +20,7 @@ namespace TALRAREL.Mobile.Controls
         internal string LastScrollDirection
         {
             get => (string)GetValue(LastScrollDirectionProperty);
-            set => SetValue(LastScrollDirectionProperty, (string)value);
+            set => SetValue(LastScrollDirectionProperty, value);
         }
 
         private string lastScrollDirection = "";
@@ -31,7 +31,7 @@ namespace TALRAREL.Mobile.Controls
         public bool AtStartOfList
         {
             get => (bool)GetValue(AtStartOfListProperty);
-            set => SetValue(AtStartOfListProperty, (bool)value);
+            set => SetValue(AtStartOfListProperty, value);
         }
 
         public talrarelBaseListView(ListViewCachingStrategy listViewCachingStrategy) : base(listViewCachingStrategy)

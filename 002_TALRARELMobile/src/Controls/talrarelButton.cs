@@ -191,7 +191,7 @@ namespace TALRAREL.Mobile.Controls
 					}
 					if(talrarelStyle.Button.Primary.BorderWidth > 0)
 					{
-						BorderWidth = (double) Utils.Theme.talrarelStyle.Button.Primary.BorderWidth;
+						BorderWidth = Utils.Theme.talrarelStyle.Button.Primary.BorderWidth;
 					}
 					if(!string.IsNullOrWhiteSpace(talrarelStyle.Button.Primary.BorderColor))
 					{
@@ -232,7 +232,7 @@ namespace TALRAREL.Mobile.Controls
 					}
 					if(Utils.Theme.talrarelStyle.Button.DefaultValues.BorderWidth > 0)
 					{
-						BorderWidth = (double) Utils.Theme.talrarelStyle.Button.DefaultValues.BorderWidth;
+						BorderWidth = Utils.Theme.talrarelStyle.Button.DefaultValues.BorderWidth;
 					}
 					if(!string.IsNullOrWhiteSpace(Utils.Theme.talrarelStyle.Button.DefaultValues.BorderColor))
 					{

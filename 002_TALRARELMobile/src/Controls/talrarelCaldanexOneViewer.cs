@@ -68,7 +68,7 @@ namespace TALRAREL.Mobile.Controls
             ClientAppID = Uri.EscapeDataString(ClientID + (HasShortRefreshTokenLifespan ? "_mobilerefresh2" : "_mobilerefresh1"));
 
 			Authority = new Uri("https://" + ClientID + "." + DomainName + "/").AbsoluteUri;
-			RedirectUrl = new Uri("yardione://" + ClientAppID + "/redirect").AbsoluteUri;
+			RedirectUrl = new Uri(BaseApp.talrarelConfigurations.DeepURL + "://" + ClientAppID + "/redirect").AbsoluteUri;
 
 			string url = Authority + "yAuth2/identity/connect/authorize?";
 			url += "client_id=" + ClientAppID;

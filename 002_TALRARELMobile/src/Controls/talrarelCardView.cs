@@ -33,7 +33,7 @@ namespace TALRAREL.Mobile.Controls
 
         public Color PrimaryAreaBackgroundColor
         {
-            get { return (Color)stkPrimaryContent.BackgroundColor; }
+            get { return stkPrimaryContent.BackgroundColor; }
             set
             {
                 stkPrimaryContent.BackgroundColor = value;
@@ -43,7 +43,7 @@ namespace TALRAREL.Mobile.Controls
 
         public Color SecondaryAreaBackgroundColor
         {
-            get { return (Color)stkSecondaryContent.BackgroundColor; }
+            get { return stkSecondaryContent.BackgroundColor; }
             set
             {
                 stkSecondaryContent.BackgroundColor = value;
@@ -53,7 +53,7 @@ namespace TALRAREL.Mobile.Controls
 
         public Color ActionAreaBackgroundColor
         {
-            get { return (Color)ActionArea.BackgroundColor; }
+            get { return ActionArea.BackgroundColor; }
             set
             {
                 ActionArea.BackgroundColor = value;

@@ -268,18 +268,18 @@ namespace TALRAREL.Mobile.Controls
         private static void OnDateChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (talrarelDatePicker)bindable;
-            var baseDatePickerPicker = control.baseDatePicker;
+            var baseDatePicker = control.baseDatePicker;
 
-            if (baseDatePickerPicker != null)
+            if (baseDatePicker != null)
             {
                 if (newValue != null && ((DateTime?)newValue).HasValue)
                 {
-                    baseDatePickerPicker.Date = ((DateTime?)newValue).Value;
-                    baseDatePickerPicker.NullableDate = ((DateTime?)newValue).Value;
+                    baseDatePicker.Date = ((DateTime?)newValue).Value;
+                    baseDatePicker.NullableDate = ((DateTime?)newValue).Value;
                 }
                 else
                 {
-                    baseDatePickerPicker.NullableDate = null;
+                    baseDatePicker.NullableDate = null;
                 }
             }
         }
@@ -332,11 +332,11 @@ namespace TALRAREL.Mobile.Controls
         private static void OnFontSizeChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (talrarelDatePicker)bindable;
-            var BaseEntryPicker = control.baseDatePicker;
+            var baseDatePicker = control.baseDatePicker;
 
-            if (newValue != null && BaseEntryPicker != null)
+            if (newValue != null && baseDatePicker != null)
             {
-                BaseEntryPicker.FontSize = (double)newValue;
+                baseDatePicker.FontSize = (double)newValue;
             }
         }
 
@@ -361,11 +361,11 @@ namespace TALRAREL.Mobile.Controls
         private static void OnFontFamilyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (talrarelDatePicker)bindable;
-            var BaseDatePicker = control.baseDatePicker;
+            var baseDatePicker = control.baseDatePicker;
 
-            if (newValue != null && BaseDatePicker != null)
+            if (newValue != null && baseDatePicker != null)
             {
-                BaseDatePicker.FontFamily = Util.GetFontFamily((string)newValue);
+                baseDatePicker.FontFamily = Util.GetFontFamily((string)newValue);
             }
         }
 

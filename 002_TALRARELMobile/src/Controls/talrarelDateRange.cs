@@ -87,16 +87,16 @@ namespace TALRAREL.Mobile.Controls
         private static void OnFontSizeChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (talrarelDateRange)bindable;
-            var EntryPickerFrom = control.dateFrom;
-            var EntryPickerTo = control.dateTo;
+            var dateFrom = control.dateFrom;
+            var dateTo = control.dateTo;
 
-            if (newValue != null && EntryPickerFrom != null)
+            if (newValue != null && dateFrom != null)
             {
-                EntryPickerFrom.FontSize = (double)newValue;
+                dateFrom.FontSize = (double)newValue;
             }
-            if (newValue != null && EntryPickerTo != null)
+            if (newValue != null && dateTo != null)
             {
-                EntryPickerTo.FontSize = (double)newValue;
+                dateTo.FontSize = (double)newValue;
             }
         }
 
@@ -122,16 +122,16 @@ namespace TALRAREL.Mobile.Controls
         private static void OnFontFamilyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (talrarelDateRange)bindable;
-            var EntryPickerFrom = control.dateFrom;
-            var EntryPickerTo = control.dateTo;
+            var dateFrom = control.dateFrom;
+            var dateTo = control.dateTo;
 
-            if (newValue != null && EntryPickerFrom != null)
+            if (newValue != null && dateFrom != null)
             {
-                EntryPickerFrom.FontFamily = (string)newValue;
+                dateFrom.FontFamily = (string)newValue;
             }
-            if (newValue != null && EntryPickerTo != null)
+            if (newValue != null && dateTo != null)
             {
-                EntryPickerTo.FontFamily = (string)newValue;
+                dateTo.FontFamily = (string)newValue;
             }
         }
 

@@ -432,8 +432,8 @@ namespace TALRAREL.Mobile.Controls
                     }
                     break;
             }
-            this.inputValue = (String)baseEntry.Text;
-            this.Text = (String)baseEntry.Text;
+            this.inputValue = baseEntry.Text;
+            this.Text = baseEntry.Text;
 
 			RaiseEvent(sender, e, talrarelBaseInput.talrarelBaseInputEvents.Focused);
         }
@@ -479,8 +479,8 @@ namespace TALRAREL.Mobile.Controls
                     }
                     break;
             }
-            this.inputValue = (String)baseEntry.Text;
-            this.Text = (String)baseEntry.Text;
+            this.inputValue = baseEntry.Text;
+            this.Text = baseEntry.Text;
 
 			RaiseEvent(sender, e, talrarelBaseInput.talrarelBaseInputEvents.Unfocused);
 		}
@@ -502,7 +502,7 @@ namespace TALRAREL.Mobile.Controls
             this.errorMessages.Clear();
 			Boolean bIsValid = true;
             this.inputValue = baseEntry.Text;
-            this.Text = (String)baseEntry.Text;
+            this.Text = baseEntry.Text;
 
             switch (this.InputType)
             {

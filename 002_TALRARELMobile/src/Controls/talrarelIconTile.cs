@@ -174,10 +174,10 @@ namespace TALRAREL.Mobile.Controls
 
         private static void OnBadgeTextChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            talrarelIcon badge = ((talrarelIconTile)bindable).tileIcon;
-            if (newValue != null && badge != null)
+            talrarelIcon tileIcon = ((talrarelIconTile)bindable).tileIcon;
+            if (newValue != null && tileIcon != null)
             {
-                badge.BadgeText = (string)newValue;
+                tileIcon.BadgeText = (string)newValue;
             }
         }
 

@@ -291,8 +291,7 @@ namespace TALRAREL.Mobile.Controls
 			}
 			set
 			{
-				string fontFonamily = TALRAREL.Mobile.Utils.Util.GetFontFamily(value);
-				base.FontFamily = fontFonamily;
+				base.FontFamily = TALRAREL.Mobile.Utils.Util.GetFontFamily(value);
 			}
 		}
 

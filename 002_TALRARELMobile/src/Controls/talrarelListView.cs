@@ -316,8 +316,8 @@ namespace TALRAREL.Mobile.Controls
                     AccessibilityID = "acc_id_lookup_image"
                 };
 
-                Binding imageLookupBindning = new Binding("ImageArray", BindingMode.Default, new ArrayToImageConverter(), null);
-                iconImageBadge.SetBinding(Image.SourceProperty, imageLookupBindning);
+                Binding imageLookupBinding = new Binding("ImageArray", BindingMode.Default, new ArrayToImageConverter(), null);
+                iconImageBadge.SetBinding(Image.SourceProperty, imageLookupBinding);
 
                 iconImageBadge.SetBinding(talrarelImage.AccessibilityIDProperty, "LookupHeader");
                 stackImage.Children.Add(iconImageBadge);

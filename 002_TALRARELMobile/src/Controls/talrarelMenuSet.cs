@@ -321,15 +321,15 @@ namespace TALRAREL.Mobile.Controls
             {
                 if (menuTag.Tag == menuItem.MenuItemTag)
                 {
-                    foreach (talrarelStackLayout listLayoutSubMenu in listLayoutSubMenu)
+                    foreach (talrarelStackLayout layoutSubMenu in listLayoutSubMenu)
                     {
-                        if (listLayoutSubMenu.Tag == menuItem.MenuItemTag)
+                        if (layoutSubMenu.Tag == menuItem.MenuItemTag)
                         {
-                            listLayoutSubMenu.IsVisible = !listLayoutSubMenu.IsVisible;
+                            layoutSubMenu.IsVisible = !layoutSubMenu.IsVisible;
                         }
                         else
                         {
-                            listLayoutSubMenu.IsVisible = false;
+                            layoutSubMenu.IsVisible = false;
                         }
                     }
                 }

@@ -137,7 +137,7 @@ namespace TALRAREL.Mobile.Controls
         {
             get
             {
-                return (int)maxPhotos;
+                return maxPhotos;
             }
             set
             {
@@ -254,21 +254,21 @@ namespace TALRAREL.Mobile.Controls
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
-            ScrollView sroll = new ScrollView()
+            ScrollView scroll = new ScrollView()
             {
                 Orientation = ScrollOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            RollArea.Children.Add(sroll);
+            RollArea.Children.Add(scroll);
 
 
-            sroll.Content = RollStack;
+            scroll.Content = RollStack;
 
             RollStack.SizeChanged += (object sender, EventArgs e) =>
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    sroll.ScrollToAsync(RollStack.Width + ActionStack.Width, 0, true);
+                    scroll.ScrollToAsync(RollStack.Width + ActionStack.Width, 0, true);
                 }
             };
 
@@ -414,9 +414,9 @@ namespace TALRAREL.Mobile.Controls
 
         public void AddPhotos(List<PhotoRollItem> PhotoList)
         {
-            foreach (PhotoRollItem kv in PhotoList)
+            foreach (PhotoRollItem photoRollItem in PhotoList)
             {
-                this.AddPhoto(kv);
+                this.AddPhoto(photoRollItem);
             }
         }
 

@@ -356,8 +356,7 @@ namespace TALRAREL.Mobile.Controls
                 RowSpacing = 0,
             };
 
-            var r = new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) };
-            this.TabContent.RowDefinitions.Add(r);
+            this.TabContent.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
 
             this.TabBarItems = new List<TabBarItem>();
 
