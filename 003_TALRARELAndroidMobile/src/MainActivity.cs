@@ -85,8 +85,7 @@ namespace TALRAREL.Mobile.Droid
         {
             try
             {
-                var pm = PackageManager;
-                talrarelConfigurations.bIsAndroidFacialRecognitionAvailable = pm.HasSystemFeature(PackageManager.FeatureFace);
+                talrarelConfigurations.bIsAndroidFacialRecognitionAvailable = PackageManager.HasSystemFeature(PackageManager.FeatureFace);
             }
             catch
             {

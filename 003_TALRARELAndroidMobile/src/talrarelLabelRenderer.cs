@@ -87,20 +87,20 @@ namespace TALRAREL.Mobile.Droid
                         {
                             Type typeExtension = typeof(FormattedStringExtensions);
                             Type customeInternalSpanType = typeExtension.GetNestedType("FontSpan", BindingFlags.NonPublic);
-                            var spanStrX = new SpannableString(control.TextFormatted);
-                            var spans = spanStrX.GetSpans(0, spanStrX.ToString().Length, Java.Lang.Class.FromType(customeInternalSpanType));
+                            var spannableString = new SpannableString(control.TextFormatted);
+                            var spans = spannableString.GetSpans(0, spannableString.ToString().Length, Java.Lang.Class.FromType(customeInternalSpanType));
 
                             foreach (var span in spans)
                             {
-                                var spanStart = spanStrX.GetSpanStart(span);
-                                var spanEnd = spanStrX.GetSpanEnd(span);
-                                var spanFlags = spanStrX.GetSpanFlags(span);
+                                var spanStart = spannableString.GetSpanStart(span);
+                                var spanEnd = spannableString.GetSpanEnd(span);
+                                var spanFlags = spannableString.GetSpanFlags(span);
                                 var font = (Font)customeInternalSpanType.GetProperty("Font").GetValue(span, null);
-                                spanStrX.RemoveSpan(span);
+                                spannableString.RemoveSpan(span);
                                 var typefaceSpan = new talrarelSpanTypeface(context, control,font);
-                                spanStrX.SetSpan(typefaceSpan, spanStart, spanEnd, spanFlags);
+                                spannableString.SetSpan(typefaceSpan, spanStart, spanEnd, spanFlags);
                             }
-                            control.TextFormatted = spanStrX;
+                            control.TextFormatted = spannableString;
                         }
                     }
                 }

@@ -17,15 +17,14 @@ namespace TALRAREL.Mobile.Droid
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
-            var masterdetailpage = ((IVisualElementRenderer)this).Element;
-            var masterdetailpage2 = (talrarelMasterDetail)masterdetailpage;
-            MasterDetailPage = masterdetailpage2;
-            masterdetailpage2.Master.Padding = new Thickness(-1, 0, -1, 0);
-            masterdetailpage2.Master.ForceLayout();
-            if (masterdetailpage2.DrawerWidth > 0)
+            var masterDetailPage = (talrarelMasterDetail)((IVisualElementRenderer)this).Element;
+            MasterDetailPage = masterDetailPage;
+            masterDetailPage.Master.Padding = new Thickness(-1, 0, -1, 0);
+            masterDetailPage.Master.ForceLayout();
+            if (masterDetailPage.DrawerWidth > 0)
             {
                 var widthPixels = Resources.DisplayMetrics.WidthPixels;
-               Resources.DisplayMetrics.WidthPixels = int.Parse(masterdetailpage2.DrawerWidth.ToString());
+               Resources.DisplayMetrics.WidthPixels = int.Parse(masterDetailPage.DrawerWidth.ToString());
                 base.OnLayout(changed, l, t, r, b);
                 Resources.DisplayMetrics.WidthPixels = widthPixels;
                 return;

@@ -50,7 +50,7 @@ namespace TALRAREL.Mobile.Droid
                 
                 DragGesture = talrarelDragGestureFactory.GetGestureByView(Element, Resources.DisplayMetrics.Density);
 
-                DragGesture.RequestLayout = (double l, double t, double r, double b, double desity) =>
+                DragGesture.RequestLayout = (double l, double t, double r, double b, double density) =>
                 {
                     SetX((float)l);
                     SetY((float)t);

@@ -233,7 +233,7 @@ namespace TALRAREL.Mobile.Views
                         if (EnableHorizontalSwipe)
                         {
                             translatedX = e.TotalX;
-                            Content.TranslationX = (double)translatedX;
+                            Content.TranslationX = translatedX;
                         }
 
                         if (Math.Abs(translatedX) > Math.Abs(MaxSwipeX) && Math.Abs(MaxSwipeX) > 0)

@@ -44,12 +44,12 @@ namespace TALRAREL.Mobile.Views
             #region If this is not a modal message, allows the user to close it by clicking anywhere outside of the content box.
             if (!isModal)
             {
-                TapGestureRecognizer gestureshowLoginForm = new TapGestureRecognizer();
-                gestureshowLoginForm.Tapped += (s, e) =>
+                TapGestureRecognizer gestureCloseAlert = new TapGestureRecognizer();
+                gestureCloseAlert.Tapped += (s, e) =>
                 {
                     pageParent.HideMenu();
                 };
-                layoutMain.GestureRecognizers.Add(gestureshowLoginForm);
+                layoutMain.GestureRecognizers.Add(gestureCloseAlert);
             }
             #endregion
 

@@ -79,7 +79,7 @@ namespace TALRAREL.Mobile.Views
 
             layoutMain.Children.Add(layoutData);
 
-            ZXingScannerView zxingView = zxingScannerView = new ZXingScannerView
+            zxingScannerView = new ZXingScannerView
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -95,18 +95,18 @@ namespace TALRAREL.Mobile.Views
                 }
             };
 
-            zxingView.OnScanResult += ZxingView_OnScanResult;
-            this.gridScanner.Children.Add(zxingView);
+            zxingScannerView.OnScanResult += ZxingView_OnScanResult;
+            this.gridScanner.Children.Add(zxingScannerView);
 
 
             ZXingDefaultOverlay zXingDefaultOverlay = new ZXingDefaultOverlay
             {
                 TopText = "Hold your phone up to the QR Code",
                 BottomText = "Scanning will happen automatically",
-                ShowFlashButton = zxingView.HasTorch,
+                ShowFlashButton = zxingScannerView.HasTorch,
             };
 
-            zXingDefaultOverlay.FlashButtonClicked += (sender, e) => { zxingView.IsTorchOn = !zxingView.IsTorchOn; };
+            zXingDefaultOverlay.FlashButtonClicked += (sender, e) => { zxingScannerView.IsTorchOn = !zxingScannerView.IsTorchOn; };
 
             this.gridScanner.Children.Add(zXingDefaultOverlay);
         }

@@ -19,7 +19,7 @@ namespace TALRAREL.Mobile.Views
     public abstract class talrarelAssistant : talrarelBaseContentPage, INotifyPropertyChanged
     {
         talrarelIconTile           mic;
-        talrarelAnimations         yAnimation;
+        talrarelAnimations         animations;
         
         talrarelStackLayout        currentCard;
         ScrollView            ActionContentScroll;
@@ -38,7 +38,7 @@ namespace TALRAREL.Mobile.Views
                 VerticalOptions = LayoutOptions.Center
             };
 
-            yAnimation = new talrarelAnimations();
+            animations = new talrarelAnimations();
 
             ActionContentScroll = new ScrollView
             {
@@ -253,7 +253,7 @@ namespace TALRAREL.Mobile.Views
         private void StopListening()
         {
             mic.TileIcon = md_Mic;
-            yAnimation.CancelRotation(mic);
+            animations.CancelRotation(mic);
 
             if (speak.IsListening)
             {
@@ -264,7 +264,7 @@ namespace TALRAREL.Mobile.Views
         private void StartListening()
         {
             mic.TileIcon = md_Blur_On;
-            yAnimation.RotateContinously(mic, Easing.Linear, 1000);
+            animations.RotateContinously(mic, Easing.Linear, 1000);
 
             if (!speak.IsListening)
             {

@@ -196,9 +196,9 @@ namespace TALRAREL.Mobile.Views
 				DisplayToast("Cannot display Popup when another instance (of Popup or Action Alert) is already open", ToastType.Error, "ERROR");
 				return;
 			}
-			talrarelPopupView actionAlert = new talrarelPopupView(this, view, isModal);
+			talrarelPopupView popupView = new talrarelPopupView(this, view, isModal);
 
-			DisplayPageSlider(actionAlert.Content, SliderOrientation.BottomToTop, isFullScreen: true, swipeToClose: swipeToClose);
+			DisplayPageSlider(popupView.Content, SliderOrientation.BottomToTop, isFullScreen: true, swipeToClose: swipeToClose);
 			sliderPage.BackgroundColor = Color.Transparent;
 		}
 
@@ -372,8 +372,7 @@ namespace TALRAREL.Mobile.Views
 				if (talrarelConfigurations.UseTALRARELNavigationBar)
 				{
 					NavigationPage.SetHasNavigationBar(this, false);
-					ControlTemplate controlTemplate = new ControlTemplate(typeof(talrarelAppSkin));
-					ControlTemplate = controlTemplate;
+					ControlTemplate = new ControlTemplate(typeof(talrarelAppSkin));
 				}
 				else
 				{

@@ -1132,11 +1132,11 @@ namespace TALRAREL.Mobile.Views
                                     {
                                         connectionProfile = dalConnectionProfile.GetDefaultProfile();
 
-                                        string[] rolesProfiles = includedDatabases.OrderBy(UR => UR.Name).Select(UR => UR.Name).ToArray();
+                                        string[] databaseNames = includedDatabases.OrderBy(UR => UR.Name).Select(UR => UR.Name).ToArray();
                                         if (this.AlwaysAllowDatabaseSelection || (!this.AlwaysAllowDatabaseSelection && (connectionProfile == null || (connectionProfile != null && includedDatabases.Where(VD => VD.Name == connectionProfile.DatabaseName).Count() == 0))))
                                         {
-                                            string role = await this.DisplayActionSheet("Database Selection:", cancel: null, destruction: null, buttons: rolesProfiles);
-                                            if (string.IsNullOrWhiteSpace(role))
+                                            string databaseName = await this.DisplayActionSheet("Database Selection:", cancel: null, destruction: null, buttons: databaseNames);
+                                            if (string.IsNullOrWhiteSpace(databaseName))
                                             {
                                                 return;
                                             }
@@ -1146,10 +1146,10 @@ namespace TALRAREL.Mobile.Views
                                             connectionProfile = new ConnectionProfile()
                                             {
                                                 CompanyCode = this.entryCompanyDomain.Text,
-                                                Alias = role,
-                                                DatabaseName = role,
+                                                Alias = databaseName,
+                                                DatabaseName = databaseName,
                                                 RoleName = elevateRole,
-                                                CredentialName = role,
+                                                CredentialName = databaseName,
                                                 WebShare = talrarelWebUtils.GetElevateURL(this.entryCompanyDomain.Text, false, ""),
                                                 IsDefault = true,
                                                 IsCaldanexOne = talrarelSession.IsCaldanexOneLogin,

@@ -1084,9 +1084,9 @@ namespace TALRAREL.Mobile.Views
                     reqParameters.Add("UserType", ((int)RentCaféUserType).ToString());
                 }
 
-                var jst = await webRequest.SendWebRequestAsync(reqParameters);
+                var webResponse = await webRequest.SendWebRequestAsync(reqParameters);
 
-                if (jst.IsSuccess)
+                if (webResponse.IsSuccess)
                 {
                     try
                     {
@@ -1096,7 +1096,7 @@ namespace TALRAREL.Mobile.Views
                     }
                     catch { }
 
-                    var userInfo = jst.Response.FirstOrDefault();
+                    var userInfo = webResponse.Response.FirstOrDefault();
 
                     talrarelSession.UserName = sUserName;
                     talrarelSession.UserEmail = sUserName;
@@ -1215,7 +1215,7 @@ namespace TALRAREL.Mobile.Views
                     HideMenu();
                     ClosePopup(popupView);
 
-                    OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = jst.ErrorMessage });
+                    OnAuthenticationFailure?.Invoke(this, new AuthEventArgs() { ErrorMessage = webResponse.ErrorMessage });
 
                     if (talrarelSession.IsCaldanexOneLogin)
                     {

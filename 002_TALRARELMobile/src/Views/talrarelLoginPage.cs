@@ -324,7 +324,7 @@ namespace TALRAREL.Mobile.Views
                 Margin = new Thickness(0, 0, 0, 5),
                 IconPadding = 0
             };
-            iconUserName.IconSize = (double)(entryUserName.FontSize * 2);
+            iconUserName.IconSize = entryUserName.FontSize * 2;
             iconUserName.IconColor = Theme.GetColor("40%" + Theme.talrarelStyle.Variables.Colors.Caption);
 
             layoutUserName.Children.Add(iconUserName);
@@ -377,7 +377,7 @@ namespace TALRAREL.Mobile.Views
                 Margin = new Thickness(0, 0, 0, 5),
                 IconPadding = 0
             };
-            iconBiometric.IconSize = (double)(entryUserName.FontSize * 2);
+            iconBiometric.IconSize = entryUserName.FontSize * 2;
             iconBiometric.IconColor = Theme.GetColor("40%" + Theme.talrarelStyle.Variables.Colors.Caption);
 
             layoutPassword.Children.Add(iconBiometric);
@@ -394,7 +394,7 @@ namespace TALRAREL.Mobile.Views
                 Margin = new Thickness(0, 0, 0, 5),
                 IconPadding = 0
             };
-            iconPassword.IconSize = (double)(entryUserName.FontSize * 2);
+            iconPassword.IconSize = entryUserName.FontSize * 2;
             iconPassword.IconColor = Theme.GetColor("40%" + Theme.talrarelStyle.Variables.Colors.Caption);
 
             layoutPassword.Children.Add(iconPassword);
@@ -598,7 +598,7 @@ namespace TALRAREL.Mobile.Views
                 BackgroundColor = Color.Transparent,
                 AccessibilityID = "acc_id_icon_config"
             };
-            iconConfig.IconSize = (double)(entryUserName.FontSize * 2);
+            iconConfig.IconSize = entryUserName.FontSize * 2;
             iconConfig.IconColor = Color.White;
             layoutBottom.Children.Add(iconConfig);
 
@@ -615,7 +615,7 @@ namespace TALRAREL.Mobile.Views
                 BackgroundColor = Color.Transparent,
                 AccessibilityID = "acc_id_icon_info"
             };
-            iconInfo.IconSize = (double)(entryUserName.FontSize * 2);
+            iconInfo.IconSize = entryUserName.FontSize * 2;
             iconInfo.IconColor = Color.White;
             layoutBottom.Children.Add(iconInfo);
             #endregion
@@ -1806,10 +1806,10 @@ namespace TALRAREL.Mobile.Views
                         {
                             string subdomain = string.Empty;
 
-                            string avoyardiOneURLAndSubdomain = await DisplayPromptAsync("CaldanexOne", "Yardione Subdomain is missing for selected webshare. Please enter the CaldanexOne Subdomain.", "OK", "Cancel", placeholder: "Enter CaldanexOne Subdomain");
-                            if (!string.IsNullOrWhiteSpace(avoyardiOneURLAndSubdomain))
+                            string caldanexOneURLOrSubdomain = await DisplayPromptAsync("CaldanexOne", "Yardione Subdomain is missing for selected webshare. Please enter the CaldanexOne Subdomain.", "OK", "Cancel", placeholder: "Enter CaldanexOne Subdomain");
+                            if (!string.IsNullOrWhiteSpace(caldanexOneURLOrSubdomain))
                             {
-                                bool isValid = ValidateCaldanexOneURLOrSubdomain(avoyardiOneURLAndSubdomain);
+                                bool isValid = ValidateCaldanexOneURLOrSubdomain(caldanexOneURLOrSubdomain);
 
                                 if (uriCaldanexOne != null && !uriCaldanexOne.IsAbsoluteUri)
                                 {
@@ -1882,7 +1882,7 @@ namespace TALRAREL.Mobile.Views
                 WidthRequest = 300
             };
 
-            var layoutVertical = new talrarelStackLayout()
+            var layoutTitle = new talrarelStackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1892,7 +1892,7 @@ namespace TALRAREL.Mobile.Views
                 Spacing = 10,
                 Margin = 0
             };
-            LayoutMain.Children.Add(layoutVertical);
+            LayoutMain.Children.Add(layoutTitle);
 
             talrarelLabel labelRightTitle = new talrarelLabel
             {
@@ -1901,7 +1901,7 @@ namespace TALRAREL.Mobile.Views
                 Text = "Change Password",
                 TextColor = Theme.GetColor(Theme.talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor)
             };
-            layoutVertical.Children.Add(labelRightTitle);
+            layoutTitle.Children.Add(labelRightTitle);
 
             var layoutInputs = new talrarelStackLayout
             {

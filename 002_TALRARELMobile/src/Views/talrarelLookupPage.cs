@@ -160,9 +160,9 @@ namespace TALRAREL.Mobile.Views
                         iconDone.IsVisible = false;
                         labelDone = new talrarelLabel { Text = "DONE", VerticalOptions = LayoutOptions.FillAndExpand, VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.End, LabelType = LabelTypes.SmallText, FontAttributes = FontAttributes.Bold, IsVisible = false, AccessibilityID = "acc_id_lookup_lbl_done" };
                         labelDone.TextColor = iconDone.IconColor;
-                        TapGestureRecognizer ygestureIconDone = new TapGestureRecognizer();
-                        ygestureIconDone.Tapped += IconDone_IconClicked;
-                        labelDone.GestureRecognizers.Add(ygestureIconDone);
+                        TapGestureRecognizer gestureIconDone = new TapGestureRecognizer();
+                        gestureIconDone.Tapped += IconDone_IconClicked;
+                        labelDone.GestureRecognizers.Add(gestureIconDone);
                         layoutHeader.Children.Add(labelDone);
                     }
                 }

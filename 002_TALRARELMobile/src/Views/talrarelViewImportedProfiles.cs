@@ -671,11 +671,11 @@ namespace TALRAREL.Mobile.Views
 
                     if (e.NewValue.ToLower() == "true")
                     {
-                        foreach (var laoyout in layoutProfiles.Children)
+                        foreach (var layout in layoutProfiles.Children)
                         {
-                            if (laoyout.GetType() == typeof(talrarelStackLayout))
+                            if (layout.GetType() == typeof(talrarelStackLayout))
                             {
-                                foreach (var target in ((talrarelStackLayout)laoyout).Children)
+                                foreach (var target in ((talrarelStackLayout)layout).Children)
                                 {
                                     if (target.GetType() == typeof(talrarelSwitch))
                                     {

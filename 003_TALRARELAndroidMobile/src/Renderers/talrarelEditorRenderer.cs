@@ -62,11 +62,11 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 }
                 if (e.PropertyName == "TextColor")
                 {
-                    SetTextColor((talrarelBaseEditor)sender);
+                    SetTextColor(editor);
                 }
                 if (e.PropertyName == "FontFamily")
                 {
-                    SetFontFamily((talrarelBaseEditor)sender);
+                    SetFontFamily(editor);
                 }
                 if(!string.IsNullOrEmpty(editor.AccessibilityID))
                 {
@@ -131,7 +131,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
         }
         void SetFontFamily(talrarelBaseEditor element)
         {
-            var font = ((Editor)element).FontFamily;
+            var font = element.FontFamily;
 
             if (!String.IsNullOrEmpty(font))
             {

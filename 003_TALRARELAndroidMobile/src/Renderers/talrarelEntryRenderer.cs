@@ -103,7 +103,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
         }
         void SetFontFamily(talrarelBaseEntry element)
         {
-            var font = ((Entry)element).FontFamily;
+            var font = element.FontFamily;
 
             if (!String.IsNullOrEmpty(font))
             {

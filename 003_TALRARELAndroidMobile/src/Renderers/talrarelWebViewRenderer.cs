@@ -3,8 +3,6 @@ using System.Net;
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 using TALRAREL.Mobile.Controls;
-using ds1 = Xamarin.Forms.Platform.Android.WebViewRenderer;
-using ds2 = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.WebView>;
 using Android.Webkit;
 using XWebView = Xamarin.Forms.WebView;
 using Android.Views;
@@ -12,13 +10,13 @@ using Android.Views;
 [assembly: Xamarin.Forms.ExportRenderer(typeof(talrarelWebView), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
-    public class talrarelWebViewRenderer : ds1
+    public class talrarelWebViewRenderer : WebViewRenderer
     {
         public talrarelWebViewRenderer(Context context) : base(context)
         {
         }
 
-        protected override void OnElementChanged(ds2 e)
+        protected override void OnElementChanged(ElementChangedEventArgs<XWebView> e)
         {
             WebView.SetWebContentsDebuggingEnabled((Context.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0);
 

@@ -1,8 +1,6 @@
 using Android.Content;
 using Android.Webkit;
 using Xamarin.Forms;
-using ds1 = Xamarin.Forms.Platform.Android.ViewRenderer<TALRAREL.Mobile.Controls.talrarelWebViewer, Android.Webkit.WebView>;
-using ds2 = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<TALRAREL.Mobile.Controls.talrarelWebViewer>;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 using System.Collections.Generic;
@@ -15,7 +13,7 @@ using System.Text;
 [assembly: ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelWebViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewerRenderer))]
 namespace TALRAREL.Mobile.Droid.Renderers
 {
-    public class talrarelWebViewerRenderer : ds1
+    public class talrarelWebViewerRenderer : ViewRenderer<TALRAREL.Mobile.Controls.talrarelWebViewer, Android.Webkit.WebView>
     {
         private class talrarelWebViewClient : WebViewClient
         {
@@ -191,7 +189,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             this.context = context;
         }
 
-        protected override void OnElementChanged(ds2 e)
+        protected override void OnElementChanged(ElementChangedEventArgs<TALRAREL.Mobile.Controls.talrarelWebViewer> e)
         {
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled((context.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0);
 
@@ -213,16 +211,16 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     webView.Settings.AllowUniversalAccessFromFileURLs = false;
                     webView.Settings.SetSupportZoom(true);
 
-                    talrarelWebChromeClient webcc = new talrarelWebChromeClient(context);
-                    webcc.PopupClosed += (sender, args) =>
+                    talrarelWebChromeClient webChromeClient = new talrarelWebChromeClient(context);
+                    webChromeClient.PopupClosed += (sender, args) =>
                     {
                         webViewer.InitiatePopupClosedEventHandler(this);
                     };
 
-                    webView.SetWebChromeClient(webcc);
+                    webView.SetWebChromeClient(webChromeClient);
 
-                    talrarelWebViewClient wView = new talrarelWebViewClient(webViewer);
-                    webView.SetWebViewClient(wView);
+                    talrarelWebViewClient webViewClient = new talrarelWebViewClient(webViewer);
+                    webView.SetWebViewClient(webViewClient);
 
                     SetNativeControl(webView);
                     webView = Control;

@@ -22,7 +22,7 @@ namespace TALRAREL.Mobile.Droid.Utils
         {
             try
             {
-                if (context is Activity activity && (int)Build.VERSION.SdkInt >= 33 && talrarelConfigurations.IsPushNotificationEnabled
+                if (context is Activity activity && Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu && talrarelConfigurations.IsPushNotificationEnabled
                     && activity.CheckSelfPermission(Manifest.Permission.PostNotifications) != Permission.Granted)
                 {
                     activity.RequestPermissions(new[] { Manifest.Permission.PostNotifications }, PushNotificationRequestCode);

@@ -305,20 +305,20 @@ namespace TALRAREL.Mobile.Droid.Utils
                 }
                 var queryString = NewtonsoftUtil<Dictionary<string, string>>.SerializeObject(MaskSecrets(query));
                 var fragString = NewtonsoftUtil<Dictionary<string, string>>.SerializeObject(MaskSecrets(fragment));
-                var sTempFrame = "URL: " + url?.GetLeftPart(UriPartial.Path) + "; Query: " + queryString + "; Fragment: " + fragString + "\n";
-                talrarelConfigurations.CaldanexOneLogs.Add(sTempFrame);
-                var temp = new Dictionary<string, string>(query);
+                var sLog = "URL: " + url?.GetLeftPart(UriPartial.Path) + "; Query: " + queryString + "; Fragment: " + fragString + "\n";
+                talrarelConfigurations.CaldanexOneLogs.Add(sLog);
+                var parameters = new Dictionary<string, string>(query);
                 foreach (var keyValue in fragment)
                 {
-                    temp[keyValue.Key] = keyValue.Value;
+                    parameters[keyValue.Key] = keyValue.Value;
                 }
 
-                if (temp.ContainsKey("error"))
+                if (parameters.ContainsKey("error"))
                 {
-                    var error = temp["error"];
+                    var error = parameters["error"];
 
-                    if (temp.ContainsKey("error_description"))
-                        error = temp["error_description"];
+                    if (parameters.ContainsKey("error_description"))
+                        error = parameters["error_description"];
 
                     bIsError = true;
                     bIsEventRaised = true;
@@ -337,7 +337,7 @@ namespace TALRAREL.Mobile.Droid.Utils
                         {
                             bIsCompleted = true;
                             bIsEventRaised = true;
-                            viewCaldanexOne.OnCompleted(temp);
+                            viewCaldanexOne.OnCompleted(parameters);
                         }
                         else
                         {
@@ -472,11 +472,11 @@ namespace TALRAREL.Mobile.Droid.Utils
                         {
                             cookies = new CookieCollection();
                         }
-                        var ycookies = CookieManager.Instance.GetCookie(url);
+                        var cookieHeader = CookieManager.Instance.GetCookie(url);
 
-                        if (!string.IsNullOrWhiteSpace(ycookies))
+                        if (!string.IsNullOrWhiteSpace(cookieHeader))
                         {
-                            var cookiedata = ycookies.Split(';');
+                            var cookiedata = cookieHeader.Split(';');
                             foreach (var cookiestring in cookiedata)
                             {
                                 var cookieparams = cookiestring.Trim().Split(new[] { '=' }, 2);
