@@ -27,7 +27,7 @@ namespace TALRAREL.Mobile.BaseData
             var callResult = await attachmentWS.SendWebRequestAsync(parms);
             if (callResult.IsSuccess)
             {
-                var result = callResult.Response as IList<Dictionary<string, string>>;
+                var result = callResult.Response;
                 var attachmentsSaved = Table<Attachment>().ToList();
                 foreach (Dictionary<string, string> attachment in result)
                 {

@@ -18,7 +18,7 @@ namespace TALRAREL.Mobile.BaseData
 
         #region class initialize
         private static object locker = new object();
-        private static bool isIinitialized = false;
+        private static bool isInitialized = false;
 
         protected abstract void CreateTables();
 
@@ -32,8 +32,8 @@ namespace TALRAREL.Mobile.BaseData
 
         public static bool IsDBInitialized
         {
-            get { return isIinitialized; }
-            private set { isIinitialized = value; }
+            get { return isInitialized; }
+            private set { isInitialized = value; }
         }
 
         public talrarelBaseDAL()
@@ -64,9 +64,7 @@ namespace TALRAREL.Mobile.BaseData
         private static SQLiteConnection GetConnection()
         {
             var sqliteFilename = string.Empty;
-            var databaseIdentifier = string.Empty;
             var databaseName = string.Empty;
-            var databaseServer = string.Empty;
 
             var credentialsNameRegexReplace = string.Empty;
             var databaseServerRegexReplace = string.Empty;

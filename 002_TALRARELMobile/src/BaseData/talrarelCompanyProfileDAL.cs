@@ -29,8 +29,8 @@ namespace TALRAREL.Mobile.BaseData
 
         public string GetCompanyCode()
         {
-            var companyCode = Table<CompanyProfile>().FirstOrDefault();
-            return companyCode?.CompanyCode;
+            var companyProfile = Table<CompanyProfile>().FirstOrDefault();
+            return companyProfile?.CompanyCode;
         }
 
         public List<CompanyProfile> GetCompanyProfiles()

@@ -13,7 +13,7 @@ namespace TALRAREL.Mobile.BaseData
             CreateTable<Country>();
         }
 
-        public async void SyncCountryAsnc()
+        public async void SyncCountryAsync()
         {
             try
             {

@@ -254,8 +254,8 @@ namespace TALRAREL.Mobile.BaseData
                 {
                     lock (Locker)
                     {
-                        var linfo = "SELECT name FROM sqlite_master WHERE type='table' AND name=?";
-                        res = Database.CreateCommand(linfo, typeof(T).Name).ExecuteScalar<string>() != null;
+                        var sqlCmd = "SELECT name FROM sqlite_master WHERE type='table' AND name=?";
+                        res = Database.CreateCommand(sqlCmd, typeof(T).Name).ExecuteScalar<string>() != null;
                     }
                 }
 

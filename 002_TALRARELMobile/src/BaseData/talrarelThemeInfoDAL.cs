@@ -28,10 +28,10 @@ namespace TALRAREL.Mobile.BaseData
                 dictItems.Add("Property", PropertyhMy.ToString());
                 dictItems.Add("LastSyncDate", LastThemeSync.ToString());
 
-                var ThemeDictionary = await oWS.SendWebRequestAsync(dictItems);
-                if (ThemeDictionary.IsSuccess)
+                var themeResponse = await oWS.SendWebRequestAsync(dictItems);
+                if (themeResponse.IsSuccess)
                 {
-                    List<Dictionary<string, string>> Themes = ThemeDictionary.Response;
+                    List<Dictionary<string, string>> Themes = themeResponse.Response;
                     var dbThemes = Table<ThemeInfo>().ToList();
                     if (Themes.Count > 0)
                     {

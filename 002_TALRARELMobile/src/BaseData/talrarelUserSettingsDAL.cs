@@ -42,13 +42,11 @@ namespace TALRAREL.Mobile.BaseData
         {
             if (talrarelSession.IsLoginValid && talrarelBaseDAL.Database != null && !string.IsNullOrWhiteSpace(talrarelBaseDAL.Database.DatabasePath))
             {
-                var bobb = Table<UserSettings>().Where(o => o.DatabaseName.ToLower() == talrarelBaseDAL.Database.DatabasePath.ToLower()).ToList();
-                return bobb;
+                return Table<UserSettings>().Where(o => o.DatabaseName.ToLower() == talrarelBaseDAL.Database.DatabasePath.ToLower()).ToList();
             }
             else
             {
-                var bobb = Table<UserSettings>().Where(o => o.DatabaseName.ToLower() == Database.DatabasePath.ToLower()).ToList();
-                return bobb;
+                return Table<UserSettings>().Where(o => o.DatabaseName.ToLower() == Database.DatabasePath.ToLower()).ToList();
             }
         }
 

@@ -16,27 +16,27 @@ namespace TALRAREL.Mobile.BaseData
         #region WebServiceCalls
         public bool HandleExists(DateTime dtHandle)
         {
-            var WebServiceCalls = Table<WebServiceCalls>().Where(H => H.ModifiedOn == dtHandle).FirstOrDefault();
-            if (WebServiceCalls == null)
+            var webServiceCall = Table<WebServiceCalls>().Where(H => H.ModifiedOn == dtHandle).FirstOrDefault();
+            if (webServiceCall == null)
             {
                 return false;
             }
             else
             {
-                return (WebServiceCalls.ID > 0);
+                return (webServiceCall.ID > 0);
             }
         }
 
         public DateTime GetHandle(long handle)
         {
-            var WebServiceCalls = Table<WebServiceCalls>().Where(H => H.ID == handle).FirstOrDefault();
-            if (WebServiceCalls == null)
+            var webServiceCall = Table<WebServiceCalls>().Where(H => H.ID == handle).FirstOrDefault();
+            if (webServiceCall == null)
             {
                 return new DateTime(1900, 1, 1);
             }
             else
             {
-                return WebServiceCalls.ModifiedOn;
+                return webServiceCall.ModifiedOn;
             }
         }
 

@@ -26,8 +26,7 @@ namespace TALRAREL.Mobile.Utils
         {
             var type = enumVal.GetType();
             var memInfo = type.GetTypeInfo().DeclaredMembers.Where(x => x.Name == enumVal.ToString()).First();
-            var attributes = memInfo.GetCustomAttribute<T>();
-            return attributes;
+            return memInfo.GetCustomAttribute<T>();
         }
 
         public static IconType GetIconType(this Enum enumVal)
@@ -57,7 +56,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.SecondaryText;
@@ -68,7 +67,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text2;
@@ -79,7 +78,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text3;
@@ -90,7 +89,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text4;
@@ -101,7 +100,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text5;
@@ -112,7 +111,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text6;
@@ -123,7 +122,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text7;
@@ -134,7 +133,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text8;
@@ -145,7 +144,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text9;
@@ -156,7 +155,7 @@ namespace TALRAREL.Mobile.Utils
             var attribute = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attribute == null)
             {
-                return Convert.ToString(string.Empty);
+                return string.Empty;
             }
 
             return attribute.Text10;

@@ -398,20 +398,20 @@ namespace TALRAREL.Mobile.Utils
                 navbarClassStyleSheet.Setters.Add(new Setter { Property = NavigationPage.BarTextColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor.GetColor() });
             }
 
-            Style contentPageAtrributesStyleSheet = new Style(typeof(talrarelBaseContentPage)) { ApplyToDerivedTypes = true };
+            Style contentPageAttributesStyleSheet = new Style(typeof(talrarelBaseContentPage)) { ApplyToDerivedTypes = true };
 
             if (!string.IsNullOrWhiteSpace(talrarelStyle.ContentPage.DefaultValues.TitleBarBackgroundColor))
             {
-                contentPageAtrributesStyleSheet.Setters.Add(new Setter { Property = talrarelBaseContentPage.TitleBarBackgroundColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.TitleBarBackgroundColor.GetColor() });
+                contentPageAttributesStyleSheet.Setters.Add(new Setter { Property = talrarelBaseContentPage.TitleBarBackgroundColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.TitleBarBackgroundColor.GetColor() });
             }
             if (!string.IsNullOrWhiteSpace(talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor))
             {
-                contentPageAtrributesStyleSheet.Setters.Add(new Setter { Property = talrarelBaseContentPage.TitleBarTextColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor.GetColor() });
+                contentPageAttributesStyleSheet.Setters.Add(new Setter { Property = talrarelBaseContentPage.TitleBarTextColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.TitleBarTextColor.GetColor() });
             }
 
             if (!string.IsNullOrWhiteSpace(talrarelStyle.ContentPage.DefaultValues.BackgroundColor))
             {
-                contentPageAtrributesStyleSheet.Setters.Add(new Setter { Property = ContentPage.BackgroundColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.BackgroundColor.GetColor() });
+                contentPageAttributesStyleSheet.Setters.Add(new Setter { Property = ContentPage.BackgroundColorProperty, Value = talrarelStyle.ContentPage.DefaultValues.BackgroundColor.GetColor() });
             }
 
             // Search bar
@@ -458,10 +458,10 @@ namespace TALRAREL.Mobile.Utils
                 buttonclassStyleSheet.Setters.Add(new Setter { Property = Button.MarginProperty, Value = talrarelStyle.Button.DefaultValues.Margin.GetThickness() });
             }
 
-            Style ysibuttonclassStyleSheet = new Style(typeof(TALRAREL.Mobile.Controls.talrarelButton)) { ApplyToDerivedTypes = false };
+            Style talrarelButtonClassStyleSheet = new Style(typeof(TALRAREL.Mobile.Controls.talrarelButton)) { ApplyToDerivedTypes = false };
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Button.DefaultValues.Padding))
             {
-                ysibuttonclassStyleSheet.Setters.Add(new Setter { Property = Button.PaddingProperty, Value = talrarelStyle.Button.DefaultValues.Padding.GetThickness() });
+                talrarelButtonClassStyleSheet.Setters.Add(new Setter { Property = Button.PaddingProperty, Value = talrarelStyle.Button.DefaultValues.Padding.GetThickness() });
             }
 
             // Entry Styling
@@ -586,10 +586,10 @@ namespace TALRAREL.Mobile.Utils
                 timepickerclassStyleSheet.Setters.Add(new Setter { Property = TimePicker.FormatProperty, Value = talrarelStyle.Variables.Format.Time });
             }
 
-            Style xysiTimePickerClassStyleSheet = new Style(typeof(talrarelTimePicker)) { ApplyToDerivedTypes = false };
+            Style talrarelTimePickerClassStyleSheet = new Style(typeof(talrarelTimePicker)) { ApplyToDerivedTypes = false };
             if (!string.IsNullOrWhiteSpace(talrarelStyle.Input.DefaultValues.FontSize))
             {
-                xysiTimePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelTimePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
+                talrarelTimePickerClassStyleSheet.Setters.Add(new Setter { Property = talrarelTimePicker.FontSizeProperty, Value = Double.Parse(talrarelStyle.Input.DefaultValues.FontSize, System.Globalization.CultureInfo.InvariantCulture) });
             }
 
             Style boxviewclassStyleSheet = new Style(typeof(talrarelBoxView)) { ApplyToDerivedTypes = false };
@@ -618,10 +618,10 @@ namespace TALRAREL.Mobile.Utils
             Application.Current.Resources = new ResourceDictionary {
                 pageClassStyleSheet,
                 navbarClassStyleSheet,
-                contentPageAtrributesStyleSheet,
+                contentPageAttributesStyleSheet,
                 searchbarClassStyleSheet,
                 buttonclassStyleSheet,
-                ysibuttonclassStyleSheet,
+                talrarelButtonClassStyleSheet,
                 entryclassStyleSheet,
                 editorclassStyleSheet,
                 labelclassStyleSheet,
@@ -630,7 +630,7 @@ namespace TALRAREL.Mobile.Utils
                 datepickerclassStyleSheet,
                 talrarelDatePickerClassStyleSheet,
                 timepickerclassStyleSheet,
-                xysiTimePickerClassStyleSheet,
+                talrarelTimePickerClassStyleSheet,
                 boxviewclassStyleSheet
             };
 
@@ -658,7 +658,7 @@ namespace TALRAREL.Mobile.Utils
 
                 if (sVariationFile.Contains(sVariationName))
                 {
-                    sVariationBlock = sVariationFile.Substring(sVariationFile.IndexOf(sVariationName) + sVariationName.Length + 0);
+                    sVariationBlock = sVariationFile.Substring(sVariationFile.IndexOf(sVariationName) + sVariationName.Length);
                     sVariationBlock = sVariationBlock.Substring(sVariationBlock.IndexOf("{"));
                     sVariationBlock = sVariationBlock.Substring(0, sVariationBlock.IndexOf("}")+1);
                 }

@@ -40,7 +40,7 @@ namespace TALRAREL.Mobile.Utils
                     case SystemModels.Country:
                         // Set off the Countries Sync Async Method
                         var dalCountries = new talrarelCountryDAL();
-                        dalCountries.SyncCountryAsnc();
+                        dalCountries.SyncCountryAsync();
                         break;
                 }
             }
@@ -102,7 +102,6 @@ namespace TALRAREL.Mobile.Utils
         {
             if(tokenSource != null)
             {
-                var tokenCancelled = tokenSource.Token;
                 if (tokenSource.Token.CanBeCanceled)
                     tokenSource.Cancel();
             }

@@ -43,13 +43,11 @@ namespace TALRAREL.Mobile.Utils
         {
             try
             {
-                var _ServerCertificatePublicKey = ServerCertificatePublicKey;
-
                 var cHeaderDict = new Dictionary<string, string>();
                 var myService = new talrarelWebAPIService<talrarelCafeWebResponse>("", 0)
                 {
                     Url = new Uri(URL),
-                    ServerCertificatePublicKey = _ServerCertificatePublicKey,
+                    ServerCertificatePublicKey = ServerCertificatePublicKey,
                     AlwaysTrust = AlwaysTrust
                 };
                 var serviceResponse = await myService.SendWebRequestAsync(cHeaderDict, "", "", null);

@@ -43,14 +43,14 @@ namespace TALRAREL.Mobile.Utils
                 return null;
             }
 
-            var dictResult = NewtonsoftUtil<List<VoyagerProfile>>.DeserializeObject(await GetAsync(sVoyagerProfileURL, sVoyagerAccessToken));
-            if (dictResult == null)
+            var listVoyagerProfiles = NewtonsoftUtil<List<VoyagerProfile>>.DeserializeObject(await GetAsync(sVoyagerProfileURL, sVoyagerAccessToken));
+            if (listVoyagerProfiles == null)
             {
                 talrarelLoginPage.ForceLogOut(false);
                 return null;
             }
 
-            if (dictResult.Count() == 0)
+            if (listVoyagerProfiles.Count() == 0)
             {
                 talrarelLoginPage.ForceLogOut(false);
                 return null;
@@ -58,15 +58,15 @@ namespace TALRAREL.Mobile.Utils
 
             listConnectionProfile = new List<ConnectionProfile>();
 
-            if (dictResult != null)
+            if (listVoyagerProfiles != null)
             {
-                if (dictResult.Count() == 0)
+                if (listVoyagerProfiles.Count() == 0)
                 {
                     talrarelLoginPage.ForceLogOut(false);
                     return null;
                 }
 
-                foreach (var item in dictResult)
+                foreach (var item in listVoyagerProfiles)
             {
                     ConnectionProfile profile = dalConnectionProfile.GetCaldanexOneProfile(item.WebshareURL, item.DatabaseName, item.Alias, item.LoginType);
 
@@ -153,16 +153,11 @@ namespace TALRAREL.Mobile.Utils
                                     domainName + "/").AbsoluteUri +
                                     "yAuth2/identity/connect/token";
 
-                var handlerHttp = new HttpClientHandler
-                {
-                    SslProtocols = SslProtocols.Tls12
-                };
-
-                using (var clientHandler = handlerHttp)
+                using (var clientHandler = new HttpClientHandler { SslProtocols = SslProtocols.Tls12 })
                 {
                     using (var client = new HttpClient(clientHandler))
                     {
-                        var sCredentials = new List<KeyValuePair<string, string>>
+                        var credentials = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>("client_id", Uri.EscapeDataString(tenantName + (isShortTokenLifetime ? "_mobilerefresh2" : "_mobilerefresh1"))),
                         new KeyValuePair<string, string>("client_secret", "<CLIENT_SECRET>")
@@ -170,17 +165,17 @@ namespace TALRAREL.Mobile.Utils
 
                         if (grantType == "refresh_token")
                         {
-                            sCredentials.Add(new KeyValuePair<string, string>("grant_type", "refresh_token"));
-                            sCredentials.Add(new KeyValuePair<string, string>("refresh_token", grantToken));
+                            credentials.Add(new KeyValuePair<string, string>("grant_type", "refresh_token"));
+                            credentials.Add(new KeyValuePair<string, string>("refresh_token", grantToken));
                         }
                         else if (grantType == "authorization_code")
                         {
-                            sCredentials.Add(new KeyValuePair<string, string>("grant_type", "authorization_code"));
-                            sCredentials.Add(new KeyValuePair<string, string>("code", grantToken));
-                            sCredentials.Add(new KeyValuePair<string, string>("redirect_uri", redirectUrl));
+                            credentials.Add(new KeyValuePair<string, string>("grant_type", "authorization_code"));
+                            credentials.Add(new KeyValuePair<string, string>("code", grantToken));
+                            credentials.Add(new KeyValuePair<string, string>("redirect_uri", redirectUrl));
                         }
 
-                        var content = new FormUrlEncodedContent(sCredentials);
+                        var content = new FormUrlEncodedContent(credentials);
 
                         var urlResponse = await client.PostAsync(sVoyagerTokenUrl, content);
                         var response = await urlResponse.Content.ReadAsStringAsync();
@@ -204,14 +199,9 @@ namespace TALRAREL.Mobile.Utils
 
             try
             {
-                string sVoyagerTokenUrl = "https://" + companyDomain + "/api/token/refresh";
+                string sElevateTokenUrl = "https://" + companyDomain + "/api/token/refresh";
 
-                var handlerHttp = new HttpClientHandler
-                {
-                    SslProtocols = SslProtocols.Tls12
-                };
-
-                using (var clientHandler = handlerHttp)
+                using (var clientHandler = new HttpClientHandler { SslProtocols = SslProtocols.Tls12 })
                 {
                     using (var client = new HttpClient(clientHandler))
                     {
@@ -225,7 +215,7 @@ namespace TALRAREL.Mobile.Utils
 
                         var content = new StringContent(jsonBody, Encoding.UTF8, "application/json");
 
-                        var urlResponse = await client.PostAsync(sVoyagerTokenUrl, content);
+                        var urlResponse = await client.PostAsync(sElevateTokenUrl, content);
                         var response = await urlResponse.Content.ReadAsStringAsync();
 
                         // Convert the camel case token names to the snake case names used elsewhere

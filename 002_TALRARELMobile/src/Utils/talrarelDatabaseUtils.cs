@@ -106,9 +106,9 @@ namespace TALRAREL.Mobile.Utils
                         oDatabaseNew.CreateTable(oModelObject.GetType(), CreateFlags.AllImplicit);
                         string sQuery = "SELECT * FROM " + oModelObject.GetType().Name;
 
-                        TableMapping oTableNew = oDatabaseOld.GetMapping(oModelObject.GetType(), CreateFlags.None);
+                        TableMapping oTableMapping = oDatabaseOld.GetMapping(oModelObject.GetType(), CreateFlags.None);
 
-                        List<object> otblResult = oDatabaseOld.Query(oTableNew, sQuery);
+                        List<object> otblResult = oDatabaseOld.Query(oTableMapping, sQuery);
                         oDatabaseNew.InsertAll(otblResult);
                     }
                 }

@@ -180,9 +180,9 @@ namespace TALRAREL.Mobile.Utils
 
                             if (AdditionalRequestHeaders != null && AdditionalRequestHeaders.Count > 0)
                             {
-                                foreach (var Header in AdditionalRequestHeaders)
+                                foreach (var header in AdditionalRequestHeaders)
                                 {
-                                    clientHttp.DefaultRequestHeaders.Add(Header.Key, Header.Value);
+                                    clientHttp.DefaultRequestHeaders.Add(header.Key, header.Value);
                                 }
                             }
 
@@ -194,8 +194,7 @@ namespace TALRAREL.Mobile.Utils
                             }
                             else
                             {
-                                var _HttpContent = new StringContent("");
-                                response = await clientHttp.PostAsync(sRequestUrl, _HttpContent);
+                                response = await clientHttp.PostAsync(sRequestUrl, new StringContent(""));
                             }
 
                             webResponse.StatusCode = response.StatusCode;

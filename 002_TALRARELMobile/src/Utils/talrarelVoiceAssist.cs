@@ -507,32 +507,32 @@ namespace TALRAREL.Mobile.Utils
             return "";
         }
 
-        private string ExtractName(string xNameString)
+        private string ExtractName(string nameText)
         {
             // The logic here is to tokenize but then remove all object descriptions (like "The Majestics") and their object type (like "Property")
-            // Parse the xNameString from right to left and accumulate words only if the words are in upper case, otherwise break from the loop
+            // Parse the nameText from right to left and accumulate words only if the words are in upper case, otherwise break from the loop
             // Advantage - if the unit name is "The Majestics" then this will avoid extracting that as the name since its there in index
             // Only problem, is if the user also said Unit after the unit name - "What is the status in Majestics Unit 101?
-            string NameX = "";
+            string extractedName = "";
             foreach (AIIndex a in AllObjectsCollection)
             {
                 if (a.ObjectType.ToLower() == "property" || a.ObjectType.ToLower() == "unit")
                 {
-                    int p = xNameString.ToLower().IndexOf(a.Description.ToLower(), 0);
+                    int p = nameText.ToLower().IndexOf(a.Description.ToLower(), 0);
                     if (p > 0)
-                        xNameString = xNameString.Remove(p, a.Description.Length);
-                    xNameString.Replace("  ", "");
+                        nameText = nameText.Remove(p, a.Description.Length);
+                    nameText.Replace("  ", "");
                 }
             }
 
-            string[] NameWords = xNameString.Split(' ');
+            string[] NameWords = nameText.Split(' ');
             bool isName = false;
             for (int i = NameWords.Count() - 1; i >= 0; i--)
             {
                 string word = "";
                 word = NameWords[i];
 
-                if (NameWords[i].Contains(".") && NameX.Length > 0)
+                if (NameWords[i].Contains(".") && extractedName.Length > 0)
                     isName = true;
                 else switch (NameWords[i].ToLower())
                     {
@@ -557,13 +557,13 @@ namespace TALRAREL.Mobile.Utils
 
                 if (!string.IsNullOrWhiteSpace(word.Trim()))
                 {
-                    if (NameX.Trim().Length != 0 && word.Substring(0, 1) != word.Substring(0, 1).ToUpper())
+                    if (extractedName.Trim().Length != 0 && word.Substring(0, 1) != word.Substring(0, 1).ToUpper())
                         break;
-                    NameX = NameX.Insert(0, word + " ");
+                    extractedName = extractedName.Insert(0, word + " ");
                 }
             }
 
-            return NameX.Trim().Replace("  ", " ");
+            return extractedName.Trim().Replace("  ", " ");
         }
 
         public long GetObjectID(string ObjectType, List<AIIndex> objects=null)

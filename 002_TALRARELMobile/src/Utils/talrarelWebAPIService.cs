@@ -678,16 +678,16 @@ namespace TALRAREL.Mobile.Utils
 
                     try
                     {
-                        var tokenS = new JwtSecurityTokenHandler().ReadToken(talrarelSession.Access_Token) as JwtSecurityToken;
-                        talrarelSession.Access_Token_Start_Time = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(tokenS.Claims.First(claim => claim.Type == "nbf").Value)).DateTime;
-                        talrarelSession.Access_Token_End_Time = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(tokenS.Claims.First(claim => claim.Type == "exp").Value)).DateTime;
+                        var accessToken = new JwtSecurityTokenHandler().ReadToken(talrarelSession.Access_Token) as JwtSecurityToken;
+                        talrarelSession.Access_Token_Start_Time = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(accessToken.Claims.First(claim => claim.Type == "nbf").Value)).DateTime;
+                        talrarelSession.Access_Token_End_Time = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(accessToken.Claims.First(claim => claim.Type == "exp").Value)).DateTime;
                     }
                     catch
                     {
                     }
 
-                    talrarelLoginInfoDAL _dalLoginInfo = new talrarelLoginInfoDAL();
-                    LoginInfo loginInfo = _dalLoginInfo.GetLoginInfoByUser(talrarelSession.UserEmail);
+                    talrarelLoginInfoDAL dalLoginInfo = new talrarelLoginInfoDAL();
+                    LoginInfo loginInfo = dalLoginInfo.GetLoginInfoByUser(talrarelSession.UserEmail);
                     if (loginInfo != null)
                     {
                         loginInfo.ID_Token = talrarelSession.ID_Token;
@@ -695,7 +695,7 @@ namespace TALRAREL.Mobile.Utils
                         loginInfo.Access_Token_Start_Time = talrarelSession.Access_Token_Start_Time;
                         loginInfo.Access_Token_End_Time = talrarelSession.Access_Token_End_Time;
                         loginInfo.Refresh_Token = talrarelSession.Refresh_Token;
-                        _dalLoginInfo.Save(loginInfo, true);
+                        dalLoginInfo.Save(loginInfo, true);
                     }
 
                     webResponse.IsSuccess = true;

@@ -58,8 +58,8 @@ namespace TALRAREL.Mobile.Utils
                     {
                         dalWebServiceCalls = new BaseData.talrarelWebServiceCallsDAL();
                     }
-                    WebServiceCalls sWebService = new WebServiceCalls();
-                    long ID = dalWebServiceCalls.Save(sWebService);
+                    WebServiceCalls webServiceCalls = new WebServiceCalls();
+                    long ID = dalWebServiceCalls.Save(webServiceCalls);
                     dtHandle = dalWebServiceCalls.GetHandle(ID);
 
                     // Check for certificate pinning
@@ -79,15 +79,15 @@ namespace TALRAREL.Mobile.Utils
                     {
                         if (talrarelSession.Access_Token_End_Time == null || talrarelSession.Access_Token_End_Time <= DateTime.UtcNow.AddMinutes(5) || talrarelSession.Access_Token_End_Time == null)
                         {
-                            Utils.talrarelCaldanexOneService yardioneService = new talrarelCaldanexOneService();
+                            Utils.talrarelCaldanexOneService caldanexOneService = new talrarelCaldanexOneService();
                             Dictionary<string, string> dictResponse;
                             if (talrarelSession.IsElevateLogin)
                             {
-                                dictResponse = await yardioneService.GetElevateRefreshToken(talrarelSession.CompanyCode, talrarelSession.Refresh_Token);
+                                dictResponse = await caldanexOneService.GetElevateRefreshToken(talrarelSession.CompanyCode, talrarelSession.Refresh_Token);
                             }
                             else
                             {
-                                dictResponse = await yardioneService.GetToken(talrarelSession.DomainName, talrarelSession.TenantName, talrarelConfigurations.HasShortRefreshTokenLifespan, "refresh_token", talrarelSession.Refresh_Token);
+                                dictResponse = await caldanexOneService.GetToken(talrarelSession.DomainName, talrarelSession.TenantName, talrarelConfigurations.HasShortRefreshTokenLifespan, "refresh_token", talrarelSession.Refresh_Token);
                             }
 
                             if (dictResponse != null && dictResponse.Count > 0)
