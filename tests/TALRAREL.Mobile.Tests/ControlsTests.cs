@@ -29,7 +29,7 @@ namespace TALRAREL.Mobile.Tests
 
         static void Ui(Action action) => Ui<object>(() => { action(); return null; });
 
-        static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Tree));
+        internal static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Tree));
 
         static List<string> Texts(Page page) => Tree(page).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList();
 

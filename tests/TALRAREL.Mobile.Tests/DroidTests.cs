@@ -123,17 +123,15 @@ namespace TALRAREL.Mobile.Tests
             {
                 var logs = new talrarelLogsPage();
                 Xamarin.Forms.Application.Current.MainPage = logs;
-                var picker = Tree(logs).OfType<talrarelPicker>().Single();
+                var picker = ControlsTests.Tree(logs).OfType<talrarelPicker>().Single();
                 picker.SelectedIndex = picker.Items.IndexOf("WARNING");
-                Tree(logs).OfType<talrarelCheckBox>().Single().IsChecked = true;
-                Tree(logs).OfType<talrarelButton>().Single(b => b.Text == "Email Logs").SendClicked();
+                ControlsTests.Tree(logs).OfType<talrarelCheckBox>().Single().IsChecked = true;
+                ControlsTests.Tree(logs).OfType<talrarelButton>().Single(b => b.Text == "Email Logs").SendClicked();
             });
             Assert.True(MainLoop.WaitIdle());
             Assert.Empty(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.WARNING));
             Assert.Contains(new talrarelDatabaseLogDAL().GetLogs(talrarelDatabaseLogging.talrarelLogType.ERROR), log => log.LogDescription == "no route");
         }
-
-        static System.Collections.Generic.IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Tree));
         [Fact]
         public void NewIntent_SharedProfileFile_ImportsItsProfiles()
         {
