@@ -187,10 +187,10 @@ namespace TALRAREL.Mobile.Utils
         {
             if (view is null)
                 return;
+            bBeats = false;
             if (Battery.EnergySaverStatus == EnergySaverStatus.On)
                 return;
 
-            bBeats = false;
             view.Scale = 1.0;
             view.AbortAnimation("ScaleTo");
         }
@@ -200,11 +200,11 @@ namespace TALRAREL.Mobile.Utils
         {
             if (view is null)
                 return;
+            // Stop the rotation...
+            bRotation = false;
             if (Battery.EnergySaverStatus == EnergySaverStatus.On)
                 return;
 
-            // Stop the rotation...
-            bRotation = false;
             view.Rotation = 0;
             view.AbortAnimation("RotateTo");
         }
@@ -229,10 +229,10 @@ namespace TALRAREL.Mobile.Utils
         {
             if (view is null)
                 return;
+            bBounce = false;
             if (Battery.EnergySaverStatus == EnergySaverStatus.On)
                 return;
 
-            bBounce = false;
             await view.TranslateTo(0, 0, 250);
             view.AbortAnimation("TranslateTo");
         }
