@@ -89,10 +89,13 @@ namespace TALRAREL.Mobile.Controls
 
 				if (!string.IsNullOrEmpty(value) && Layers != null && Layers.Count > 0)
 				{
-					layoutMain.Children.Add(badgeControl,
-						Constraint.RelativeToParent((parent) => { return Layers[0].Width * 2 / 3; }),
-						Constraint.RelativeToParent((parent) => { return 0; })
-					);
+					if (!layoutMain.Children.Contains(badgeControl))
+					{
+						layoutMain.Children.Add(badgeControl,
+							Constraint.RelativeToParent((parent) => { return Layers[0].Width * 2 / 3; }),
+							Constraint.RelativeToParent((parent) => { return 0; })
+						);
+					}
 
 					talrarelAnimations.PopAnimation(badgeControl, 0, 0.65, 700);
 				}
@@ -470,7 +473,10 @@ namespace TALRAREL.Mobile.Controls
 			{
 				customIcon = value;
 
-				RenderIcon(customIcon);
+				if (!string.IsNullOrWhiteSpace(customIcon))
+				{
+					Icon = Util.GetEnum<IconSet>(customIcon);
+				}
 			}
 		}
 
