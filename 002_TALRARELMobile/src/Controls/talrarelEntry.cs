@@ -511,7 +511,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         Double d;
                         bIsValid = Double.TryParse(e.NewTextValue, out d);
-                        if (bIsValid && (this.MinValue + this.MaxValue > 0))
+                        if (bIsValid && (this.MinValue != 0 || this.MaxValue != 0))
                         {
                             if ((d < this.MinValue) || (d > this.MaxValue))
                             {
@@ -563,7 +563,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         Double d;
                         bIsValid = Double.TryParse(e.NewTextValue, out d);
-                        if (bIsValid && (this.MinValue + this.MaxValue > 0))
+                        if (bIsValid && (this.MinValue != 0 || this.MaxValue != 0))
                         {
                             if ((d < this.MinValue) || (d > this.MaxValue))
                             {

@@ -223,6 +223,11 @@ namespace TALRAREL.Mobile.Controls
 
             if (!firstValid)
             {
+                if (fromErrorMsgList.Count == 0)
+                {
+                    fromErrorMsgList.Add("First value is not a number.");
+                }
+
                 foreach(string msg in fromErrorMsgList)
                 {
                     errorMessages.Add(msg);
@@ -236,6 +241,11 @@ namespace TALRAREL.Mobile.Controls
 
             if (!secondValid)
             {
+                if (toErrorMsgList.Count == 0)
+                {
+                    toErrorMsgList.Add("Second value is not a number.");
+                }
+
                 foreach (string msg in toErrorMsgList)
                 {
                     errorMessages.Add(msg);
