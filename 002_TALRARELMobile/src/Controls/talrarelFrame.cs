@@ -54,6 +54,12 @@ namespace TALRAREL.Mobile.Controls
         public talrarelFrame()
         {
             this.Elevation = talrarelConfigurations.DefaultElevation;
+            BorderColor = Color.Transparent;
+            BorderThickness = 0;
+            this.CornerRadius = 0;
+            this.Padding = 2;
+            this.HasShadow = false;
+            BackgroundColor = Color.Transparent;
 
             if (TALRAREL.Mobile.BaseApp.talrarelConfigurations.ApplyTheme)
             {
@@ -66,13 +72,6 @@ namespace TALRAREL.Mobile.Controls
                     BorderColor = TALRAREL.Mobile.Utils.Theme.GetColor(TALRAREL.Mobile.Utils.Theme.talrarelStyle.Variables.Colors.Divider);
                 }
             }
-
-            BorderColor = Color.Transparent;
-            BorderThickness = 0;
-            this.CornerRadius = 0;
-            this.Padding = 2;
-            this.HasShadow = false;
-            BackgroundColor = Color.Transparent;
         }
     }
 }
