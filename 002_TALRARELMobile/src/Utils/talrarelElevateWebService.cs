@@ -53,11 +53,11 @@ namespace TALRAREL.Mobile.Utils
 
                     foreach (var item in Params)
                     {
-                        sRequestUrl = sRequestUrl + "&" + item.Key + "=" + item.Value;
+                        sRequestUrl = sRequestUrl + "&" + item.Key + "=" + Uri.EscapeDataString(item.Value ?? string.Empty);
 
                         if (item.Key.ToLower() != "password")
                         {
-                            sURLWithoutPassword = sURLWithoutPassword + "&" + item.Key + "=" + item.Value;
+                            sURLWithoutPassword = sURLWithoutPassword + "&" + item.Key + "=" + Uri.EscapeDataString(item.Value ?? string.Empty);
                         }
                     }
 
