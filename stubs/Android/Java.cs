@@ -48,6 +48,7 @@ namespace Java.IO
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
         public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child)) { }
         public override string ToString() => AbsolutePath;
+        public bool Mkdirs() => System.IO.Directory.CreateDirectory(AbsolutePath).Exists;
     }
 }
 

@@ -86,7 +86,8 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 {
                     List<Intent> intentList = new List<Intent>();
                     Java.IO.File imagePath = new Java.IO.File(activity.GetExternalFilesDir(global::Android.OS.Environment.DirectoryDcim), "appName");
-                    string strimagepath = imagePath + Java.IO.File.Separator + "IMG_" + System.DateTime.Now.Millisecond + ".jpg";
+                    imagePath.Mkdirs();
+                    string strimagepath = imagePath + Java.IO.File.Separator + "IMG_" + System.DateTime.Now.Ticks + ".jpg";
                     Java.IO.File file = new Java.IO.File(strimagepath);
                     talrarelMainActivity.WEBVIEWIMAGEPATH = Android.Net.Uri.FromFile(file);
 
