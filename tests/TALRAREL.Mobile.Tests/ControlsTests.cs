@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Interfaces;
@@ -177,6 +178,46 @@ namespace TALRAREL.Mobile.Tests
             Ui(() => Tree(page).OfType<talrarelButton>().Single(button => button.Text == "NO").SendClicked());
             Assert.Equal("no", answer);
             Assert.DoesNotContain("Delete this profile?", Texts(page));
+        }
+
+        [Fact]
+        public void NumberInputs_AValueOutsideTheRangeOrNotANumber_IsAnError()
+        {
+            NewProfilePage();
+            talrarelEntry entry = Ui(() => new talrarelEntry { Caption = "Offset", InputType = talrarelEntry.talrarelInputType.Number, MinValue = -10, MaxValue = 10 });
+            Ui(() => entry.Text = "20");
+            Assert.Contains("Offset: valid range is -10 - 10", entry.ErrorMessages);
+
+            talrarelNumberRange range = Ui(() => new talrarelNumberRange { MinValue = 0, MaxValue = 100 });
+            Ui(() => { range.TextFrom = "5"; range.TextTo = "x"; });
+            Assert.Contains("Second value is not a number.", range.ErrorMessages);
+        }
+
+        [Fact]
+        public void Icon_GivenACustomIconName_ShowsThatGlyph()
+        {
+            NewProfilePage();
+            talrarelIcon icon = Ui(() => new talrarelIcon { CustomIcon = "md_Check_Box" });
+            Assert.Equal("\ue834", icon.Layers[0].Text);
+        }
+
+        [Fact]
+        public void Animations_StoppedWhileTheEnergySaverIsOn_EndTheirLoops()
+        {
+            MainLoop.Start();
+            var animations = new talrarelAnimations();
+            BoxView view = Ui(() => new BoxView());
+            Task[] loops = Ui(() => new[] { animations.RotateContinously(view, Easing.Linear, 10), animations.StartBeatAnimation(view, 10), animations.StartBounce(view, Easing.Linear) });
+            Xamarin.Essentials.Battery.EnergySaverStatus = Xamarin.Essentials.EnergySaverStatus.On;
+            try
+            {
+                Ui(() => { animations.CancelRotation(view); animations.StopBeatAnimation(view); animations.CancelBounce(view); });
+            }
+            finally
+            {
+                Xamarin.Essentials.Battery.EnergySaverStatus = Xamarin.Essentials.EnergySaverStatus.Off;
+            }
+            Assert.True(Task.WaitAll(loops, TimeSpan.FromSeconds(10)));
         }
     }
 }

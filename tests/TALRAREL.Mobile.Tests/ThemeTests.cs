@@ -44,6 +44,9 @@ namespace TALRAREL.Mobile.Tests
             Assert.Equal(Color.FromHex("#212121"), Theme.GetColor(Theme.talrarelStyle.Text.DefaultValues.TextColor));
             Assert.Equal(16, double.Parse(Theme.talrarelStyle.Button.Primary.FontSize));
             Assert.Equal(new Thickness(10, 10, 10, 10), Util.GetThickness(Theme.talrarelStyle.ContentPage.DefaultValues.Padding));
+            // a frame takes the input background and the divider colour of the theme
+            var frame = MainLoop.Invoke(() => new TALRAREL.Mobile.Controls.talrarelFrame());
+            Assert.Equal((Color.FromHex("#FFFFFF"), Color.FromHex("#BDBDBD")), (frame.BackgroundColor, frame.BorderColor));
         }
 
         [Fact]
