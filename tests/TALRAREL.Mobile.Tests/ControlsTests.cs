@@ -1,5 +1,6 @@
 // Tests of the base page and controls through the project's own pages: the layered page (talrarelBaseContentPage3)
-// with its title bar, the required-field check, the switch, the lookup list and its search bar, the action alert.
+// with its title bar, the required-field check, the switch, the lookup list and its search bar, the action alert; and the
+// number inputs' errors, a custom icon and the endless animations, on their own.
 using System;
 using System.Collections.Generic;
 using System.IO;
